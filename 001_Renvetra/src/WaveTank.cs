@@ -378,7 +378,7 @@ namespace Renvetra
             // send radio frame
             string cmd="20";
             // Command "20" is also sent by GetType. RSSI is taken from the same kind of response.
-            rcvStr=Lan.RadioExchange(address,cmd,repeater,m_timeoutFrame,out error);
+            rcvStr=Lan.RadioExchange(address,cmd,repeater,m_timeoutFrame,ref error);
             if(rcvStr != null)
             {
                 // Reading chars 4..5 needs only 6, but a response shorter than 10 characters
@@ -445,7 +445,7 @@ namespace Renvetra
             string cmd="28";
             string error=null;
             string buf=null;
-            buf=Lan.RadioExchange(address,cmd,repeater,m_timeoutFrame,out error);
+            buf=Lan.RadioExchange(address,cmd,repeater,m_timeoutFrame,ref error);
             if(null != buf)  // radio Tx/Rx ok : decode frame
             {
                 // The response must be exactly 12 characters. The last 4 are reported as the
@@ -510,15 +510,15 @@ namespace Renvetra
             string buf=null;
             Int16 dayNumber=0;
             // send radio frame
-            buf=Lan.RadioExchange(address,cmd,repeater,m_timeoutFrame,out error);
-            // Placeholder only. decodeDate sets the real value through its out parameter.
+            buf=Lan.RadioExchange(address,cmd,repeater,m_timeoutFrame,ref error);
+            // Placeholder only. decodeDate sets the real value through its ref parameter.
             System.DateTime date=System.DateTime.Now;
             if(null != buf)
             {
                 // Response layout: 2-char header, then a 12-char encoded date starting at index 2.
                 if(buf.Length >= 14)
                 {
-                    if(Lan.decodeDate(buf.Substring(2,12),out date,out dayNumber))
+                    if(Lan.decodeDate(buf.Substring(2,12),ref date,ref dayNumber))
                     {
                         // Day/month order, 24-hour time, for example "07/03/2024 14:05". The
                         // result does not depend on the current culture's date pattern.
@@ -557,7 +557,7 @@ namespace Renvetra
             string error=null;
             string cmd="20";
             // The raw response string is stored as Type without decoding.
-            string buf=Lan.RadioExchange(address,cmd,repeater,m_timeoutFrame,out error);
+            string buf=Lan.RadioExchange(address,cmd,repeater,m_timeoutFrame,ref error);
             if(null == buf)
             {
                 draft.SetAttribute("Error",error);
@@ -605,7 +605,7 @@ namespace Renvetra
             string error=null;
             // send radio frame
             string cmd="01";
-            string rxBuf=Lan.RadioExchange(address,cmd,repeater,m_timeoutFrame,out error);
+            string rxBuf=Lan.RadioExchange(address,cmd,repeater,m_timeoutFrame,ref error);
             if(null == rxBuf) // an error occured: fill error field and returns
             {
                 draft.SetAttribute("Error",error);
@@ -676,7 +676,7 @@ namespace Renvetra
             string error=null;
             // send radio frame
             string cmd="03";
-            string rxBuf=Lan.RadioExchange(address,cmd,repeater,m_timeoutFrame,out error);
+            string rxBuf=Lan.RadioExchange(address,cmd,repeater,m_timeoutFrame,ref error);
             if(null == rxBuf) // an error occured: fill error field and returns
             {
                 draft.SetAttribute("Error",error);
@@ -723,7 +723,7 @@ namespace Renvetra
             }
             System.DateTime date=System.DateTime.Now;
             Int16 dayNumber=0;
-            if(Lan.decodeDate(datalogDateStr,out date, out dayNumber))
+            if(Lan.decodeDate(datalogDateStr,ref date, ref dayNumber))
             {
                 draft.SetAttribute("Date",date.ToString("dd/MM/yyyy HH:mm"));
                 draft.SetAttribute("DayOfWeek",date.DayOfWeek.ToString());
@@ -858,10 +858,10 @@ namespace Renvetra
             // = 70 steps, so 6100 + 42000 = 48100.
             int toutFrame=m_timeoutFrame+600*(iMax/64); // each compund frame has a 64 record max size
             // send radio frame
-            string error;
+            string error=null;
             // RadioPacket collects several frames into one response string, which is parsed below
             // by frame index.
-            string response=Lan.RadioPacket(address,cmd,repeater,toutFrame,out error);
+            string response=Lan.RadioPacket(address,cmd,repeater,toutFrame,ref error);
             if(null == response || response.Length == 0)
             {
                 draft.SetAttribute("Error",error);
@@ -883,7 +883,7 @@ namespace Renvetra
             string datalogDateStr=response.Substring(6,12);
             System.DateTime date=System.DateTime.Now;
             Int16 dayNumber=0;
-            if(datalogDateStr.ToUpper().Equals("FFFFFFFFFFFF") || !Lan.decodeDate(datalogDateStr,out date, out dayNumber))
+            if(datalogDateStr.ToUpper().Equals("FFFFFFFFFFFF") || !Lan.decodeDate(datalogDateStr,ref date, ref dayNumber))
             {
                 draft.SetAttribute("Error",string.Concat(ErrorEnum.COM_InvalidParamValue,"Date"));
                 return false;
@@ -1004,7 +1004,7 @@ namespace Renvetra
             string error=null;
             // send radio frame
             string cmd="05";
-            string rxBuf=Lan.RadioExchange(address,cmd,repeater,m_timeoutFrame,out error);
+            string rxBuf=Lan.RadioExchange(address,cmd,repeater,m_timeoutFrame,ref error);
             if(null == rxBuf) // an error occured: fill error field and returns
             {
                 draft.SetAttribute("Error",error);
@@ -1039,7 +1039,7 @@ namespace Renvetra
                     Int16 dayNumber=0;
                     // An unset or undecodable date does not fail the read. The event is kept with
                     // Validity "False".
-                    if(eventDateStr.ToUpper().Equals("FFFFFFFFFFFF") ||!Lan.decodeDate(eventDateStr,out date, out dayNumber))
+                    if(eventDateStr.ToUpper().Equals("FFFFFFFFFFFF") ||!Lan.decodeDate(eventDateStr,ref date, ref dayNumber))
                     {
                         valueElem.SetAttribute("Date","invalid");
                         valueElem.SetAttribute("Validity","False");
@@ -1779,7 +1779,7 @@ namespace Renvetra
             // send radio frame
             string cmd="13"+dateStr;
             string error=null;
-            string answer=Lan.RadioExchange(address,cmd,repeater,m_timeoutFrame,out error);
+            string answer=Lan.RadioExchange(address,cmd,repeater,m_timeoutFrame,ref error);
             // Any non-null answer counts as success. Its content is not checked.
             if(null != answer)
             {
@@ -2319,7 +2319,7 @@ namespace Renvetra
             // send radio frame
             string cmd="11019006000000000000";
             string error=null;
-            string retStr=Lan.RadioExchange(address,cmd,repeater,m_timeoutFrame,out error);
+            string retStr=Lan.RadioExchange(address,cmd,repeater,m_timeoutFrame,ref error);
             if(null == retStr) // an error occured
             {
                 draft.SetAttribute("Error",error);
@@ -2367,7 +2367,7 @@ namespace Renvetra
             // send radio frame
             string cmd="11019106000000000000";
             string error=null;
-            string retStr=Lan.RadioExchange(address,cmd,repeater,m_timeoutFrame,out error);
+            string retStr=Lan.RadioExchange(address,cmd,repeater,m_timeoutFrame,ref error);
             if(null == retStr) // an error occured
             {
                 draft.SetAttribute("Error",error);

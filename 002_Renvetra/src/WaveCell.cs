@@ -1,5 +1,4 @@
 using System;
-using Renvetra.WaveProtocole;
 using System.Runtime.InteropServices;
 using System.IO;
 using System.Xml;

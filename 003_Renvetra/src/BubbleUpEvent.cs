@@ -1,35 +1,9 @@
 using System;
 using System.Net.Sockets;
-using WPCS;
 using System.Runtime.InteropServices;
 
 namespace Renvetra
 {
-	#region IBubbleUpEvent
-
-	/// <summary>
-	/// interface définissant l'objet "trame remontée"
-	/// <para>les trames remontées captées par le concentrateur sont envoyées sous forme d'objet BubbleUpEvent</para>
-	/// <para>l'application peut traiter directement les trames remontées à l'aide de cet objet</para>
-	/// <para>les informations longues ou complexes énivrées dans les trames sont exposées en propriétées en spécifiant la signification</para>
-	/// </summary>
-	[Guid("4D1E67A0-32E2-4a6d-B4FE-6A85EF82B090"),ComVisible(false)]
-	public interface IBubbleUpEvent
-	{
-    /// <summary>
-    /// Sensor address of the sensor that has sent the bubble up frame
-    /// </summary>
-    string SensorAddress { get; }
-    /// <summary>
-    /// Data value of the bubble up frame
-    /// </summary>
-    string Data { get; }
-	}
-
-	#endregion
-
-	//------------------------------------------------------------------------
-
 	#region BubbleUpEvent
 
 

@@ -9,34 +9,10 @@ using System.Security;
 using System.Security.Permissions;
 using System.Security.Cryptography;
 
-using WPCS;
-
 using System.Runtime.InteropServices;
 
 namespace Renvetra
 {
-	#region IControlByte
-
-	[Guid("1A1DB6E9-8494-4487-AB41-307DF3ECD8D1"),ComVisible(false)]
-	public interface IControlByte
-	{
-    /// <summary>
-    /// Identification of the parameter
-    /// </summary>
-    byte ID { get; }
-    /// <summary>
-    /// length in bytes of the parameter
-    /// </summary>
-    byte Length { get; }
-    /// <summary>
-    /// Get hte byte array of the paramater
-    /// </summary>
-    /// <returns></returns>
-    byte[] GetBytes();
-  }
-
-  #endregion
-
 #region ControlByte
 
   [Guid("F2D0CF76-8173-4033-9C66-AA0703BC5E57")]

@@ -16,6 +16,18 @@ namespace Renvetra
 			m_length = 7;
 		}
 
+		/// <summary>
+		/// Reverse of GetBytes. An all-00 or all-FF slot, or any other length than 7, is no date
+		/// (MinValue).
+		/// </summary>
+		public RTC(byte[] data) : this()
+		{
+			_Time = DateTime.MinValue;
+			if (data.Length != 7 || Array.TrueForAll(data, b => b == 0x00) || Array.TrueForAll(data, b => b == 0xFF))
+				return;
+			_Time = new DateTime(2000 + data[2], data[1], data[0], data[4], data[5], data[6]);
+		}
+
 		private DateTime _Time = System.DateTime.Now;
 		[System.ComponentModel.DescriptionAttribute("DateTime")]
 		[System.ComponentModel.CategoryAttribute("RTC")]

@@ -3,7 +3,6 @@ using System.Xml.Serialization;
 using System.Runtime.InteropServices;
 using System.Text;
 
-using Renvetra.WavePortLib;
  
 
 namespace Renvetra

@@ -5,8 +5,6 @@ namespace Renvetra
 	using System.Runtime.CompilerServices ;
 	using System.Runtime.InteropServices ;
 
-	public enum RenvetraMode {Local, Nomade, Remote};
-
 	[GuidAttribute("FA819535-38D9-4fd4-8199-D06F687F8D2A")]
 	public class WaveFlowRTM : IWaveFlowRTM
 	{

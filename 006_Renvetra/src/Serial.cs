@@ -463,6 +463,46 @@ namespace Renvetra
         }
 
         /// <summary>
+        /// Writes count bytes of buffer from offset; returns the bytes written, 0 on failure.
+        /// </summary>
+        private unsafe int Write(byte[] buffer, int offset, int count)
+        {
+            int written = 0;
+            count = Math.Min(count, buffer.Length - offset);
+            if (handle == (IntPtr)0 || count <= 0)
+                return 0;
+            fixed (byte* p = buffer)
+            {
+                if (WriteFile(handle, p + offset, count, &written, 0) == 0)
+                {
+                    m_lastError = GetLastError();
+                    return 0;
+                }
+            }
+            return written;
+        }
+
+        /// <summary>
+        /// Reads up to count bytes into buffer from offset; returns the bytes read, 0 on failure or timeout.
+        /// </summary>
+        private unsafe int Read(byte[] buffer, int offset, int count)
+        {
+            int read = 0;
+            count = Math.Min(count, buffer.Length - offset);
+            if (handle == (IntPtr)0 || count <= 0)
+                return 0;
+            fixed (byte* p = buffer)
+            {
+                if (!ReadFile(handle, p + offset, count, ref read, null))
+                {
+                    m_lastError = GetLastError();
+                    return 0;
+                }
+            }
+            return read;
+        }
+
+        /// <summary>
         /// Transforme une chaine hexa "1A2B..." en bin pour envoi au port
         /// </summary>
         /// <param name="str"></param>

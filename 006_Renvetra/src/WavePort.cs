@@ -4147,6 +4147,27 @@ namespace Renvetra
 			return strDay + strMonth + strYear + strDow + strHour + strMin;
 		}
 
+		public bool decodeDate ( string hexDate, ref DateTime date, ref short dayOfWeek )
+		{
+			// Reverse of encodeDate; a 7th byte, when given, holds the seconds.
+			try
+			{
+				if ( hexDate == null || (hexDate.Length != 12 && hexDate.Length != 14) )
+					return false;
+				int[] b = new int[7];
+				for ( int i = 0; i < hexDate.Length / 2; i++ )
+					b[i] = Convert.ToInt32( hexDate.Substring( 2 * i, 2 ), 16 );
+				DateTime decoded = new DateTime( 2000 + b[2], b[1], b[0], b[4], b[5], b[6] );
+				dayOfWeek = (short) b[3];
+				date = decoded;
+				return true;
+			}
+			catch ( Exception )
+			{
+				return false;
+			}
+		}
+
 		public void decodeWeek ( string week, ref System.Xml.XmlElement draft )
 		{
 			// Bit 0 is Monday, up to bit 6 for Sunday. Example: 0x41 marks Monday and Sunday

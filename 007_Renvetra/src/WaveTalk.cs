@@ -159,7 +159,7 @@ namespace Renvetra
 
             // Throws NullReferenceException if no Connect overload has set Lan yet. Frame "20" is
             // the RSSI request, and 6100 is passed as the exchange timeout.
-            string r1 = Lan.RadioExchange(address, txframe, repeaters, 6100, out error);
+            string r1 = Lan.RadioExchange(address, txframe, repeaters, 6100, ref error);
 
             if (r1 == null || r1.Length < 6)
                 return false;
