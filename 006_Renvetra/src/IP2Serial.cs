@@ -196,12 +196,14 @@ namespace Renvetra
 
         public  int Send(ref byte[] baBuf, uint sSize)
         {
+            bool bAckFrame = 6 == sSize && (BSC.ACK == baBuf[2] || BSC.NACK == baBuf[2]);
+
             // Acknowlegment are not configured, don't ack
-            if( 6 == sSize && false == _ApplyAcknowledgements) {
+            if( bAckFrame && false == _ApplyAcknowledgements) {
                 return 6;
             }
 
-            if( 6 != sSize) {
+            if( !bAckFrame) {
                 _LastReceivedPacket = new byte[0];
             }
 

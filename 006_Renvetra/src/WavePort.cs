@@ -496,6 +496,7 @@ namespace Renvetra
                 if (reader == null)
                     reader = new waiting(this);
 
+                reader.bAbort = false;
                 readerThread = new Thread(new ThreadStart(reader.WatchLink));
                 readerThread.Start();
             }
@@ -677,6 +678,7 @@ namespace Renvetra
 				if (reader == null)
 					reader = new waiting(this);
 
+				reader.bAbort = false;
 				readerThread = new Thread(new ThreadStart(reader.WatchLink));
 				readerThread.Start();
 			}
@@ -963,11 +965,10 @@ namespace Renvetra
 			// Get the current XML configuration file path
 			string strCurrentConfigPath = doc.BaseURI;
 
-			// doc.BaseURI is a URI, so the file scheme is stripped to get a local path.
-			string strFileHeader = "file:///";
-			int iBeginName = strCurrentConfigPath.IndexOf(strFileHeader);
-			if (iBeginName>=0)
-				strCurrentConfigPath = strCurrentConfigPath.Substring(iBeginName + strFileHeader.Length);
+			// doc.BaseURI is a URI, so it is turned into a local path.
+			if (strCurrentConfigPath.Length > 0)
+				strCurrentConfigPath = new Uri(strCurrentConfigPath).LocalPath;
+			int iBeginName;
 
 			// Extract the directory path, which doesn't necesseraly end with \ or /
 			int iBackSlashLastIndex = strCurrentConfigPath.LastIndexOf('\\');
@@ -986,7 +987,7 @@ namespace Renvetra
 				iBeginName = configXml.IndexOf("/");
 
 			// we shall open a new file path
-			if (iBeginName>0)
+			if (iBeginName>=0)
 			{
 				// Already opened
 				if (configXml.ToLower().Equals(strCurrentConfigPath.ToLower()))
@@ -4224,9 +4225,10 @@ namespace Renvetra
 			{
 				string strCommand = "C0";
 
-				string retMessage = RadioMessage(address, strCommand, repeater, ref error);
+				RadioMessage(address, strCommand, repeater, ref error);
 
-				if ( retMessage == null || retMessage.Length == 0 )
+				// No result is expected: the send succeeded when no error was set.
+				if ( error != null )
 					return "0";
 				return "1";
 			}
@@ -4263,9 +4265,9 @@ namespace Renvetra
 			// status to reset
 			string strResetCommand = "C0" + strNewStatus;
 
-			string retMessage2 = RadioMessage(address, strResetCommand, repeater, ref error);
+			RadioMessage(address, strResetCommand, repeater, ref error);
 
-			if ( retMessage2 == null || retMessage2.Length == 0 )
+			if ( error != null )
 				return "0";
 			return "1";
 		}
@@ -4424,11 +4426,11 @@ namespace Renvetra
 				return false;
 
 			string tmpString = null;
-			bool bRead = ReadRadioParam( 2,ref tmpString );
+			bool bRead = ReadRadioParam( 1,ref tmpString );
 			if ( bRead )
 			{	
-				// A reply of zero is reported as a long wake-up.
-				if (tmpString.Equals("00")||tmpString.Equals("0"))
+				// Parameter 1 holds the long wake-up flag, as Init writes it.
+				if (tmpString.Equals("01")||tmpString.Equals("1"))
 				{
 					xlan.LongWakeUp=1;
 					WakeUpLong = true;
@@ -4462,7 +4464,7 @@ namespace Renvetra
 				xlan.LongWakeUp=0;
 			}
 
-			bool bRet = WriteRadioParam ( 2, ref strValue);
+			bool bRet = WriteRadioParam ( 1, ref strValue);
 			return bRet;
 		}
 
@@ -5838,8 +5840,7 @@ namespace Renvetra
 					if (answer[2] == RES.SEND_SERVICE)
 					{
 						byte[] baResponse = new byte[256];
-						len = FormatTrame(ref baResponse, BSC.ACK, null, 0);
-						if (0 < comport.Send(ref baResponse, len))
+						if (0 < comport.Send(ref baResponse, FormatTrame(ref baResponse, BSC.ACK, null, 0)))
 							break;
 					}
 					else if (answer[2] == 0x31)

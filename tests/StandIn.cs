@@ -1,0 +1,33 @@
+using System;
+using System.IO;
+using Renvetra;
+using Renvetra.StandIn;
+using Xunit;
+
+// Every test drives the static link mutex and radio events of WavePort: one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>A modem stand-in on a free port, and a WavePort initialised on it with a configuration
+/// from the test's output folder (where each module's default configuration is copied).</summary>
+public sealed class StandIn : IDisposable
+{
+    public readonly ModemStandIn Modem = new ModemStandIn();
+    public readonly WavePort Port = new WavePort();
+
+    public StandIn(string config = "wavetalk.xml")
+    {
+        Modem.Start(0);
+        Assert.True(Port.Init(OutputFile(config), "127.0.0.1", Modem.Port));
+    }
+
+    public static string OutputFile(string name)
+    {
+        return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name);
+    }
+
+    public void Dispose()
+    {
+        Port.Close();
+        Modem.Stop();
+    }
+}
