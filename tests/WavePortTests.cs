@@ -24,6 +24,129 @@ public class WavePortTests
             for (int i = 0; i < 50 && got == null; i++)
                 Thread.Sleep(100);
             Assert.NotNull(got);
+            Assert.Equal(talk.Address, got.GetAddress());
+            Assert.Equal("AlarmWaveTalk", got.GetSensor());
+            string error = null;
+            Assert.Equal("1", s.Port.ResetAlarm(talk.Address, null, "01", ref error));
+            Assert.Equal(new byte[] { 0xC0, 0x01 }, talk.AlarmResets[0]);
+        }
+    }
+
+    [Fact]
+    public void InitFailsCleanlyOnAWrongPortOrAModemOfAnotherFamily()
+    {
+        using (var s = new StandIn())
+        {
+            var port = new WavePort();
+            Assert.False(port.Init(null, "127.0.0.1", 1));
+            s.Modem.Address = "011500000001";
+            Assert.False(port.Init(null, "127.0.0.1", s.Modem.Port));
+            Assert.False(port.IsOpen());
+            Assert.True(port.Open(null, "127.0.0.1", s.Modem.Port));
+            port.Close();
+        }
+    }
+
+    [Fact]
+    public void ModemParametersWrittenAreReadBack()
+    {
+        using (var s = new StandIn())
+        {
+            WavePort p = s.Port;
+            int wakeUp = 0; short value = 0; bool flag = false; string text = null;
+            Assert.True(p.SetWakeUp(20)); Assert.True(p.GetWakeUp(ref wakeUp)); Assert.Equal(20, wakeUp);
+            Assert.True(p.SetWakeUpLength(500)); Assert.True(p.GetWakeUpLength(ref value)); Assert.Equal(500, value);
+            Assert.True(p.SetWakeUpLong(true)); Assert.True(p.GetWakeUpLong(ref flag)); Assert.True(flag);
+            Assert.True(p.SetWakeUpLong(false)); Assert.True(p.GetWakeUpLong(ref flag)); Assert.False(flag);
+            Assert.True(p.SetRadioAck(false)); Assert.True(p.GetRadioAck(ref flag)); Assert.False(flag);
+            Assert.True(p.SetGroupNumber(7)); Assert.True(p.GetGroupNumber(ref value)); Assert.Equal(7, value);
+            Assert.True(p.SetPollingTime(30)); Assert.True(p.GetPollingTime(ref value)); Assert.Equal(30, value);
+            Assert.True(p.SetTimeOutRS232(40)); Assert.True(p.GetTimeoutRS232(ref value)); Assert.Equal(40, value);
+            Assert.True(p.SetExchangeStatus(2)); Assert.True(p.GetExchangeStatus(ref value)); Assert.Equal(2, value);
+            Assert.True(p.SetSwitchMode(false)); Assert.True(p.GetSwitchMode(ref flag)); Assert.False(flag);
+            Assert.True(p.SetPollingTable("01011500000001")); Assert.True(p.GetPollingTable(ref text)); Assert.Equal("01011500000001", text);
+            text = "05"; Assert.True(p.WriteRadioParam(0, ref text)); Assert.True(p.ReadRadioParam(0, ref text)); Assert.Equal("05", text);
+            Assert.True(p.GetRadioAddress(ref text)); Assert.Equal("011200000001", text);
+            Assert.True(p.GetFirmware(ref text)); Assert.Equal("02050012", text);
+            Assert.True(p.SetParam(0x44, 3)); Assert.True(p.GetParam(0x54, ref value)); Assert.Equal(3, value);
+            Assert.False(p.SetParam(0x44, 11));
+            Assert.True(p.SetPhysicalConfiguration0("12")); Assert.True(p.GetPhysicalConfiguration0(out text)); Assert.Equal("12", text);
+            Assert.True(p.SetPhysicalConfiguration1("34")); Assert.True(p.GetPhysicalConfiguration1(out text)); Assert.Equal("34", text);
+            Assert.True(p.SetSecondaryPhysicalConfigurationEnabled(true)); Assert.True(p.GetSecondaryPhysicalConfigurationEnabled(out flag)); Assert.True(flag);
+            Assert.True(p.TestMode(2)); Assert.True(p.GetFirmware(ref text)); Assert.Equal(2, s.Modem.TestMode);
+            Assert.True(p.ResetTestMode()); Assert.True(p.GetFirmware(ref text)); Assert.Equal(0, s.Modem.TestMode);
+        }
+    }
+
+    [Fact]
+    public void SetRadioAddressStaysBehindItsPassword()
+    {
+        using (var s = new StandIn())
+        {
+            string error;
+            Assert.False(s.Port.SetRadioAddress("011200000002", "guess", out error));
+            Assert.Equal("Access denied", error);
+            string address = null;
+            Assert.True(s.Port.GetRadioAddress(ref address));
+            Assert.Equal("011200000001", address);
+        }
+    }
+
+    /// <summary>A module whose answer comes in as many fragments as the request asks.</summary>
+    class FragmentingModule : RemoteModule
+    {
+        public FragmentingModule(string address) : base(address) { }
+        public override System.Collections.Generic.List<byte[]> Exchange(byte[] frame)
+        {
+            var fragments = new System.Collections.Generic.List<byte[]>();
+            for (byte i = 1; i <= frame[1]; i++)
+                fragments.Add(new byte[] { (byte)(frame[0] + 0x80), i, (byte)(i * 0x11) });
+            return frame[0] == 0x06 ? fragments : base.Exchange(frame);
+        }
+    }
+
+    [Fact]
+    public void RadioExchangesReachTheModule()
+    {
+        using (var s = new StandIn())
+        {
+            WavePort p = s.Port;
+            var talk = s.Modem.Add(new WaveTalkModule("011500000001"));
+            var multi = s.Modem.Add(new FragmentingModule("011500000002"));
+            string error = null;
+            Assert.Equal("a01540" + "0a01", p.RadioExchange(talk.Address, "20", null, 2000, ref error));
+            Assert.Equal("a8560100" + "0205", p.RadioExchange(talk.Address, "28", "01" + multi.Address, 2000, ref error));
+            Assert.Equal(new byte[] { 0x01, 0x01, 0x15, 0x00, 0x00, 0x00, 0x02 }, s.Modem.RadioParams[7]);
+            Assert.Equal("860111" + "860222" + "860333", p.RadioPacket(multi.Address, "0603", null, 2000, ref error));
+            Assert.Equal("25aa", p.RadioExchangeEcho(talk.Address, "25aa", null, 2000, true, true, ref error));
+            Assert.Null(p.RadioMessage(talk.Address, "c005", null, ref error));
+            Assert.Null(error);
+            Assert.Equal("33", p.RadioService(talk.Address, "33", null, 2000, ref error));
+            short type, rssi, wake, host; string protocol, version;
+            Assert.True(p.GetRemoteType(talk.Address, out type, out rssi, out wake, out host, out error), error);
+            Assert.Equal(new short[] { 0x15, 0x40, 0x0A, 0x01 }, new[] { type, rssi, wake, host });
+            Assert.True(p.GetRemoteFirmwareVersion(talk.Address, out protocol, out version, out error), error);
+            Assert.Equal("0100", protocol);
+            Assert.Equal("0205", version);
+            Assert.Null(p.RadioExchange("011500000099", "20", null, 1000, ref error));
+            Assert.Equal("radio communication error", error);
+        }
+    }
+
+    [Fact]
+    public void PollingAndBroadcastCollectEveryModulesAnswer()
+    {
+        using (var s = new StandIn())
+        {
+            WavePort p = s.Port;
+            var a = s.Modem.Add(new WaveTalkModule("011500000001"));
+            var b = s.Modem.Add(new WaveTalkModule("011500000002"));
+            b.Rssi = 0x22;
+            Assert.True(p.SetPollingTable("02" + a.Address + b.Address));
+            string error = null;
+            Assert.Equal("a015400a01 a015220a01 ", p.RadioExchangePolling("20", ref error));
+            Assert.Equal("01150000000105a015400a01 01150000000205a015220a01", p.RadioExchangePolling("20", ref error, true));
+            Assert.Equal(a.Address + "a015400a01," + b.Address + "a015220a01", p.RadioBroadcast("20", "ffffffffffff", 2000, ref error));
         }
     }
 }
