@@ -443,7 +443,7 @@ namespace Renvetra {
             // process modules states
             for(short i = 0; i < numberOfModule; i++) {
                 string state = result.Substring(12 + i * 2, 2);
-                alarmModeStatus[i] = state;
+                alarmModeStatus[startIndex + i] = state;
             }
             return true;
         }
@@ -495,8 +495,8 @@ namespace Renvetra {
 
             // The addresses are sent in chunks of numberOfNodesToProcess. The loop sends the full
             // chunks, and the last call sends whatever remains up to the end of the array.
-            short nbLoops = (short)(ModuleAddresses.Length / numberOfNodesToProcess);
-            ModuleAlarmModeStatus = new string[numberOfNodesToProcess];
+            short nbLoops = (short)((ModuleAddresses.Length + numberOfNodesToProcess - 1) / numberOfNodesToProcess);
+            ModuleAlarmModeStatus = new string[ModuleAddresses.Length];
             int start = 0, stop = 0;
 
             for(short j = 1; j < nbLoops; j++) {
@@ -872,20 +872,20 @@ namespace Renvetra {
                 commandLength = (short)(RSSIResultLengthInChar + 5 + 3 + RSSIResultLengthInChar * (numberOfNodesToProcess + nbRouters));
             }
 
-            short nbLoops = (short)(ModuleAddresses.Length / numberOfNodesToProcess);
-            ModuleRSSIValues = new string[numberOfNodesToProcess];
+            short nbLoops = (short)((ModuleAddresses.Length + numberOfNodesToProcess - 1) / numberOfNodesToProcess);
+            ModuleRSSIValues = new string[ModuleAddresses.Length];
             int start = 0, stop = 0;
             for(short j = 1; j < nbLoops; j++) {
                 start = stop;
                 stop = start + numberOfNodesToProcess;
-                if(!basicReadRSSI(address, ref ModuleAddresses, start, stop, CommonPath, out ModuleRSSIValues, ref error)) {
+                if(!basicReadRSSI(address, ref ModuleAddresses, start, stop, CommonPath, ref ModuleRSSIValues, ref error)) {
                     return false;
                 }
             }
 
             start = stop;
             stop = ModuleAddresses.Length;
-            return (this.basicReadRSSI(address, ref ModuleAddresses, start, stop, CommonPath, out ModuleRSSIValues, ref error));
+            return (this.basicReadRSSI(address, ref ModuleAddresses, start, stop, CommonPath, ref ModuleRSSIValues, ref error));
         }
         public bool ReadRSSIVB6(string address, string ModuleAddresses, string CommonPath, ref string ModuleRSSIValues, out string error) {
 
@@ -917,9 +917,7 @@ namespace Renvetra {
         /// addresses, wrapped in "61", a length byte (12 + frame bytes) and "FF8201". Each module
         /// has one RSSI byte, starting at char 12 of the answer.
         /// </summary>
-        private bool basicReadRSSI(string address, ref string[] modules, int StartIndex, int StopIndex, string CommonPath, out string[] RSSIValues, ref string error) {
-            RSSIValues = null;
-
+        private bool basicReadRSSI(string address, ref string[] modules, int StartIndex, int StopIndex, string CommonPath, ref string[] RSSIValues, ref string error) {
             int numberOfNodesToProcess = StopIndex - StartIndex;
 
             string NumberOfNodesToProcessString = Convert.ToString(numberOfNodesToProcess, 16);
@@ -961,7 +959,6 @@ namespace Renvetra {
                 return false;
             }
 
-            RSSIValues = new string[numberOfNodesToProcess];
             for(int i = 0; i < numberOfNodesToProcess; ++i) {
                 RSSIValues.SetValue((string)result.Substring(12 + i * 2, 2), StartIndex + i);
             }
@@ -1214,6 +1211,7 @@ namespace Renvetra {
                     curTimeout = timeout;
                 }
 
+                error = null;
                 string echoOrResult = this.Lan.RadioExchangeEcho(address, frame, null, curTimeout, echoExpected, resultExpected, ref error);
 
                 // When a result is expected, only a non-null answer counts as success. Otherwise
