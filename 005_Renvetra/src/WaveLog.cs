@@ -603,12 +603,12 @@ namespace Renvetra
 					{
 						XmlElement eventElem=draft.OwnerDocument.CreateElement("Event");
 						eventElem=(XmlElement)draft.AppendChild(eventElem);
-						if (readframe.Length < 14+index_ev*18+18)
+						if (readframe.Length < i+14+index_ev*18+18)
 						{
 							draft.SetAttribute("Error",ErrorEnum.COM_InvalidBufferSize);
 							return false;
 						}
-						string datalog=readframe.Substring(14+index_ev*18,18);
+						string datalog=readframe.Substring(i+14+index_ev*18,18);
 						if (datalog.ToUpper()=="FFFFFFFFFFFFFFFFFF")
 						{
 							eventElem.SetAttribute("Validity","False");
