@@ -217,7 +217,7 @@ namespace Renvetra
             else if( draftName.Equals("LowLevelSensor")) {
                 rc = GetLowLevelSensor(address, repeater, ref draft);
                 }
-            else if( draftName.Equals("SpecificParameterAandB")) {
+            else if( draftName.Equals("SpecificSensorParameterAandB")) {
                 rc = GetSpecificSensorParameterAandB(address, repeater, ref draft);
                 }
             else if( draftName.Equals("PT100Parameters")) {
@@ -384,7 +384,7 @@ namespace Renvetra
                     return true;
                 }
                 else
-                    draft.SetAttribute("Error", ErrorEnum.COM_InvalidBufferSize);
+                    error = ErrorEnum.COM_InvalidBufferSize;
             }
             // set the draft attributes "Send" and "Receive" 
             draft.SetAttribute("Send", firmwareCmd);
@@ -418,7 +418,7 @@ namespace Renvetra
             DateTime dateTime = DateTime.Now;
             if (buffer != null){
                 if (buffer.Length < 14){
-                    draft.SetAttribute("Error", ErrorEnum.COM_InvalidBufferSize);
+                    error = ErrorEnum.COM_InvalidBufferSize;
                     }
                 else {
                     // The first 2 characters are the response code and the next 12 are the encoded
@@ -429,7 +429,7 @@ namespace Renvetra
                         draft.SetAttribute("DayNumber", day.ToString() );
                         return true;
                         }
-                    else draft.SetAttribute("Error", ErrorEnum.COM_InvalidParamValue + "Date" );
+                    else error = ErrorEnum.COM_InvalidParamValue + "Date";
                     }
                }
             // set the draft attributes "Send" and "Receive" 
@@ -867,6 +867,7 @@ namespace Renvetra
                     if (strDate.ToUpper().Equals("FFFFFFFFFFFF") || !Lan.decodeDate(strDate, ref dt, ref theDay)) {
                         evt.SetAttribute("Date", "invalid");
                         evt.SetAttribute("Validity", "False"); 
+                        start += IsWaveTherm(address) ? 22 : 26;
                         continue;
                         }
 
@@ -1406,7 +1407,7 @@ namespace Renvetra
 			        if( buffer.Length >= 6+2*4) {
 				        double resistor = Lan.decodeDouble(buffer.Substring(6, 8));
                         draft.SetAttribute("ResistorA", resistor.ToString());
-				        if( buffer.Length > 6+4*4) { // read resistor B
+				        if( buffer.Length >= 6+4*4) { // read resistor B
 					        resistor = Lan.decodeDouble(buffer.Substring(6+2*4, 8));
                              draft.SetAttribute("ResistorB", resistor.ToString());
                              return true;
@@ -2142,7 +2143,7 @@ namespace Renvetra
                     // first packet !!!
                     int First = Convert.ToInt32(buffer.Substring(18, 4), 16);
                     int Last = Convert.ToInt32(buffer.Substring(22, 4), 16);
-                    for (int i = 0; (i < 64) && (curThermIdx + 4 <= buffer.Length); i++) {
+                    for (int i = 0; (i < First - Last + 1) && (curThermIdx + 4 <= buffer.Length); i++) {
                         string strTemp = Lan.decodeTemperature(buffer.Substring(curThermIdx, 4));
                         XmlElement elemTemp = draft.OwnerDocument.CreateElement("Temp");
                         elemTemp = (XmlElement)draft.AppendChild(elemTemp);
@@ -2168,7 +2169,7 @@ namespace Renvetra
                         draft.SetAttribute("Error", ErrorEnum.COM_InvalidBufferSize + " response");
                         return false;
                     }
-                    for (int i = 0; (i < 64) && (curThermIdx + 4 <= buffer.Length); i++) {
+                    for (int i = 0; (i < NbRecordInPacket) && (curThermIdx + 4 <= buffer.Length); i++) {
                         string strTemp = Lan.decodeTemperature(buffer.Substring(curThermIdx, 4));
                         XmlElement elemTemp = draft.OwnerDocument.CreateElement("Temp");
                         elemTemp = (XmlElement)draft.AppendChild(elemTemp);
