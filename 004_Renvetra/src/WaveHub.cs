@@ -570,9 +570,8 @@ namespace Renvetra
 				}
 				else
 				{
-                    // This error is then overwritten by the radio error, which is null when the
-                    // radio returned a reply.
                     draft.SetAttribute("Error", ErrorEnum.COM_InvalidBufferSize);
+                    return false;
 				}
 			}
 
@@ -632,6 +631,7 @@ namespace Renvetra
                 if (receive.Length < 66)
                 {
                     draft.SetAttribute("Error", ErrorEnum.COM_RadioError);
+                    return false;
                 }
                 else
                 {
@@ -857,9 +857,8 @@ namespace Renvetra
                 // the listing instead of reading garbage.
                 while(((bloc <= total)) && (sstr < nbstr) && (perbloc < retbuf.Length))
                 {
-                    // Only the first block's record count, taken at offset 8, is read; later
-                    // blocks reuse it.
-                    for (int nbsstr = System.Convert.ToInt32(retbuf.Substring(8, 2), 16), j = 0; j < nbsstr; j++)
+                    // Each block's record count sits in the two characters before its first record.
+                    for (int nbsstr = System.Convert.ToInt32(retbuf.Substring(perbloc - 2, 2), 16), j = 0; j < nbsstr; j++)
 					{
 						// Each record is 56 hex characters (28 bytes); a partial record at the end
 						// is dropped rather than read past the string end.
@@ -900,7 +899,11 @@ namespace Renvetra
                         perbloc = perbloc + 56;
                     }
 
-                    // Skips a 10-character block header before the next block's records.
+                    // Reads the next block's number, then skips its 10-character header.
+                    if (perbloc + 4 <= retbuf.Length)
+                    {
+                        bloc = System.Convert.ToInt32(retbuf.Substring(perbloc + 2, 2), 16);
+                    }
                     perbloc = perbloc + 10;
 				}
                 
@@ -988,7 +991,7 @@ namespace Renvetra
 
                 // The +6 keeps at least one short record (ID plus status) readable before another
                 // block is entered.
-                while ((bloc <= total) && (perbloc + 6 < retbuf.Length))
+                while ((bloc <= total) && (perbloc + 6 <= retbuf.Length))
                 {
                    
                     int blocstart = perbloc;
@@ -1263,7 +1266,7 @@ namespace Renvetra
                 int nbsstr = 0;
 
                 // Parsed with the same block and record layout as GetSensorData.
-                while ((bloc <= total) && (perbloc + 6 < retbuf.Length))
+                while ((bloc <= total) && (perbloc + 6 <= retbuf.Length))
                 {
                     int nbsstrbloc = System.Convert.ToInt32(retbuf.Substring(perbloc - 2, 2), 16);
 
@@ -1707,9 +1710,7 @@ namespace Renvetra
             string hexStr = null;
             foreach (byte b in encodedString)
             {
-                // Each byte becomes its hex form without padding; ASCII spaces and printable
-                // characters are all at least 0x10, so each gives two digits.
-                hexStr += Convert.ToString(b, 16);
+                hexStr += b.ToString("x2");
             }
 
             string error = null;
@@ -2118,9 +2119,7 @@ namespace Renvetra
             }
 
             error = null;
-            // The sensor count is a single decimal digit behind a fixed "0"; it reads as the
-            // intended hex byte only for up to 9 sensors.
-            string send = "260" + nbsensor + final;
+            string send = "26" + nbsensor.ToString("x2") + final;
             string receive = Lan.RadioExchange(address, send, repeater, this.m_timeoutFrame, ref error);
 
             if (receive != null)
