@@ -457,9 +457,7 @@ namespace Renvetra
                 }
                 else
                 {
-                    // This Error is overwritten three lines below by the exchange error, which is
-                    // null when the radio part succeeded.
-                    draft.SetAttribute("Error",WaveTank.ErrorEnum.COM_InvalidBufferSize);
+                    error=WaveTank.ErrorEnum.COM_InvalidBufferSize;
                 }
             }
             // an error occured: fill error field
@@ -564,7 +562,7 @@ namespace Renvetra
                 return false;
             }
             draft.SetAttribute("Type",buf);
-            return false;
+            return true;
         }
         /// <summary>
         /// Gets current date of the targeted module.
