@@ -454,6 +454,20 @@ namespace Renvetra
     }
 
     #endregion
+
+    /// <summary>
+    /// The reverse of the byte[] constructor, as the writing frame sends it: byte 0 holds the
+    /// network configuration (bits 4-5), bubble up (0x08) and TOU buckets (0x04); byte 1 extreme
+    /// (0x40), residual (0x20), tamper (0x10), datalogging (bits 2-3) and port management (bits 0-1).
+    /// </summary>
+    public override byte[] GetBytes()
+    {
+      byte[] result = new byte[2];
+      result[0] = (byte)(((int)NetworkConfiguration << 4) | ((int)BubbleUpManagement << 3) | ((int)TOUBucketManagement << 2));
+      result[1] = (byte)(((int)ExtremeLeakDetection << 6) | ((int)ResidualLeakDetection << 5) | ((int)TamperLeakDetection << 4)
+        | ((int)Datalogging << 2) | (int)PortManagement);
+      return result;
+    }
   }
 
   #endregion
@@ -733,6 +747,21 @@ namespace Renvetra
     }
 
     #endregion
+
+    /// <summary>
+    /// The reverse of the byte[] constructor: byte 0 as for pulse plus filtering (0x02) and
+    /// backflow (0x01); byte 1 misread (0x80), extreme, residual, communication fault (0x10),
+    /// datalogging and port management.
+    /// </summary>
+    public override byte[] GetBytes()
+    {
+      byte[] result = new byte[2];
+      result[0] = (byte)(((int)NetworkConfiguration << 4) | ((int)BubbleUpManagement << 3) | ((int)TOUBucketManagement << 2)
+        | ((int)FilteringAlgorithm << 1) | (int)BackflowDetection);
+      result[1] = (byte)(((int)MisreadDetection << 7) | ((int)ExtremeLeakDetection << 6) | ((int)ResidualLeakDetection << 5)
+        | ((int)CommunicationFaultDetection << 4) | ((int)Datalogging << 2) | (int)PortManagement);
+      return result;
+    }
   }
 
   #endregion

@@ -152,7 +152,7 @@ namespace Renvetra
 			byte[] m = new byte[2];
 
 			Array.Copy(data, port * 4, u, 0, 2);
-			Array.Copy(data, 4 + (port * 4), m, 0, 2);
+			Array.Copy(data, 2 + (port * 4), m, 0, 2);
 
 			// Unit is big-endian, while Model puts the first byte in the hundreds; e.g. bytes 3
 			// and 7 give model 307.

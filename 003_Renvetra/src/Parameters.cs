@@ -3279,7 +3279,7 @@ namespace Renvetra
 
                         while (enType.MoveNext())
                         {
-                            if (enValue.MoveNext())
+                            if (enValue.MoveNext() && Convert.ToByte(enType.Current) == paramID)
                             {
                                 if (enType.Current.GetType().Equals(typeof(ControlByte)))
                                 {

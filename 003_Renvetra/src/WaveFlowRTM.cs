@@ -115,18 +115,25 @@ namespace Renvetra
 			}
 		}
 
+		// WavePort hands on the whole serial frame: STX, LEN, command (0x40 or 0x91), the sender's
+		// address, the module's frame, CRC (2), ETX. Alarms and bubble-up events keep the command
+		// and what follows, up to the CRC, so the sender's address is at characters 2 to 13.
 		private static void WavePort_RadioEvent(WavePort sender, RenvetraEvent evt)
 		{
 		
 			if (0x40 == evt.codeEvent && g != null)
 			{
-				WaveflowRTMAlarm alarm = WaveflowRTMAlarm.CreateAlarm(evt.buffer);
+				byte[] alarmFrame = new byte[evt.buffer.Length - 12];
+				Array.Copy(evt.buffer, 9, alarmFrame, 0, alarmFrame.Length);
+				WaveflowRTMAlarm alarm = WaveflowRTMAlarm.CreateAlarm(alarmFrame);
+				if (alarm != null)
+					alarm.Packet = Serial.binToString(evt.buffer, (uint) evt.buffer.Length - 5, 2);
 				g(sender, alarm);
 				
 			}
             else if (0x91 == evt.codeEvent && f != null)
 			{
-				string packet = Serial.binToString(evt.buffer, (uint) evt.buffer.Length, 0);
+				string packet = Serial.binToString(evt.buffer, (uint) evt.buffer.Length - 5, 2);
 
 				BubbleUpEvent e = new BubbleUpEvent(packet);
 				
@@ -194,7 +201,7 @@ namespace Renvetra
 			string route = null;
 
 			if(Route != null)
-				route = string.Join("",Route);
+				route = Route.Length.ToString("x2") + string.Join("",Route);
 
 			string s = WPort.RadioExchange(m_Address, Parameters.ConvertByteArrayToHexaString(sendFrame), route, Parameters.GetRouteTimeout(Route), ref error);
 
@@ -240,7 +247,7 @@ namespace Renvetra
 				string route = null;
 
 				if(Route != null)
-					route = string.Join("",Route);
+					route = Route.Length.ToString("x2") + string.Join("",Route);
 
 				string s = WPort.RadioExchange(m_Address, Parameters.ConvertByteArrayToHexaString(sendFrame), route, Parameters.GetRouteTimeout(Route), ref error);
 
@@ -278,7 +285,7 @@ namespace Renvetra
 			string s = null, route = null;
 
 			if(Route != null)
-				route = string.Join("",Route);
+				route = Route.Length.ToString("x2") + string.Join("",Route);
 
 			s = WPort.RadioExchange(m_Address, Parameters.ConvertByteArrayToHexaString(sendFrame), route, Parameters.GetRouteTimeout(Route), ref error);
             
@@ -362,7 +369,7 @@ namespace Renvetra
 			string s = null, route = null;
 
 			if(Route != null)
-				route = string.Join("", Route);
+				route = Route.Length.ToString("x2") + string.Join("", Route);
 
 			s = WPort.RadioExchange(m_Address, Parameters.ConvertByteArrayToHexaString(sendFrame), route, Parameters.GetRouteTimeout(Route), ref error);
 
@@ -577,7 +584,7 @@ namespace Renvetra
 			string s = null, route = null;
 
 			if(Route != null)
-				route = string.Join("",Route);
+				route = Route.Length.ToString("x2") + string.Join("",Route);
 
 			s = WPort.RadioPacket(m_Address, Parameters.ConvertByteArrayToHexaString(sendFrame), route, Parameters.GetRouteTimeout(Route), ref error);
 
@@ -742,7 +749,7 @@ namespace Renvetra
 			string s = null, route = null;
 
 			if(Route != null)
-				route = string.Join("", Route);
+				route = Route.Length.ToString("x2") + string.Join("", Route);
 
 			s = WPort.RadioExchange(m_Address, Parameters.ConvertByteArrayToHexaString(sendFrame), route, Parameters.GetRouteTimeout(Route), ref error);
         
@@ -787,8 +794,9 @@ namespace Renvetra
 					else if (response.Length == 150)
 						totalizers = new Totalizer[4];
 
+					// The seven bytes after the clock are the TOU buckets parameter (as in Parameters).
 					for (byte i = 0; i < totalizers.Length; i++)
-						totalizers[i] = new Totalizer(response, 31 + 28*i);
+						totalizers[i] = new Totalizer(response, 38 + 28*i);
 					return true;
 				}
 				else
@@ -827,7 +835,7 @@ namespace Renvetra
 			string route = null;
 
 			if(Route != null)
-				route = string.Join("",Route);
+				route = Route.Length.ToString("x2") + string.Join("",Route);
 
 			string s = WPort.RadioExchange(m_Address, Parameters.ConvertByteArrayToHexaString(sendFrame), route, Parameters.GetRouteTimeout(Route), ref error);
 
@@ -883,7 +891,7 @@ namespace Renvetra
 			string s = null, route = null;
 
 			if(Route != null)
-				route = string.Join("", Route);
+				route = Route.Length.ToString("x2") + string.Join("", Route);
 
 			s = WPort.RadioExchange(m_Address, Parameters.ConvertByteArrayToHexaString(sendFrame), route, Parameters.GetRouteTimeout(Route), ref error);
 
@@ -946,7 +954,7 @@ namespace Renvetra
 			string route = null;
 
 			if(Route != null)
-				route = string.Join("",Route);
+				route = Route.Length.ToString("x2") + string.Join("",Route);
 
 			string s = WPort.RadioExchange(m_Address, Parameters.ConvertByteArrayToHexaString(sendFrame), route, Parameters.GetRouteTimeout(Route), ref error);
 
@@ -976,7 +984,7 @@ namespace Renvetra
 			string route = null;
 
 			if(Route != null)
-				route = string.Join("", Route);
+				route = Route.Length.ToString("x2") + string.Join("", Route);
 
 			string s = WPort.RadioExchange(m_Address, Parameters.ConvertByteArrayToHexaString(packet), route, Parameters.GetRouteTimeout(Route), ref error);
 
@@ -1028,7 +1036,7 @@ namespace Renvetra
 			string route = null;
 
 			if(Route != null)
-				route = string.Join("", Route);
+				route = Route.Length.ToString("x2") + string.Join("", Route);
 
 			string s = WPort.RadioExchange(m_Address, Parameters.ConvertByteArrayToHexaString(buffer), route, Parameters.GetRouteTimeout(Route), ref error);
 
@@ -1039,7 +1047,8 @@ namespace Renvetra
 
 				if (0x82 == response[0])	// test du code fonction
 				{
-					error = Parameters.ConvertByteArrayToHexaString(response);
+					if (response[1] != 0)
+						error = Parameters.ConvertByteArrayToHexaString(response);
 					return (response[0] == 0x82 && response[1] == 0);
 				}
 
@@ -1059,7 +1068,7 @@ namespace Renvetra
 			string s = null, route = null;
 
 			if(Route != null)
-				route = string.Join("", Route);
+				route = Route.Length.ToString("x2") + string.Join("", Route);
 
 			s = WPort.RadioExchange(m_Address, Parameters.ConvertByteArrayToHexaString(sendFrame), route, Parameters.GetRouteTimeout(Route), ref error);
 
@@ -1124,7 +1133,7 @@ namespace Renvetra
 			string s = null, route = null;
 
 			if(Route != null)
-				route = string.Join("", Route);
+				route = Route.Length.ToString("x2") + string.Join("", Route);
 
 			s = WPort.RadioExchange(m_Address, Parameters.ConvertByteArrayToHexaString(sendFrame), route, Parameters.GetRouteTimeout(Route), ref error);
 

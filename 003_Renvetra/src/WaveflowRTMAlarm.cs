@@ -86,7 +86,7 @@ namespace Renvetra
 		protected byte[] m_field = null;
 
 
-		public readonly RTC rtc;
+		public RTC rtc { get { return m_rtc;} }
 		public Header header { get { return m_header;} }
 
 		public delegate void AlarmHandler( WavePort Sender , RenvetraAlarm Alarm );
