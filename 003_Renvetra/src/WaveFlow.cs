@@ -1628,9 +1628,6 @@ namespace Renvetra
 
                 draft.SetAttribute("status", statusA);
 
-                XmlElement scheduleN = draft.OwnerDocument.CreateElement("schedule");
-                scheduleN = (XmlElement)draft.AppendChild(scheduleN);
-
                 pos += 2;
                 for (int i = 0; i < 5; i++)
                 {
@@ -1641,8 +1638,9 @@ namespace Renvetra
                     }
                     string valueA = receive.Substring(pos, 2);
                     Int16 value = Convert.ToInt16(valueA, 16);
-                    // Each schedule byte replaces the InnerText of the single schedule element, so
-                    // only the fifth value (at 22..23) remains.
+                    // Each schedule byte goes in a schedule element of its own, in reply order.
+                    XmlElement scheduleN = draft.OwnerDocument.CreateElement("schedule");
+                    scheduleN = (XmlElement)draft.AppendChild(scheduleN);
                     scheduleN.InnerText =  value.ToString();
                     pos += 2;
                 }
@@ -2061,7 +2059,7 @@ namespace Renvetra
 
 
             string b = draft.GetAttribute("IndexB");
-            if (a == null || a.Length == 0)
+            if (b == null || b.Length == 0)
             {
                 draft.SetAttribute("IndexB", "0000");
                 draft.SetAttribute("Error", (ErrorEnum.COM_InvalidParamValue + "IndexB"));
@@ -2568,7 +2566,7 @@ namespace Renvetra
             if (!CheckParameters( address,  ref  draft, "ResetBatteryLifeDate" ) )
                 return false;
 
-            // The reply is accepted only in one of the two exact forms below. Anything else keeps
+            // The reply is accepted only in one of the exact forms below. Anything else keeps
             // Send and Receive on the draft.
             string send = "11019006000000000000";
             string error = null;
@@ -2583,7 +2581,7 @@ namespace Renvetra
                 draft.SetAttribute("Error", error);
                 return false;
             }
-            if (receive.Equals("9101900600") || receive.Equals("9100"))
+            if (receive.Equals("9101900600") || receive.Equals("91019000") || receive.Equals("9100"))
             {
                 return true;
             }

@@ -76,7 +76,7 @@ namespace Renvetra
 
                     bool bPrimary = false, bSecondary = false;
 
-					if (xe.GetAttribute("Type").Equals("Bits"))
+					if (xe.GetAttribute("type").Equals("Bits"))
                     {
                         bSecondary = true;
                     }
@@ -187,7 +187,7 @@ namespace Renvetra
 				
 				if( xn.NodeType.Equals(XmlNodeType.Element)){
 					XmlElement element = (XmlElement) xn;
-					XmlElement target  = (XmlElement) map.SelectSingleNode( "//Byte[@id=\"" + element.Name + "\"]");
+					XmlElement target  = (XmlElement) map.SelectSingleNode( "//byte[@id=\"" + element.Name + "\"]");
 					if( target != null ){
 						i++;				
 						string s_offset = target.GetAttribute("offset");
@@ -212,7 +212,7 @@ namespace Renvetra
 
 			string szRoute = null;
 			if(Repeaters != null) {
-				szRoute = String.Join("",Repeaters);				
+				szRoute = Repeaters.Length.ToString("x2") + String.Join("",Repeaters);				
 			}
 
 			string Error = null;
@@ -602,7 +602,7 @@ namespace Renvetra
             
 			string szRoute = null;
 			if(Repeaters != null) {
-				szRoute = String.Join("",Repeaters);				
+				szRoute = Repeaters.Length.ToString("x2") + String.Join("",Repeaters);				
 			}
 
 			string Error = null;
@@ -653,7 +653,7 @@ namespace Renvetra
 					if(s3.Length < 2 )
 						s3 = "0" + s3;
 		
-					XmlElement reference = (XmlElement) map.SelectSingleNode("//byte[@Id=\""+ s3 + "\"]" );
+					XmlElement reference = (XmlElement) map.SelectSingleNode("//byte[@offset=\""+ s3 + "\"]" );
 					if(reference != null ) {
 						string s4 = reference.GetAttribute( "id" );
 						XmlElement target = (XmlElement) Draft.SelectSingleNode( s4 );
@@ -735,7 +735,7 @@ namespace Renvetra
 
 			string szRoute = null;
 			if(Repeaters != null) {
-				szRoute = String.Join("",Repeaters);				
+				szRoute = Repeaters.Length.ToString("x2") + String.Join("",Repeaters);				
 			}
 
 			string Error = null;
@@ -852,14 +852,14 @@ namespace Renvetra
 			int nn = t[iIndex++]*0x100 + t[iIndex++];
 			dl.SetAttribute("NumberOfRecords", nn.ToString());
 			
-			int nCounters = int.Parse((Draft.SelectSingleNode("//OpMode") as XmlElement).GetAttribute("NbCounters"));
+			int nCounters = int.Parse((Draft.SelectSingleNode("//OpMode") as XmlElement).GetAttribute("NbCounters")) + 1;
 			int maxEntries = 24;
             if( 2 == nCounters)
                 maxEntries = 12;
 			else if( 3 == nCounters)
                 maxEntries = 8;
 			else if( 4 == nCounters)
-				maxEntries = 2;
+				maxEntries = 6;
 
 			for(int i2=0; i2 <nCounters; i2++) {
 				for(int i3=0;i3 < maxEntries; i3++) {					
