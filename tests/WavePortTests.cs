@@ -28,6 +28,7 @@ public class WavePortTests
             Assert.Equal("AlarmWaveTalk", got.GetSensor());
             string error = null;
             Assert.Equal("1", s.Port.ResetAlarm(talk.Address, null, "01", ref error));
+            Assert.True(s.Port.GetFirmware(ref error));   // a round trip: the message went before it
             Assert.Equal(new byte[] { 0xC0, 0x01 }, talk.AlarmResets[0]);
         }
     }
