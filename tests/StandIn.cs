@@ -25,6 +25,14 @@ public sealed class StandIn : IDisposable
         return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name);
     }
 
+    /// <summary>A draft element, as a caller builds one.</summary>
+    public static System.Xml.XmlElement Xml(string draft)
+    {
+        var doc = new System.Xml.XmlDocument();
+        doc.LoadXml(draft);
+        return doc.DocumentElement;
+    }
+
     public void Dispose()
     {
         Port.Close();

@@ -18,16 +18,10 @@ public class WaveFlow2Tests
         return flow;
     }
 
-    static XmlElement Xml(string draft)
-    {
-        var doc = new XmlDocument();
-        doc.LoadXml(draft);
-        return doc.DocumentElement;
-    }
 
     static string[] Names(string xml)
     {
-        return Xml(xml).ChildNodes.Cast<XmlNode>().Select(n => n.Name).ToArray();
+        return StandIn.Xml(xml).ChildNodes.Cast<XmlNode>().Select(n => n.Name).ToArray();
     }
 
     [Fact]
@@ -51,7 +45,7 @@ public class WaveFlow2Tests
             Assert.Equal(new byte[] { 0x11 }, wf.Parameters[0x01]);
             draft = "<Parameters><GroupNumber/><LowLeakThreshold/></Parameters>";
             Assert.True(flow.ReadParameters(wf.Address, null, ref draft), draft);
-            XmlElement got = Xml(draft);
+            XmlElement got = StandIn.Xml(draft);
             Assert.Equal(new[] { "0x07", "0x0123", "True", "1" }, new[] { "GroupNumber/@Value", "LowLeakThreshold/@Value", "ExtendedFunctionMode/@BubbleUp", "OpMode/@NbCounters" }
                 .Select(p => got.SelectSingleNode(p).Value));
         }
@@ -75,7 +69,7 @@ public class WaveFlow2Tests
 
             string draft = null;
             Assert.True(flow.DailyConsumption(one.Address, null, ref draft), draft);
-            XmlElement got = Xml(draft);
+            XmlElement got = StandIn.Xml(draft);
             Assert.Equal(new[] { "1000", "1023", "", "5000", "1000", "35", one.Clock.ToString(), "0" }, new[] {
                 got.GetAttribute("IndexA0"), got.GetAttribute("IndexA23"), got.GetAttribute("IndexB0"),
                 got.SelectSingleNode("IndexZone/@CurrentIndexA").Value, got.SelectSingleNode("IndexZone/@DailyIndexA").Value,
@@ -84,7 +78,7 @@ public class WaveFlow2Tests
 
             draft = null;
             Assert.True(flow.DailyConsumption(four.Address, null, ref draft), draft);
-            got = Xml(draft);
+            got = StandIn.Xml(draft);
             Assert.Equal(new[] { "0", "5", "105", "300", "305", "" }, new[] { "IndexA0", "IndexA5", "IndexB5", "IndexD0", "IndexD5", "IndexA6" }.Select(got.GetAttribute));
         }
     }
@@ -99,7 +93,7 @@ public class WaveFlow2Tests
             string draft = "<Parameters>" + Modes + "<BatteryLifeCounter Value=\"0x0005\"/><GroupNumber Value=\"3\" Error=\"True\"/></Parameters>";
             Assert.True(flow.WriteParameters(wf.Address, "011500000002,011500000003", ref draft), draft);
             Assert.Equal(RemoteModule.Bytes("02011500000002011500000003"), s.Modem.RadioParams[7]);
-            XmlElement got = Xml(draft);
+            XmlElement got = StandIn.Xml(draft);
             Assert.Equal("True", ((XmlElement)got.SelectSingleNode("BatteryLifeCounter")).GetAttribute("Error"));
             Assert.False(((XmlElement)got.SelectSingleNode("GroupNumber")).HasAttribute("Error"));
             Assert.False(wf.Parameters.ContainsKey(0x0D));

@@ -14,12 +14,6 @@ public class WaveFlowTests
         return flow;
     }
 
-    static XmlElement Xml(string draft)
-    {
-        var doc = new XmlDocument();
-        doc.LoadXml(draft);
-        return doc.DocumentElement;
-    }
 
     static string Shown(DateTime d)
     {
@@ -57,16 +51,16 @@ public class WaveFlowTests
             var flow = Connect(s);
             string draft = null, error = null;
             Assert.True(flow.GetRSSI(wf.Address, null, ref draft, ref error), error);
-            Assert.Equal("82", Xml(draft).GetAttribute("RSSI"));
+            Assert.Equal("82", StandIn.Xml(draft).GetAttribute("RSSI"));
             draft = null;
             Assert.True(flow.GetFirmware(wf.Address, null, ref draft, ref error), error);
-            Assert.Equal("0314", Xml(draft).GetAttribute("Firmware"));
+            Assert.Equal("0314", StandIn.Xml(draft).GetAttribute("Firmware"));
             draft = null;
             Assert.True(flow.GetFirmware(fm.Address, null, ref draft, ref error), error);
-            Assert.Equal("0007", Xml(draft).GetAttribute("Firmware"));
+            Assert.Equal("0007", StandIn.Xml(draft).GetAttribute("Firmware"));
             draft = null;
             Assert.True(flow.GetInternalRSSI(fm.Address, null, ref draft, ref error), error);
-            Assert.Equal("51", Xml(draft).GetAttribute("InternalRSSI"));
+            Assert.Equal("51", StandIn.Xml(draft).GetAttribute("InternalRSSI"));
         }
     }
 
@@ -82,7 +76,7 @@ public class WaveFlowTests
             Assert.Equal(new DateTime(2025, 1, 2, 3, 4, 0), wf.Clock);
             wf.Clock = wf.Clock.AddMinutes(5);
             Assert.True(flow.GetDate(wf.Address, null, ref draft, ref error), error);
-            XmlElement got = Xml(draft);
+            XmlElement got = StandIn.Xml(draft);
             Assert.Equal(Shown(wf.Clock), got.GetAttribute("Date"));
             Assert.Equal("Thursday", got.GetAttribute("DayOfWeek"));
         }
@@ -102,12 +96,12 @@ public class WaveFlowTests
             var flow = Connect(s);
             string draft = null, error = null;
             Assert.True(flow.GetIndex(wf.Address, null, ref draft, ref error), error);
-            XmlElement got = Xml(draft);
+            XmlElement got = StandIn.Xml(draft);
             Assert.Equal(new[] { "1000", "2000", "" }, new[] { "IndexA", "IndexB", "IndexC" }.Select(got.GetAttribute));
             Assert.Equal("2", ((XmlElement)got.SelectSingleNode("OpMode")).GetAttribute("NbCounters"));
             draft = null;
             Assert.True(flow.GetExtendedIndex(wf.Address, null, ref draft, ref error), error);
-            got = Xml(draft);
+            got = StandIn.Xml(draft);
             Assert.Equal(new[] { "1000", "11", "15", "2000", "21", "25" }, new[] { "IndexA0", "IndexA1", "IndexA5", "IndexB0", "IndexB1", "IndexB5" }.Select(got.GetAttribute));
             Assert.Equal(Shown(wf.DatalogDate), got.GetAttribute("Date"));
 
@@ -116,7 +110,7 @@ public class WaveFlowTests
             Assert.True(flow.SetIndex(wf.Address, null, "<Index IndexA=\"7\" IndexB=\"8\" IndexC=\"9\" IndexD=\"4294967295\"/>", ref error), error);
             draft = null;
             Assert.True(flow.GetGlobalIndex(wf.Address, null, ref draft, ref error), error);
-            got = Xml(draft);
+            got = StandIn.Xml(draft);
             Assert.Equal(new[] { "7", "8", "9", "4294967295" }, new[] { "IndexA", "IndexB", "IndexC", "IndexD" }.Select(got.GetAttribute));
         }
     }
@@ -134,12 +128,12 @@ public class WaveFlowTests
             var flow = Connect(s);
             string draft = null, error = null;
             Assert.True(flow.GetDatalog(wf.Address, null, ref draft, ref error), error);
-            XmlElement got = Xml(draft);
+            XmlElement got = StandIn.Xml(draft);
             Assert.Equal(new[] { "0", "11", "100", "111" }, new[] { "IndexA0", "IndexA11", "IndexB0", "IndexB11" }.Select(got.GetAttribute));
             Assert.Equal(Shown(wf.DatalogDate), got.GetAttribute("Date"));
             draft = null;
             Assert.True(flow.GetExtendedDatalog(wf.Address, null, ref draft, ref error), error);
-            got = Xml(draft);
+            got = StandIn.Xml(draft);
             Assert.Equal(new[] { "200", "211", "300", "311" }, new[] { "IndexC0", "IndexC11", "IndexD0", "IndexD11" }.Select(got.GetAttribute));
 
             Assert.True(flow.SetDatalogPeriod(wf.Address, null, "<DatalogPeriod Coef=\"19\" Unit=\"2\"/>", ref error), error);
@@ -148,13 +142,13 @@ public class WaveFlowTests
             Assert.True(flow.SetMonthlyDatalog(wf.Address, null, "<MonthlyDatalog MonthlyDatalog=\"28\"/>", ref error), error);
             draft = null;
             Assert.True(flow.GetDatalogPeriod(wf.Address, null, ref draft, ref error), error);
-            Assert.Equal(new[] { "19", "2" }, new[] { "Coef", "Unit" }.Select(Xml(draft).GetAttribute));
+            Assert.Equal(new[] { "19", "2" }, new[] { "Coef", "Unit" }.Select(StandIn.Xml(draft).GetAttribute));
             draft = null;
             Assert.True(flow.GetWeeklyDatalog(wf.Address, null, ref draft, ref error), error);
-            Assert.Equal("3", Xml(draft).GetAttribute("WeeklyDatalog"));
+            Assert.Equal("3", StandIn.Xml(draft).GetAttribute("WeeklyDatalog"));
             draft = null;
             Assert.True(flow.GetMonthlyDatalog(wf.Address, null, ref draft, ref error), error);
-            Assert.Equal("28", Xml(draft).GetAttribute("MonthlyDatalog"));
+            Assert.Equal("28", StandIn.Xml(draft).GetAttribute("MonthlyDatalog"));
         }
     }
 
@@ -170,12 +164,12 @@ public class WaveFlowTests
             Assert.Equal(new byte[] { 0x23 }, wf.Parameters[0x03]);
             string draft = null;
             Assert.True(flow.GetPulseWeight(wf.Address, null, ref draft, ref error), error);
-            Assert.Equal(new[] { "3", "2", "1", "4" }, new[] { "InputA/@Value", "InputA/@Unit", "InputB/@Value", "InputB/@Unit" }.Select(p => Xml(draft).SelectSingleNode(p).Value));
+            Assert.Equal(new[] { "3", "2", "1", "4" }, new[] { "InputA/@Value", "InputA/@Unit", "InputB/@Value", "InputB/@Unit" }.Select(p => StandIn.Xml(draft).SelectSingleNode(p).Value));
             Assert.True(flow.SetFourInputsPulseWeight(wf.Address, null, "<FourInputsPulseWeight><InputA Value=\"1\" Unit=\"1\"/><InputB Value=\"2\" Unit=\"1\"/>"
                 + "<InputC Value=\"5\" Unit=\"3\"/><InputD Value=\"6\" Unit=\"3\"/></FourInputsPulseWeight>", ref error), error);
             draft = null;
             Assert.True(flow.GetFourInputsPulseWeight(wf.Address, null, ref draft, ref error), error);
-            Assert.Equal(new[] { "1", "2", "5", "3" }, new[] { "InputA/@Value", "InputB/@Value", "InputC/@Value", "InputD/@Unit" }.Select(p => Xml(draft).SelectSingleNode(p).Value));
+            Assert.Equal(new[] { "1", "2", "5", "3" }, new[] { "InputA/@Value", "InputB/@Value", "InputC/@Value", "InputD/@Unit" }.Select(p => StandIn.Xml(draft).SelectSingleNode(p).Value));
 
             Assert.True(flow.SetLowLeak(wf.Address, null, "<LowLeak LowLeakThreshold=\"120\"/>", ref error), error);
             Assert.True(flow.SetHighLeak(wf.Address, null, "<HighLeak HighLeakThreshold=\"900\"/>", ref error), error);
@@ -191,7 +185,7 @@ public class WaveFlowTests
             Assert.True(flow.GetFourInputsHighLeak(wf.Address, null, ref got[3], ref error), error);
             Assert.True(flow.GetReverseHighLeak(wf.Address, null, ref got[4], ref error), error);
             Assert.True(flow.GetSpecialReverseHighLeak(wf.Address, null, ref got[5], ref error), error);
-            Assert.Equal(new[] { "120", "900", "130", "950", "300", "310" }, got.Select(d => Xml(d).Attributes[0].Value));
+            Assert.Equal(new[] { "120", "900", "130", "950", "300", "310" }, got.Select(d => StandIn.Xml(d).Attributes[0].Value));
         }
     }
 
@@ -207,13 +201,13 @@ public class WaveFlowTests
             var flow = Connect(s);
             string draft = null, error = null;
             Assert.True(flow.GetLeakEvents(wf.Address, null, ref draft, ref error), error);
-            var events = Xml(draft).SelectNodes("Event").Cast<XmlElement>().ToList();
+            var events = StandIn.Xml(draft).SelectNodes("Event").Cast<XmlElement>().ToList();
             Assert.Equal(5, events.Count);
             Assert.Equal(new[] { "0", "1", "1", "250", Shown(date), "True" }, new[] { "Type", "Leak", "MeterNumber", "Flow", "Date", "Validity" }.Select(events[0].GetAttribute));
             Assert.Equal("False", events[1].GetAttribute("Validity"));
             draft = null;
             Assert.True(flow.GetReverseLeakEvents(wf.Address, null, ref draft, ref error), error);
-            events = Xml(draft).SelectNodes("Event").Cast<XmlElement>().ToList();
+            events = StandIn.Xml(draft).SelectNodes("Event").Cast<XmlElement>().ToList();
             Assert.Equal(4, events.Count);
             Assert.Equal(new[] { "2", "300", "10", "5", Shown(date) }, new[] { "MeterNumber", "Flow", "ReverseFlowDetectDuration", "CriticalFlowDuration", "EndDate" }.Select(events[0].GetAttribute));
             Assert.Equal("", events[1].GetAttribute("EndDate"));
@@ -254,7 +248,7 @@ public class WaveFlowTests
             Assert.True(flow.GetWireCutDate(wf.Address, null, ref got[8], ref error), error);
             Assert.True(flow.GetFourInputsWireCutDate(wf.Address, null, ref got[9], ref error), error);
             Assert.True(flow.GetReedDefaultDate(wf.Address, null, ref got[10], ref error), error);
-            XmlElement[] x = got.Select(Xml).ToArray();
+            XmlElement[] x = got.Select(StandIn.Xml).ToArray();
             Assert.Equal(new[] { "5", "3", "4", "2", "True", "False", "9", "True", "True", "12", "30", "300" }, new[] {
                 x[0].GetAttribute("AlarmConfiguration"), x[0].GetAttribute("NbCall"), x[1].GetAttribute("NbCounters"), x[1].GetAttribute("DatalogMode"),
                 x[1].GetAttribute("WireCutDetect"), x[1].GetAttribute("LowLeakDetect"), x[2].GetAttribute("ExtendedOperationMode"), x[3].GetAttribute("WireCutA"),
@@ -283,12 +277,12 @@ public class WaveFlowTests
             string draft = null, error = null;
             Assert.True(flow.SetSVClose(wf.Address, null, null, ref error), error);
             Assert.True(flow.GetSVState(wf.Address, null, ref draft, ref error), error);
-            Assert.Equal("01", Xml(draft).GetAttribute("SVState"));
+            Assert.Equal("01", StandIn.Xml(draft).GetAttribute("SVState"));
             Assert.True(flow.SetSVOpen(wf.Address, null, null, ref error), error);
             Assert.True(flow.SetSVClean(wf.Address, null, null, ref error), error);
             draft = null;
             Assert.True(flow.GetSVState(wf.Address, null, ref draft, ref error), error);
-            Assert.Equal("00", Xml(draft).GetAttribute("SVState"));
+            Assert.Equal("00", StandIn.Xml(draft).GetAttribute("SVState"));
         }
     }
 
@@ -336,7 +330,7 @@ public class WaveFlowTests
             var flow = Connect(s);
             string draft = null, error = null;
             Assert.True(flow.GetWakeUp(fm.Address, null, ref draft, ref error), error);
-            XmlElement got = Xml(draft);
+            XmlElement got = StandIn.Xml(draft);
             Assert.Equal(new[] { "6", "8", "12", "18", "22" }, got.SelectNodes("schedule").Cast<XmlNode>().Select(n => n.InnerText));
             Assert.Equal(new[] { "True", "False", "True" }, new[] { "daySliceTime/@Monday", "daySliceTime/@Tuesday", "daySliceTime/@Sunday" }.Select(p => got.SelectSingleNode(p).Value));
             Assert.Equal("False", got.SelectSingleNode("dayPeriod/@Saturday").Value);

@@ -10,12 +10,6 @@ using Xunit;
 
 public class WaveHubTests
 {
-    static XmlElement Xml(string draft)
-    {
-        var doc = new XmlDocument();
-        doc.LoadXml(draft);
-        return doc.DocumentElement;
-    }
 
     static string Date(int y, int mo, int d, int h, int mi)
     {
@@ -40,7 +34,7 @@ public class WaveHubTests
             Assert.True(hub.Init(19200, 8, 0, 1, 0x8504));
             string draft = null, error = null;
             Assert.True(hub.GetNbSensor(module.Address, null, ref draft, ref error), error);
-            Assert.Equal("1", Xml(draft).GetAttribute("NbSensor"));
+            Assert.Equal("1", StandIn.Xml(draft).GetAttribute("NbSensor"));
             hub.Close();
             Assert.False(s.Port.IsOpen());
         }
@@ -60,18 +54,18 @@ public class WaveHubTests
             Assert.True(hub.SetDate(a, null, ref draft, ref error), error);
             Assert.Equal(new DateTime(2025, 1, 2, 3, 4, 0), module.Clock);
             Assert.True(hub.GetDate(a, null, ref draft, ref error), error);
-            XmlElement date = Xml(draft);
+            XmlElement date = StandIn.Xml(draft);
             Assert.Equal(Date(2025, 1, 2, 3, 4), date.GetAttribute("Date"));
             Assert.Equal("Thursday", date.GetAttribute("DayOfWeek"));
             Assert.Equal("4", date.GetAttribute("DayNumber"));
             Assert.True(hub.GetRSSI(a, null, ref draft, ref error), error);
-            Assert.Equal("196", Xml(draft).GetAttribute("RSSI"));
+            Assert.Equal("196", StandIn.Xml(draft).GetAttribute("RSSI"));
             Assert.True(hub.GetFirmware(a, null, ref draft, ref error), error);
-            Assert.Equal("0123", Xml(draft).GetAttribute("Firmware"));
+            Assert.Equal("0123", StandIn.Xml(draft).GetAttribute("Firmware"));
             draft = "<FriendlyName FriendlyName=\"Boiler room\"/>";
             Assert.True(hub.SetFriendlyName(a, null, ref draft, ref error), error);
             Assert.True(hub.GetFriendlyName(a, null, ref draft, ref error), error);
-            Assert.Equal("Boiler room".PadRight(32), Xml(draft).GetAttribute("FriendlyName"));
+            Assert.Equal("Boiler room".PadRight(32), StandIn.Xml(draft).GetAttribute("FriendlyName"));
         }
     }
 
@@ -89,7 +83,7 @@ public class WaveHubTests
             draft = AddSensors(Enumerable.Range(308, 3), "011500000001");
             Assert.True(hub.SetAddSensor(a, null, ref draft, ref error), error);
             Assert.True(hub.GetSensorBase(a, null, ref draft, ref error), error);
-            XmlElement table = Xml(draft);
+            XmlElement table = StandIn.Xml(draft);
             Assert.Equal("11", table.GetAttribute("NbSensor"));
             Assert.Equal(Enumerable.Range(300, 11).Select(i => i.ToString()), table.ChildNodes.Cast<XmlElement>().Select(e => e.GetAttribute("ID")));
             XmlElement last = (XmlElement)table.LastChild;
@@ -99,14 +93,14 @@ public class WaveHubTests
             Assert.Equal("011500000001", last.GetAttribute("Rep1"));
             Assert.Equal("000000000000", last.GetAttribute("Rep2"));
             Assert.True(hub.GetNbSensor(a, null, ref draft, ref error), error);
-            Assert.Equal("11", Xml(draft).GetAttribute("NbSensor"));
+            Assert.Equal("11", StandIn.Xml(draft).GetAttribute("NbSensor"));
             draft = "<RemoveSensor ID0=\"300\" ID1=\"305\"/>";
             Assert.True(hub.SetRemoveSensor(a, null, ref draft, ref error), error);
             Assert.Equal(new[] { 301, 302, 303, 304, 306, 307, 308, 309, 310 }, module.Sensors.Select(x => (int)x.Id));
             draft = "";
             Assert.True(hub.SetResetSensorBase(a, null, ref draft, ref error), error);
             Assert.True(hub.GetNbSensor(a, null, ref draft, ref error), error);
-            Assert.Equal("0", Xml(draft).GetAttribute("NbSensor"));
+            Assert.Equal("0", StandIn.Xml(draft).GetAttribute("NbSensor"));
         }
     }
 
@@ -125,7 +119,7 @@ public class WaveHubTests
             string a = module.Address, draft = null, error = null;
             Assert.True(hub.GetDataRefresh(a, null, ref draft, ref error), error);
             Assert.True(hub.GetSensorData(a, null, ref draft, ref error), error);
-            XmlElement data = Xml(draft);
+            XmlElement data = StandIn.Xml(draft);
             Assert.Equal("3", data.GetAttribute("NbSensor"));
             XmlElement[] sensors = data.ChildNodes.Cast<XmlElement>().ToArray();
             Assert.Equal(new[] { "0", "2", "3" }, sensors.Select(e => e.GetAttribute("DataStatus")));
@@ -137,7 +131,7 @@ public class WaveHubTests
             Assert.True(hub.GetDataRefreshById(a, null, ref draft, ref error), error);
             draft = "<SpecificSensorList ID0=\"302\"/>";
             Assert.True(hub.GetSpecificSensorList(a, null, ref draft, ref error), error);
-            XmlElement one = (XmlElement)Xml(draft).FirstChild;
+            XmlElement one = (XmlElement)StandIn.Xml(draft).FirstChild;
             Assert.Equal("302", one.GetAttribute("ID"));
             Assert.Equal("07", one.GetAttribute("Data"));
         }
@@ -155,8 +149,8 @@ public class WaveHubTests
             Assert.True(hub.SetPeriodicData(a, null, ref draft, ref error), error);
             draft = null;
             Assert.True(hub.GetPeriodicData(a, null, ref draft, ref error), error);
-            Assert.Equal("3", Xml(draft).GetAttribute("DataSize"));
-            Assert.Equal("0a0b0c", Xml(draft).GetAttribute("PeriodicData"));
+            Assert.Equal("3", StandIn.Xml(draft).GetAttribute("DataSize"));
+            Assert.Equal("0a0b0c", StandIn.Xml(draft).GetAttribute("PeriodicData"));
         }
     }
 
@@ -177,9 +171,9 @@ public class WaveHubTests
             Assert.True(hub.GetGroupNumber(a, null, ref group, ref error), error);
             Assert.True(hub.GetScheduler(a, null, ref scheduler, ref error), error);
             Assert.True(hub.GetWakeUp(a, null, ref wakeUp, ref error), error);
-            Assert.Equal("7", Xml(group).GetAttribute("GroupNumber"));
-            Assert.Equal("720", Xml(scheduler).GetAttribute("Scheduler"));
-            Assert.Equal("300", Xml(wakeUp).GetAttribute("WakeUp"));
+            Assert.Equal("7", StandIn.Xml(group).GetAttribute("GroupNumber"));
+            Assert.Equal("720", StandIn.Xml(scheduler).GetAttribute("Scheduler"));
+            Assert.Equal("300", StandIn.Xml(wakeUp).GetAttribute("WakeUp"));
         }
     }
 
@@ -193,7 +187,7 @@ public class WaveHubTests
             module.Parameters[0x91] = RemoteModule.DateBytes(new DateTime(2024, 5, 6, 7, 8, 0));
             var hub = new WaveHub();
             Assert.True(hub.Connect(s.Port, null));
-            XmlElement draft = Xml("<TestMode Mode=\"0a\" Address=\"011c00000099\"/>");
+            XmlElement draft = StandIn.Xml("<TestMode Mode=\"0a\" Address=\"011c00000099\"/>");
             Assert.True(hub.Set(module.Address, null, "SetTestMode", ref draft), draft.OuterXml);
             Assert.Equal(0x0A, module.TestMode);
             Assert.Equal("011c00000099", RemoteModule.Hex(module.TestAddress));
@@ -244,7 +238,7 @@ public class WaveHubTests
             string draft = null, error = null;
             Assert.True(hub.GetSensorBase(module.Address, null, ref draft, ref error), error);
             Assert.Equal(Enumerable.Range(100, 20).Where(i => i != 109).Select(i => i.ToString()),
-                Xml(draft).ChildNodes.Cast<XmlElement>().Select(e => e.GetAttribute("ID")));
+                StandIn.Xml(draft).ChildNodes.Cast<XmlElement>().Select(e => e.GetAttribute("ID")));
         }
     }
 
@@ -259,10 +253,10 @@ public class WaveHubTests
             Assert.True(hub.Connect(s.Port, null));
             string draft = null, error = null;
             Assert.True(hub.GetSensorData(module.Address, null, ref draft, ref error), error);
-            Assert.Equal("1", ((XmlElement)Xml(draft).FirstChild).GetAttribute("DataStatus"));
+            Assert.Equal("1", ((XmlElement)StandIn.Xml(draft).FirstChild).GetAttribute("DataStatus"));
             draft = "<SpecificSensorList ID0=\"300\"/>";
             Assert.True(hub.GetSpecificSensorList(module.Address, null, ref draft, ref error), error);
-            Assert.Equal("300", ((XmlElement)Xml(draft).FirstChild).GetAttribute("ID"));
+            Assert.Equal("300", ((XmlElement)StandIn.Xml(draft).FirstChild).GetAttribute("ID"));
         }
     }
 

@@ -13,12 +13,6 @@ public class WaveLogTests
     static readonly DateTime T0 = new DateTime(2025, 3, 4, 5, 6, 7);
     static readonly string[] Types = { "Open", "Close", "OpenLapse", "CloseLapse" };
 
-    static XmlElement Xml(string xml)
-    {
-        var doc = new XmlDocument();
-        doc.LoadXml(xml);
-        return doc.DocumentElement;
-    }
 
     /// <summary>Event i: input states i%16 with the ack bit, input i%4+1, type (i/4)%4, T0 + 67 s per event.</summary>
     static void Seed(WaveLogModule m, int count)
@@ -71,7 +65,7 @@ public class WaveLogTests
             m.Parameters[0x20] = new byte[] { 0x09 };
             string draft = null, error = null;
             Assert.True(log.GetValue(m.Address, null, ref draft, ref error), error);
-            XmlElement value = Xml(draft);
+            XmlElement value = StandIn.Xml(draft);
             Assert.Equal("1-1 2-0 3-1 4-0 / 1-0 2-1 3-0 4-0", IO(value));
             var status = (XmlElement)value.SelectSingleNode("Status");
             Assert.Equal("True False False True", string.Join(" ", new[] { "BatteryLow", "SensorDefault", "DatalogFull", "ResetDetected" }.Select(status.GetAttribute)));
@@ -80,7 +74,7 @@ public class WaveLogTests
             Assert.True(log.SetOutput(m.Address, null, ref output, ref error), error);
             Assert.Equal(0x01, m.Outputs);
             Assert.True(log.GetValue(m.Address, null, ref draft, ref error), error);
-            Assert.Equal("1-1 2-0 3-1 4-0 / 1-1 2-0 3-0 4-0", IO(Xml(draft)));
+            Assert.Equal("1-1 2-0 3-1 4-0 / 1-1 2-0 3-0 4-0", IO(StandIn.Xml(draft)));
         }
     }
 
@@ -101,7 +95,7 @@ public class WaveLogTests
             Seed(m, 40);
             string draft = null, error = null;
             Assert.True(log.GetDatalog(m.Address, null, ref draft, ref error), error);
-            XmlElement datalog = Xml(draft);
+            XmlElement datalog = StandIn.Xml(draft);
             Assert.Equal("4 Close 04/03/2025 05:49:40", Events(datalog)[0]);
             Assert.Equal(Enumerable.Range(32, 8).Reverse().Select(Expected), Events(datalog));
             var newest = (XmlElement)datalog.SelectSingleNode("Event");
@@ -111,19 +105,19 @@ public class WaveLogTests
 
             draft = "<ExtendedDatalog NbRecord=\"30\" Start=\"39\"/>";
             Assert.True(log.GetExtendedDatalog(m.Address, null, ref draft, ref error), error);
-            XmlElement extended = Xml(draft);
+            XmlElement extended = StandIn.Xml(draft);
             Assert.Equal(Enumerable.Range(10, 30).Reverse().Select(Expected), Events(extended));
             Assert.Equal("39 10", extended.GetAttribute("First") + " " + extended.GetAttribute("Last"));
 
             draft = null;
             Assert.True(log.GetDatalogCount(m.Address, null, ref draft, ref error), error);
-            Assert.Equal("40", Xml(draft).GetAttribute("DatalogCount"));
+            Assert.Equal("40", StandIn.Xml(draft).GetAttribute("DatalogCount"));
             Assert.True(log.SetDatalogInit(m.Address, null, ref draft, ref error), error);
             Assert.Empty(m.Events);
             Assert.True(log.GetDatalogCount(m.Address, null, ref draft, ref error), error);
-            Assert.Equal("0", Xml(draft).GetAttribute("DatalogCount"));
+            Assert.Equal("0", StandIn.Xml(draft).GetAttribute("DatalogCount"));
             Assert.True(log.GetDatalog(m.Address, null, ref draft, ref error), error);
-            Assert.All(Xml(draft).SelectNodes("Event").Cast<XmlElement>(), e => Assert.Equal("False", e.GetAttribute("Validity")));
+            Assert.All(StandIn.Xml(draft).SelectNodes("Event").Cast<XmlElement>(), e => Assert.Equal("False", e.GetAttribute("Validity")));
         }
     }
 
@@ -140,12 +134,12 @@ public class WaveLogTests
             Assert.True(log.SetDate(m.Address, null, ref draft, ref error), error);
             Assert.Equal(new DateTime(2025, 1, 2, 3, 4, 0), m.Clock);
             Assert.True(log.GetDate(m.Address, null, ref draft, ref error), error);
-            XmlElement date = Xml(draft);
+            XmlElement date = StandIn.Xml(draft);
             Assert.Equal("02/01/2025 03:04 Thursday 4", date.GetAttribute("Date") + " " + date.GetAttribute("DayOfWeek") + " " + date.GetAttribute("DayNumber"));
             Assert.True(log.GetRSSI(m.Address, null, ref draft, ref error), error);
-            Assert.Equal("196", Xml(draft).GetAttribute("RSSI"));
+            Assert.Equal("196", StandIn.Xml(draft).GetAttribute("RSSI"));
             Assert.True(log.GetFirmware(m.Address, null, ref draft, ref error), error);
-            Assert.Equal("0123", Xml(draft).GetAttribute("Firmware"));
+            Assert.Equal("0123", StandIn.Xml(draft).GetAttribute("Firmware"));
         }
     }
 
@@ -175,8 +169,8 @@ public class WaveLogTests
                 Assert.Equal(c.stored, m.Parameters[c.offset]);
                 draft = null;
                 Assert.True(c.get(m.Address, null, ref draft, ref error), c.draft + ": " + error);
-                XmlElement read = Xml(draft);
-                foreach (XmlAttribute a in Xml(c.draft).Attributes)
+                XmlElement read = StandIn.Xml(draft);
+                foreach (XmlAttribute a in StandIn.Xml(c.draft).Attributes)
                     Assert.Equal(a.Name + "=" + a.Value, a.Name + "=" + read.GetAttribute(a.Name));
             }
 
@@ -184,7 +178,7 @@ public class WaveLogTests
             string date = null, fault = null;
             Assert.True(log.ResetBatteryLifeDate(m.Address, null, ref fault), fault);
             Assert.True(log.GetBatteryLifeDate(m.Address, null, ref date, ref fault), fault);
-            XmlElement battery = Xml(date);
+            XmlElement battery = StandIn.Xml(date);
             Assert.Equal("06/05/2025 07:08 Tuesday 2", battery.GetAttribute("BatteryLifeDate") + " " + battery.GetAttribute("BatteryLifeDate_DayOfWeek") + " " + battery.GetAttribute("BatteryLifeDate_DayNumber"));
             Assert.True(log.ResetSensorDefaultDate(m.Address, null, ref fault), fault);
             Assert.Equal(RemoteModule.DateBytes(m.Clock), m.Parameters[0x91]);
@@ -223,8 +217,8 @@ public class WaveLogTests
             string draft = "<ExtendedDatalog NbRecord=\"600\" Start=\"39\"/>", error = null;
             Assert.True(log.GetExtendedDatalog(m.Address, null, ref draft, ref error), error);
             Assert.Equal(500, m.RequestedCount);
-            Assert.Equal(Enumerable.Range(0, 40).Reverse().Select(Expected), Events(Xml(draft)));
-            Assert.Equal("39 0", Xml(draft).GetAttribute("First") + " " + Xml(draft).GetAttribute("Last"));
+            Assert.Equal(Enumerable.Range(0, 40).Reverse().Select(Expected), Events(StandIn.Xml(draft)));
+            Assert.Equal("39 0", StandIn.Xml(draft).GetAttribute("First") + " " + StandIn.Xml(draft).GetAttribute("Last"));
 
             draft = "<ExtendedDatalog NbRecord=\"10\" Start=\"40\"/>";
             Assert.False(log.GetExtendedDatalog(m.Address, null, ref draft, ref error));

@@ -379,13 +379,19 @@ public class WaveThermTests
         }
     }
 
+    /// <summary>A module that answers each request with its reply code alone.</summary>
+    class ShortModule : RemoteModule
+    {
+        public ShortModule(string address) : base(address) { }
+        public override List<byte[]> Exchange(byte[] frame) { return One(new[] { (byte)(frame[0] + 0x80) }); }
+    }
+
     [Fact]
     public void ShortDateAndFirmwareRepliesKeepTheirErrorText()
     {
         using (var s = new StandIn("WaveTherm.xml"))
         {
-            var plain = s.Modem.Add(new RemoteModule("011900000009"));
-            plain.Version = new byte[] { 0x01, 0x02, 0x03 };
+            var plain = s.Modem.Add(new ShortModule("011900000009"));
             var therm = Connect(s);
 
             Assert.Equal(WaveTherm.ErrorEnum.COM_InvalidBufferSize, Fails(therm.GetDate, plain.Address));

@@ -1,7 +1,7 @@
 // Part of the modem stand-in (see ModemStandIn.cs): one remote radio module, answering from a
 // small state of its own. This base answers what every module shares: the configuration reads and
-// writes by offset (10 -> 90, 11 -> 91), the RSSI/type (20 -> A0) and firmware (28 -> A8) requests,
-// and echoes any other frame. Each module kind adds its own requests in a class of its own.
+// writes by offset (10 -> 90, 11 -> 91), the clock (12 -> 92 date, 13 date -> 93), the RSSI/type
+// (20 -> A0) and firmware (28 -> A8) requests, and echoes any other frame. Each module kind adds its own requests in a class of its own.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -73,6 +73,11 @@ namespace Renvetra.StandIn
                     return One(ReadParameters(frame));
                 case 0x11:
                     return One(WriteParameters(frame));
+                case 0x12:
+                    return One(ModemStandIn.Concat(new byte[] { 0x92 }, DateBytes(Clock)));
+                case 0x13:
+                    Clock = ParseDate(frame, 1);
+                    return One(new byte[] { 0x93, 0x00 });
                 case 0x20:
                     return One(new byte[] { 0xA0, EquipmentType, Rssi, WakeUpPeriod, HostType });
                 case 0x28:

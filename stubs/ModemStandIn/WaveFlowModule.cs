@@ -175,11 +175,6 @@ namespace Renvetra.StandIn
                     return One(Leaks());
                 case 0x08:
                     return One(ReverseLeaks());
-                case 0x12:
-                    return One(ModemStandIn.Concat(new byte[] { 0x92 }, DateBytes(Clock)));
-                case 0x13:
-                    Clock = ParseDate(frame, 1);
-                    return One(new byte[] { 0x93, 0x00 });
                 case 0x18:
                     byte[] read = ReadParameters(frame);
                     return One(ModemStandIn.Concat(new byte[] { 0x98, Parameter(ExtOpMode, 1)[0], Parameter(OpMode, 1)[0] }, ModemStandIn.Slice(read, 1, read.Length - 1)));

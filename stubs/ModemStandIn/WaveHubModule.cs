@@ -57,11 +57,6 @@ namespace Renvetra.StandIn
                 case 0x10:
                     Parameters[NbSensorOffset] = new byte[] { (byte)Sensors.Count() };
                     return base.Exchange(frame);
-                case 0x12:
-                    return One(ModemStandIn.Concat(new byte[] { 0x92 }, DateBytes(Clock)));
-                case 0x13:
-                    Clock = ParseDate(frame, 1);
-                    return One(new byte[] { 0x93, 0x00 });
                 case 0x14:
                     return One(ModemStandIn.Concat(new byte[] { 0x94 }, FriendlyName));
                 case 0x15:

@@ -62,11 +62,6 @@ namespace Renvetra.StandIn
                         if (Parameters.ContainsKey(offset) && Parameters[offset].All(b => b == 0))
                             Parameters[offset] = DateBytes(Clock);
                     return written;
-                case 0x12:
-                    return One(ModemStandIn.Concat(new byte[] { 0x92 }, DateBytes(Clock)));
-                case 0x13:
-                    Clock = ParseDate(frame, 1);
-                    return One(new byte[] { 0x93 });
                 default:
                     return base.Exchange(frame);
             }

@@ -51,11 +51,6 @@ namespace Renvetra.StandIn
                 case 0x10:
                     Parameters[DatalogCountOffset] = Word((ushort)Datalog.Count);
                     return base.Exchange(frame);
-                case 0x12:
-                    return One(ModemStandIn.Concat(new byte[] { 0x92 }, DateBytes(Clock)));
-                case 0x13:
-                    Clock = ParseDate(frame, 1);
-                    return One(new byte[] { 0x93, 0x00 });
                 default:
                     return base.Exchange(frame);
             }

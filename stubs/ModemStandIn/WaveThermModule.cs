@@ -117,11 +117,6 @@ namespace Renvetra.StandIn
                         written.AddRange(new byte[] { frame[p], 0x00 });
                     }
                     return One(written.ToArray());
-                case 0x12:
-                    return One(ModemStandIn.Concat(new byte[] { 0x92 }, DateBytes(Clock)));
-                case 0x13:
-                    Clock = ParseDate(frame, 1);
-                    return One(new byte[] { 0x93, 0x00 });
                 default:
                     return base.Exchange(frame);
             }
