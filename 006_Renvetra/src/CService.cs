@@ -176,11 +176,6 @@ namespace Renvetra
 			{
 				lock(nStream)
 				{
-					// A fresh NetworkStream is created over the same socket on every read and
-					// replaces the field; the lock above was taken on the previous stream object,
-					// so later callers lock a different object than this one.
-					nStream = new NetworkStream(m_ClientSocket);
-
 					int tps = 0;	
 					// Waits up to 200 polls of 200 ms (about 40 s); on timeout it returns a
 					// one-byte array holding 0, which no reply check accepts as a command code.

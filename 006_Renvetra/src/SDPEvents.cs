@@ -35,11 +35,13 @@ namespace Renvetra
         public SDPEvent( string str)
         {
             m_data = str;
+            m_time = DateTime.Now;
         }
 
         public SDPEvent( byte[] byData, ushort sLen)
         {
             m_data = Serial.binToString( byData, sLen, 0);
+            m_time = DateTime.Now;
         }
 
         public static string GetText(short code)
@@ -235,16 +237,17 @@ namespace Renvetra
 		public SDPChange( byte[]  byData, ushort sLen)
 		{
 			m_data = Serial.binToString( byData, sLen, 0);
-			m_transactionID = Convert.ToInt16(m_data.Substring(16, 2),16);
-			short chngCode = Convert.ToInt16(byData[10]);
+			int o = (130 == byData[2]) ? 7 : 0;	// remote: the F3 payload follows the 6-byte address
+			m_transactionID = Convert.ToInt16(m_data.Substring(12 + 2 * o, 4),16);
+			short chngCode = Convert.ToInt16(byData[10 + o]);
 
-			if(byData[11] == 0)
+			if(byData[11 + o] == 0)
 			{
 				m_reason = 0;
 			}
 			else
 			{
-				m_reason = Convert.ToInt16(byData[12]);
+				m_reason = Convert.ToInt16(byData[12 + o]);
 			}
 
 		}
@@ -681,7 +684,7 @@ namespace Renvetra
                      }else {
                          m_route = new string[nbRoute];
                          for( int i = 0; i < nbRoute; i++) {
-                             m_route[i] = m_data.Substring(38 + i * 12, 12);
+                             m_route[i] = m_data.Substring(60 + i * 12, 12);
                          }
                      }
                 }
@@ -690,17 +693,18 @@ namespace Renvetra
 
             if( 130 == byData[2] && 243 == byData[9] && 0 == byData[10] && 4 == byData[11] && 5 == byData[12])
             {   // SDP remote
-                short nrx = Convert.ToInt16(byData[14]);
-                m_searchFailure = 0 == byData[15] ? false : true;
+                m_device = m_data.Substring(6, 12);
+                short nrx = Convert.ToInt16(byData[15]);
+                m_searchFailure = 0 == byData[16] ? false : true;
                 if( !m_searchFailure)
                 {   
                     m_transactionID = Convert.ToInt16(m_data.Substring(26, 4), 16);
-                    m_rootdevice = m_data.Substring(30, 12);
-                    m_cod = m_data.Substring(42, 18); // 9 byte plus null terminator
-                    m_linkQoSRssi = Convert.ToInt16(byData[31]);
-                    m_linkQoSBi = Convert.ToInt16(byData[32]);
-                    m_linkQoSCount = Convert.ToInt16(m_data.Substring(66, 4),16);
-                    int nbRoute = Convert.ToInt32(byData[35]);
+                    m_rootdevice = m_data.Substring(34, 12);
+                    m_cod = m_data.Substring(46, 18); // 9 byte plus null terminator
+                    m_linkQoSRssi = Convert.ToInt16(byData[32]);
+                    m_linkQoSBi = Convert.ToInt16(byData[33]);
+                    m_linkQoSCount = Convert.ToInt16(m_data.Substring(68, 4),16);
+                    int nbRoute = Convert.ToInt32(byData[36]);
                     if( 0 == nbRoute) {
                         m_route = null;
                     }else {
@@ -708,7 +712,7 @@ namespace Renvetra
                         m_route = new string[nbRoute];
                         for( int i = 0; i < nbRoute; i++) {
                        
-                            m_route[i] = m_data.Substring(72 + i * 12, 12);
+                            m_route[i] = m_data.Substring(74 + i * 12, 12);
                         }
                     }
                 }
@@ -827,7 +831,7 @@ namespace Renvetra
         public SDPUnpairing( byte[]  byData, ushort sLen)
         {
             m_data = Serial.binToString(byData, sLen ,0);
-            m_transactionID = Convert.ToInt16(m_data.Substring(12, 2), 16);
+            m_transactionID = Convert.ToInt16(m_data.Substring(12, 4), 16);
             short transactionID = Convert.ToInt16(byData[8]);
             m_device = m_data.Substring(18, 12);
             m_unpairingDevice = m_data.Substring(30, 12);
@@ -838,7 +842,7 @@ namespace Renvetra
             }else {
                 m_route = new string[nbRoute];
                 for( int i = 0; i < nbRoute; i++) {
-                    m_route[i] = m_data.Substring(48 + i * 12, 12);
+                    m_route[i] = m_data.Substring(46 + i * 12, 12);
                 }
             }
         }

@@ -283,7 +283,7 @@ namespace Renvetra
 		public bool Open(int dwBaud,short dataBits,short parity,short stopbit,int dcbMask)
 		{
             if (usingWindowsService)
-                return cService.Open(dwBaud, dataBits, parity, stopbit, dcbMask);
+                return cService.Open(dwBaud, dataBits, stopbit, parity, dcbMask);
 
 			if( comport!=null )
 			{
@@ -5157,8 +5157,7 @@ namespace Renvetra
 		{
 			comError = null;
 
-			// The start level is formatted in decimal, unlike the hex fields after it.
-			string Level = Convert.ToString(StartLevel);
+			string Level = Convert.ToString(StartLevel,16);
 			if( Level.Length < 2 )
 				Level = "0" + Level;
 

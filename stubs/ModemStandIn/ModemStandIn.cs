@@ -316,6 +316,11 @@ namespace Renvetra.StandIn
 
         void Service(Stream s, byte[] data)
         {
+            if (data.Length > 7 && data[6] == 0x73 && data[7] == 0x00)
+            {
+                OnOtherRequest(s, 0x80, data);  // SDP request for a remote node (ModemStandIn.Sdp.cs)
+                return;
+            }
             RemoteModule module = Find(Slice(data, 0, 6));
             byte[] frame = Slice(data, 6, data.Length - 6);
             byte[] answer = module == null ? null : module.Service(frame);
