@@ -1,5 +1,5 @@
 // Part of the modem stand-in (see ModemStandIn.cs): a WaveTank level sensor (family 3A). Besides
-// what RemoteModule answers, it keeps a clock (12 read, 13 set), a current level (01), a datalog
+// what RemoteModule answers, it keeps a current level (01), a datalog
 // (03: the last 48 records; 06: a range of records, in fragments of up to 64) and its high and low
 // level overflow events (05). Levels are raw 2-byte values, 0x1000 = 100 %. Its operation mode
 // and status are the configuration parameters 01 and 20 (bits), and the datalog count parameter
