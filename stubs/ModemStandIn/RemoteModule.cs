@@ -37,6 +37,12 @@ namespace Renvetra.StandIn
             return string.Concat(data.Select(b => b.ToString("x2")));
         }
 
+        /// <summary>A value as size bytes, most significant first.</summary>
+        public static byte[] Be(uint value, int size)
+        {
+            return Enumerable.Range(0, size).Select(i => (byte)(value >> (8 * (size - 1 - i)))).ToArray();
+        }
+
         public static List<byte[]> One(byte[] payload)
         {
             return payload == null ? null : new List<byte[]> { payload };

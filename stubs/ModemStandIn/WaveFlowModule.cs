@@ -37,11 +37,6 @@ namespace Renvetra.StandIn
 
         public int Counters { get { return (Parameter(OpMode, 1)[0] & 3) + 1; } }
 
-        static byte[] Be(uint value, int size)
-        {
-            return Enumerable.Range(0, size).Select(i => (byte)(value >> (8 * (size - 1 - i)))).ToArray();
-        }
-
         uint Logged(int counter, int i)
         {
             return i < Datalog[counter].Count ? Datalog[counter][i] : 0xFFFFFFFF;

@@ -68,11 +68,6 @@ namespace Renvetra.StandIn
             get { return (Parameter(0xFF, 2)[1] & 0x03) + 1; }
         }
 
-        static byte[] Be(uint value, int size)
-        {
-            return Enumerable.Range(0, size).Select(i => (byte)(value >> (8 * (size - 1 - i)))).ToArray();
-        }
-
         /// <summary>Profile, operating mode, statuses, clock, QoS, life counter and eight profile bytes.</summary>
         public byte[] Header()
         {

@@ -39,17 +39,17 @@ namespace Renvetra.StandIn
             switch (frame[0])
             {
                 case 0x01:
-                    return One(ModemStandIn.Concat(new byte[] { 0x81, opMode, status }, Word(Level)));
+                    return One(ModemStandIn.Concat(new byte[] { 0x81, opMode, status }, Be(Level, 2)));
                 case 0x03:
                     return One(ModemStandIn.Concat(new byte[] { 0x83, opMode, status },
-                        Enumerable.Range(0, 48).Reverse().SelectMany(age => Word(age < Datalog.Count ? Datalog[Datalog.Count - 1 - age] : (ushort)0)).ToArray(),
+                        Enumerable.Range(0, 48).Reverse().SelectMany(age => Be(age < Datalog.Count ? Datalog[Datalog.Count - 1 - age] : (ushort)0, 2)).ToArray(),
                         Date(DatalogDate)));
                 case 0x05:
                     return One(ModemStandIn.Concat(new byte[] { 0x85 }, Events(Highs), Events(Lows)));
                 case 0x06:
                     return ExtendedDatalog((frame[1] << 8) | frame[2], (frame[3] << 8) | frame[4]);
                 case 0x10:
-                    Parameters[DatalogCountOffset] = Word((ushort)Datalog.Count);
+                    Parameters[DatalogCountOffset] = Be((ushort)Datalog.Count, 2);
                     return base.Exchange(frame);
                 default:
                     return base.Exchange(frame);
@@ -70,8 +70,8 @@ namespace Renvetra.StandIn
             {
                 int b = Math.Max(a - RecordsPerFragment + 1, start);
                 frames.Add(ModemStandIn.Concat(new byte[] { 0x86, (byte)k, (byte)n },
-                    k == 1 ? Date(DatalogDate) : new byte[0], Word((ushort)a), Word((ushort)b),
-                    Enumerable.Range(b, a - b + 1).Reverse().SelectMany(age => Word(Datalog[Datalog.Count - 1 - age])).ToArray()));
+                    k == 1 ? Date(DatalogDate) : new byte[0], Be((ushort)a, 2), Be((ushort)b, 2),
+                    Enumerable.Range(b, a - b + 1).Reverse().SelectMany(age => Be(Datalog[Datalog.Count - 1 - age], 2)).ToArray()));
             }
             return frames;
         }
@@ -79,18 +79,13 @@ namespace Renvetra.StandIn
         static byte[] Events(List<Overflow> events)
         {
             return Enumerable.Range(0, 5).SelectMany(i => i < events.Count
-                ? ModemStandIn.Concat(new[] { events[i].Sensor }, DateBytes(events[i].Date), Word(events[i].Duration), Word(events[i].Level))
+                ? ModemStandIn.Concat(new[] { events[i].Sensor }, DateBytes(events[i].Date), Be(events[i].Duration, 2), Be(events[i].Level, 2))
                 : ModemStandIn.Concat(new byte[1], Date(null), new byte[4])).ToArray();
         }
 
         static byte[] Date(DateTime? date)
         {
             return date.HasValue ? DateBytes(date.Value) : Enumerable.Repeat((byte)0xFF, 6).ToArray();
-        }
-
-        static byte[] Word(ushort value)
-        {
-            return new[] { (byte)(value >> 8), (byte)value };
         }
     }
 }
