@@ -86,11 +86,11 @@ public class WaveFlowRtmTests
     }
 
     [Fact]
-    public void ReadDataloggingTableJoinsTheChosenPortsRecordsOverThreeFragments()
+    public void ReadDataloggingTableOfAPulseMeterJoinsTheChosenPortsRecordsOverThreeFragments()
     {
         using (var s = new StandIn())
         {
-            var m = s.Modem.Add(new WaveFlowRtmModule("015100000003", true));
+            var m = s.Modem.Add(new WaveFlowRtmModule("015100000003"));
             m.ValuesPerFragment = 25;
             m.Datalog[0].AddRange(Enumerable.Range(0, 60).Select(i => (uint)i));
             m.Datalog[1].AddRange(Enumerable.Range(1000, 60).Select(i => (uint)i));

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading;
 using Renvetra;
 using Renvetra.StandIn;
@@ -66,6 +67,8 @@ public class WavePortTests
             Assert.True(p.SetExchangeStatus(2)); Assert.True(p.GetExchangeStatus(ref value)); Assert.Equal(2, value);
             Assert.True(p.SetSwitchMode(false)); Assert.True(p.GetSwitchMode(ref flag)); Assert.False(flag);
             Assert.True(p.SetPollingTable("01011500000001")); Assert.True(p.GetPollingTable(ref text)); Assert.Equal("01011500000001", text);
+            Assert.True(p.SetPollingTable("0a" + string.Concat(Enumerable.Range(1, 10).Select(i => "0027700" + i.ToString("d8")))));
+            Assert.Equal(10, s.Modem.RadioParams[8][0]); Assert.Equal(61, s.Modem.RadioParams[8].Length);
             text = "05"; Assert.True(p.WriteRadioParam(0, ref text)); Assert.True(p.ReadRadioParam(0, ref text)); Assert.Equal("05", text);
             Assert.True(p.GetRadioAddress(ref text)); Assert.Equal("011200000001", text);
             Assert.True(p.GetFirmware(ref text)); Assert.Equal("02050012", text);
@@ -155,9 +158,10 @@ public class WavePortTests
 public class WavePortConfigTests
 {
     const string Config = "<config>"
-        + "<byte offset=\"1A\" id=\"Foo\" size=\"2\" type=\"\"/>"
+        + "<byte offset=\"1A\" id=\"Foo\" size=\"2\" type=\"\" Lsb=\"0c,15,1c\"/>"
+        + "<byte offset=\"1B\" id=\"Bar\" size=\"4\" type=\"IEEEFloat\" Lsb=\"all\"/>"
         + "<byte offset=\"20\" id=\"Flags\" size=\"1\" type=\"Bits\"><bit id=\"A\" offset=\"0\"/><bit id=\"B\" offset=\"1\"/></byte>"
-        + "<get id=\"GetFoo\"><receive prefix=\"90\"><p offset=\"1A\"/><p offset=\"20\"/></receive></get>"
+        + "<get id=\"GetFoo\"><receive prefix=\"90\"><p offset=\"1A\"/><p offset=\"1B\"/><p offset=\"20\"/></receive></get>"
         + "<set id=\"SetFoo\"><receive prefix=\"91\"><p offset=\"1A\"/><p offset=\"20\"/></receive></set>"
         + "</config>";
 
@@ -174,11 +178,13 @@ public class WavePortConfigTests
             doc.LoadXml("<Foo Foo=\"1280\" A=\"True\" B=\"False\"/>");
             System.Xml.XmlElement draft = doc.DocumentElement;
             Assert.True(s.Port.Set(module.Address, null, "SetFoo", ref draft), draft.OuterXml);
-            Assert.Equal(new byte[] { 0x05, 0x00 }, module.Parameters[0x1A]);
+            Assert.Equal(new byte[] { 0x00, 0x05 }, module.Parameters[0x1A]);   // family 15 of the Lsb list
+            module.Parameters[0x1B] = BitConverter.GetBytes(25.0f);
             doc.LoadXml("<Foo/>");
             draft = doc.DocumentElement;
             Assert.True(s.Port.Get(module.Address, null, "GetFoo", ref draft), draft.OuterXml);
             Assert.Equal("1280", draft.GetAttribute("Foo"));
+            Assert.Equal("25", draft.GetAttribute("Bar"));
             Assert.Equal("True", draft.GetAttribute("A"));
             Assert.Equal("False", draft.GetAttribute("B"));
             Assert.True(s.Port.SwitchConfiguration("wavetalk.xml"));

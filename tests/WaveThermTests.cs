@@ -343,6 +343,7 @@ public class WaveThermTests
         {
             var wt = s.Modem.Add(new WaveThermModule());
             var pt = s.Modem.Add(new PT100Module());
+            var bare = s.Modem.Add(new WaveThermModule("011900000002"));
             var at = new DateTime(2024, 3, 4, 5, 6, 0);
             wt.Overflows.Add(new WaveThermModule.Overflow { High = true, Sensor = 1, Date = at, Duration = 90, Value = 31.5 });
             pt.Overflows.Add(new WaveThermModule.Overflow { High = false, Sensor = 2, Date = at, Duration = 5, Value = -20.25 });
@@ -352,16 +353,21 @@ public class WaveThermTests
             Thread.Sleep(300);
             s.Modem.PushAlarm(wt.Address);
             s.Modem.PushAlarm(pt.Address);
-            for (int i = 0; i < 50 && got.Count < 2; i++)
+            s.Modem.PushAlarm(bare.Address);   // its data ends at the date
+            s.Modem.Send(0x30, ModemStandIn.Concat(RemoteModule.Bytes("012900000002"), new byte[] { 0x01, 0x00 }, RemoteModule.DateBytes(at), new byte[] { 0x02, 0x00, 0x05 }));
+            for (int i = 0; i < 50 && got.Count < 4; i++)
                 Thread.Sleep(100);
 
-            Assert.Equal(2, got.Count);
+            Assert.Equal(4, got.Count);
             IRenvetraEvent w = got.Single(e => e.GetAddress() == wt.Address), p = got.Single(e => e.GetAddress() == pt.Address);
             Assert.Equal("AlarmWaveTherm", w.GetSensor());
             Assert.Equal("8", w.GetStatus());
             Assert.Equal("04/03/2024 05:06", w.GetTime());
             Assert.Equal("1,90," + T(31.5), w.GetValue());
             Assert.Equal("2,5," + T(-20.25), p.GetValue());
+            Assert.Equal("04/03/2024 05:06", got.Single(e => e.GetAddress() == "012900000002").GetTime());
+            Assert.Equal("020005", got.Single(e => e.GetAddress() == "012900000002").GetValue());   // too short to decode
+            Assert.Equal(bare.Clock.ToString("dd/MM/yyyy HH:mm"), got.Single(e => e.GetAddress() == bare.Address).GetTime());
         }
     }
 

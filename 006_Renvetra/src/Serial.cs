@@ -100,7 +100,7 @@ namespace Renvetra
 
         #region Variables
         COMMTIMEOUTS ctout = new COMMTIMEOUTS();	//Structure pour les temps de reponse
-        UInt32 m_dcbMask = 0x85040000;				//Mask des parametres du DCB
+        UInt32 m_dcbMask = 0x8504;				//Mask des parametres du DCB
 
         private string m_error = null;              //Le message derniere erreur
         private string docfile = null;              //Le fichier de trace
@@ -196,9 +196,7 @@ namespace Renvetra
             // "<10000".
             if (dcbMask > 10000)
                 ldcbMask = (UInt32)dcbMask;          //-- Mask transmis en paramettre ---
-            // The mask is used in the DCB's upper 16 bits, so the default 0x85040000 shifted by 16
-            // keeps only its low half (0) as a uint. A passed mask above 10000, for example
-            // 0x1011, becomes 0x10110000.
+            // The mask is used in the DCB's upper 16 bits: 0x8504 becomes 0x85040000.
             ldcbMask = ldcbMask << 16;             //-- shift String binaire (traduit en chaine le net retire un 2 )
 
             m_baudrate = baudRate;
@@ -468,9 +466,6 @@ namespace Renvetra
         private unsafe int Write(byte[] buffer, int offset, int count)
         {
             int written = 0;
-            count = Math.Min(count, buffer.Length - offset);
-            if (handle == (IntPtr)0 || count <= 0)
-                return 0;
             fixed (byte* p = buffer)
             {
                 if (WriteFile(handle, p + offset, count, &written, 0) == 0)
@@ -488,9 +483,6 @@ namespace Renvetra
         private unsafe int Read(byte[] buffer, int offset, int count)
         {
             int read = 0;
-            count = Math.Min(count, buffer.Length - offset);
-            if (handle == (IntPtr)0 || count <= 0)
-                return 0;
             fixed (byte* p = buffer)
             {
                 if (!ReadFile(handle, p + offset, count, ref read, null))

@@ -1938,12 +1938,12 @@ namespace Renvetra
 				}
 
 				/*---------------------------------------------------*/
-				/*  comparing the message source						 */
-				/*  only if it is not fragmented...					 */
+				/*  comparing the fragment number: a repeated		 */
+				/*  fragment is taken once							 */
 				/*---------------------------------------------------*/
-				if ( answer[7] != source)
+				if ( answer[257] != source)
 				{
-					source = answer[7];
+					source = answer[257];
 					response += Serial.binToString(answer, len1-6, 6);
 				}
 			}
@@ -3633,9 +3633,7 @@ namespace Renvetra
 						int endAddress=strLsb.IndexOf(",",startAddress);
 						while (endAddress>0)
 						{
-							// The second argument of Substring is a length, so it equals
-							// endAddress only for the first entry.
-							strValueAddress = strLsb.Substring(startAddress,endAddress);
+							strValueAddress = strLsb.Substring(startAddress,endAddress-startAddress);
 							if (strAddress.Substring(2,2).ToLower().Equals(strValueAddress.ToLower()))
 							{
 								// alert Lsb
@@ -3738,11 +3736,9 @@ namespace Renvetra
 						strValue = strValue.Substring(6,2) + strValue.Substring(4,2) +
 							strValue.Substring (2,2) + strValue.Substring(0,2) ;
 
-						// Convert.ToSingle converts the integer numerically and does not
-						// reinterpret its bits as IEEE 754. Without LSB first, the hex text is
-						// returned unchanged.
+						// Without LSB first, the hex text is returned unchanged.
 						Int32 int32Value =  Convert.ToInt32(strValue,16);
-						Single floatValue = Convert.ToSingle(int32Value);
+						Single floatValue = BitConverter.ToSingle(BitConverter.GetBytes(int32Value), 0);
 
 						strValue = floatValue.ToString();
 					}
@@ -4370,11 +4366,9 @@ namespace Renvetra
 
 			// Formatage du nouvelle adresse
 			byte[] WriteRadioparam = new byte[256];
-			// The address bytes start at index 2. Index 0 holds parameter 5 and index 1 the length
-			// 6. The send length adds 1 for the parameter number, but not for the length byte.
-			uint iLen = comport.stringToBin(NewAddress, ref WriteRadioparam, 2);
+			// As every parameter write: index 0 holds parameter 5, the address bytes follow.
+			uint iLen = comport.stringToBin(NewAddress, ref WriteRadioparam, 1);
 			WriteRadioparam[0] = Convert.ToByte(5);
-			WriteRadioparam[1] = 0x06;
 
 			if( PutRequest( REQ.WRITE_RADIO_PARAM, ref WriteRadioparam, iLen + 1) == true )
 			{
@@ -4794,11 +4788,10 @@ namespace Renvetra
 			if (PollingTable.Length >= 2)
 			{
 			 // The first two characters hold the entry count in hex. When the next two characters
-			 // are "00", the entries are 15-character decimal addresses converted to hex. The
-			 // count is then written back in decimal.
+			 // are "00", the entries are 15-character decimal addresses converted to hex.
 			 newPollingTable = Convert.ToInt32(PollingTable.Substring(0,2), 16);
 			 tmpString1 = PollingTable.Substring(2,2);
-			 tmpString = newPollingTable.ToString();
+			 tmpString = newPollingTable.ToString("x");
 			 if(tmpString.Length == 1)
 			 {
 				 tmpString = "0" + tmpString;

@@ -179,20 +179,18 @@ namespace Renvetra
 
             //--- on génère la chaine temps pour les bits de controle ---
             string strTime = null;
-            if (strData.Length >= 16)													// Datas 
+            if (strData.Length > 16)													// Datas 
             {
                 strTime = strData.Substring(16, strData.Length - 16);				// extract 1st char of data (bit field)
                 Int16 wBits = Convert.ToInt16(strTime.Substring(0, 2), 16);	// returns an int from 0 to 255. convert to HexDigit
                 Int16 wVal = Convert.ToInt16(strTime.Substring(2, 4), 16);
-                // Operator precedence applies the length test to type 28 only. Type 29 with short
-                // data fails on Substring(6).
                 if ((strType.Equals("19") || strType.Equals("33")) && (strTime.Length >= 8))
                 {
                     string sdegre = strTime.Substring(6);
                     sdegre = myLan.decodeTemperature(sdegre);
                     strTime = wBits + "," + wVal + "," + sdegre;
                 }
-                else if (strType.Equals("29") || (strType.Equals("28") && strTime.Length >= 8))
+                else if ((strType.Equals("29") || strType.Equals("28")) && (strTime.Length >= 8))
                 {
                     string scont = strTime.Substring(6);
                     double cont = myLan.decodeDouble(scont);
