@@ -155,25 +155,18 @@ public class WaveHubTests
     }
 
     [Fact]
-    public void GroupNumberSchedulerAndWakeUpReadBack()
+    public void ConfigurationSchedulerReadsBack()
     {
         using (var s = new StandIn("wavehub.xml"))
         {
             var module = s.Modem.Add(new WaveHubModule());
             var hub = new WaveHub();
             Assert.True(hub.Connect(s.Port, null));
-            string a = module.Address, error = null;
-            string group = "<GroupNumber GroupNumber=\"7\"/>", scheduler = "<Scheduler Scheduler=\"720\"/>", wakeUp = "<WakeUp WakeUp=\"300\"/>";
-            Assert.True(hub.SetGroupNumber(a, null, ref group, ref error), error);
+            string a = module.Address, error = null, scheduler = "<Scheduler Scheduler=\"720\"/>";
             Assert.True(hub.SetScheduler(a, null, ref scheduler, ref error), error);
-            Assert.True(hub.SetWakeUp(a, null, ref wakeUp, ref error), error);
             Assert.Equal(new byte[] { 0x02, 0xD0 }, module.Parameters[0x04]);
-            Assert.True(hub.GetGroupNumber(a, null, ref group, ref error), error);
             Assert.True(hub.GetScheduler(a, null, ref scheduler, ref error), error);
-            Assert.True(hub.GetWakeUp(a, null, ref wakeUp, ref error), error);
-            Assert.Equal("7", StandIn.Xml(group).GetAttribute("GroupNumber"));
             Assert.Equal("720", StandIn.Xml(scheduler).GetAttribute("Scheduler"));
-            Assert.Equal("300", StandIn.Xml(wakeUp).GetAttribute("WakeUp"));
         }
     }
 

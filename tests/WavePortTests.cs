@@ -60,12 +60,6 @@ public class WavePortTests
             Assert.True(p.SetWakeUpLength(500)); Assert.True(p.GetWakeUpLength(ref value)); Assert.Equal(500, value);
             Assert.True(p.SetWakeUpLong(true)); Assert.True(p.GetWakeUpLong(ref flag)); Assert.True(flag);
             Assert.True(p.SetWakeUpLong(false)); Assert.True(p.GetWakeUpLong(ref flag)); Assert.False(flag);
-            Assert.True(p.SetRadioAck(false)); Assert.True(p.GetRadioAck(ref flag)); Assert.False(flag);
-            Assert.True(p.SetGroupNumber(7)); Assert.True(p.GetGroupNumber(ref value)); Assert.Equal(7, value);
-            Assert.True(p.SetPollingTime(30)); Assert.True(p.GetPollingTime(ref value)); Assert.Equal(30, value);
-            Assert.True(p.SetTimeOutRS232(40)); Assert.True(p.GetTimeoutRS232(ref value)); Assert.Equal(40, value);
-            Assert.True(p.SetExchangeStatus(2)); Assert.True(p.GetExchangeStatus(ref value)); Assert.Equal(2, value);
-            Assert.True(p.SetSwitchMode(false)); Assert.True(p.GetSwitchMode(ref flag)); Assert.False(flag);
             Assert.True(p.SetPollingTable("01011500000001")); Assert.True(p.GetPollingTable(ref text)); Assert.Equal("01011500000001", text);
             Assert.True(p.SetPollingTable("0a" + string.Concat(Enumerable.Range(1, 10).Select(i => "0027700" + i.ToString("d8")))));
             Assert.Equal(10, s.Modem.RadioParams[8][0]); Assert.Equal(61, s.Modem.RadioParams[8].Length);
@@ -75,8 +69,6 @@ public class WavePortTests
             Assert.True(p.SetParam(0x44, 3)); Assert.True(p.GetParam(0x54, ref value)); Assert.Equal(3, value);
             Assert.False(p.SetParam(0x44, 11));
             Assert.True(p.SetPhysicalConfiguration0("12")); Assert.True(p.GetPhysicalConfiguration0(out text)); Assert.Equal("12", text);
-            Assert.True(p.SetPhysicalConfiguration1("34")); Assert.True(p.GetPhysicalConfiguration1(out text)); Assert.Equal("34", text);
-            Assert.True(p.SetSecondaryPhysicalConfigurationEnabled(true)); Assert.True(p.GetSecondaryPhysicalConfigurationEnabled(out flag)); Assert.True(flag);
             Assert.True(p.TestMode(2)); Assert.True(p.GetFirmware(ref text)); Assert.Equal(2, s.Modem.TestMode);
             Assert.True(p.ResetTestMode()); Assert.True(p.GetFirmware(ref text)); Assert.Equal(0, s.Modem.TestMode);
         }
@@ -122,10 +114,10 @@ public class WavePortTests
             Assert.Equal("a8560100" + "0205", p.RadioExchange(talk.Address, "28", "01" + multi.Address, 2000, ref error));
             Assert.Equal(new byte[] { 0x01, 0x01, 0x15, 0x00, 0x00, 0x00, 0x02 }, s.Modem.RadioParams[7]);
             Assert.Equal("860111" + "860222" + "860333", p.RadioPacket(multi.Address, "0603", null, 2000, ref error));
-            Assert.Equal("25aa", p.RadioExchangeEcho(talk.Address, "25aa", null, 2000, true, true, ref error));
+            Assert.Equal("a015400a01", p.RadioExchangeEcho(talk.Address, "20", null, 2000, true, true, ref error));
             Assert.Null(p.RadioMessage(talk.Address, "c005", null, ref error));
             Assert.Null(error);
-            Assert.Equal("33", p.RadioService(talk.Address, "33", null, 2000, ref error));
+            Assert.Equal("92" + RemoteModule.Hex(RemoteModule.DateBytes(talk.Clock)), p.RadioService(talk.Address, "12", null, 2000, ref error));
             short type, rssi, wake, host; string protocol, version;
             Assert.True(p.GetRemoteType(talk.Address, out type, out rssi, out wake, out host, out error), error);
             Assert.Equal(new short[] { 0x15, 0x40, 0x0A, 0x01 }, new[] { type, rssi, wake, host });

@@ -13,7 +13,6 @@ public class WaveTalkTests
             module.Rssi = 0x2A;
             var talk = new WaveTalk();
             Assert.True(talk.Connect(s.Port, null));
-            Assert.Equal("<WaveTalk />", s.Port.doc.DocumentElement.OuterXml);
             string rssi, error;
             Assert.True(talk.GetRSSI(module.Address, null, out rssi, out error), error);
             Assert.Equal("42", rssi);

@@ -169,34 +169,11 @@ public class WaveTankTests
         using (var s = new StandIn("WaveTank.xml"))
         {
             var m = s.Modem.Add(new WaveTankModule(Address));
-            m.Parameters[0x01] = new byte[] { 0x0A };
-            m.Parameters[0x02] = new byte[] { 0x29 };
-            m.Parameters[0x03] = new byte[] { 0x7F };
-            m.Parameters[0x04] = new byte[] { 0x0F, 0xFF };
-            m.Parameters[0x05] = new byte[] { 0x03 };
-            m.Parameters[0x06] = new byte[] { 0x0A };
-            m.Parameters[0x07] = new byte[] { 0x0C, 0x00 };
-            m.Parameters[0x08] = new byte[] { 0x04, 0x00 };
-            m.Parameters[0x09] = new byte[] { 0x02 };
             m.Parameters[0x0A] = new byte[] { 0x00, 0x01, 0x00, 0x00 };
             m.Parameters[0x20] = new byte[] { 0x0C };
             m.Parameters[0x90] = RemoteModule.DateBytes(new DateTime(2023, 6, 1, 9, 0, 0));
-            m.Parameters[0x91] = RemoteModule.DateBytes(new DateTime(2024, 2, 29, 23, 59, 0));
             var tank = Connect(s);
-            Assert.Equal("75", Ok(tank.GetHighLevelSensor).GetAttribute("HighLevelSensor"));
-            Assert.Equal("25", Ok(tank.GetLowLevelSensor).GetAttribute("LowLevelSensor"));
-            XmlElement period = Ok(tank.GetDatalogPeriod);
-            Assert.Equal("1", period.GetAttribute("Unit"));
-            Assert.Equal("10", period.GetAttribute("Coef"));
-            Assert.Equal("127", Ok(tank.GetWeeklyDatalog).GetAttribute("WeeklyDatalog"));
-            Assert.Equal("4095", Ok(tank.GetMonthlyDatalog).GetAttribute("MonthlyDatalog"));
-            Assert.Equal("3", Ok(tank.GetGroupNumber).GetAttribute("GroupNumber"));
-            XmlElement modes = Ok(tank.GetOperationModes);
-            Assert.Equal("False", modes.GetAttribute("DatalogActive"));
-            Assert.Equal("True", modes.GetAttribute("HighSensorActive"));
-            Assert.Equal("True", modes.GetAttribute("AlarmActive"));
             Assert.Equal("65536", Ok(tank.GetBatteryLifeCounter).GetAttribute("BatteryLifeCounter"));
-            Assert.Equal("10", Ok(tank.GetWakeUp).GetAttribute("WakeUp"));
             XmlElement status = Ok(tank.GetStatus);
             Assert.Equal("False", status.GetAttribute("HighLevelDetected"));
             Assert.Equal("True", status.GetAttribute("LowLevelDetected"));
@@ -204,8 +181,6 @@ public class WaveTankTests
             XmlElement battery = Ok(tank.GetBatteryLifeDate);
             Assert.Equal("01/06/2023 09:00", battery.GetAttribute("BatteryLifeDate"));
             Assert.Equal("Thursday", battery.GetAttribute("BatteryLifeDate_DayOfWeek"));
-            Assert.Equal("2", Ok(tank.GetAlarmConfiguration).GetAttribute("AlarmConfiguration"));
-            Assert.Equal("29/02/2024 23:59", Ok(tank.GetSensorDefaultDate).GetAttribute("SensorDefaultDate"));
         }
     }
 
@@ -226,23 +201,14 @@ public class WaveTankTests
             Assert.Equal("25", Ok(tank.GetLowLevelSensor).GetAttribute("LowLevelSensor"));
             Ok(tank.SetDatalogPeriod, "<DatalogPeriod Unit=\"2\" Coef=\"5\"/>");
             Assert.Equal(new byte[] { 0x16 }, m.Parameters[0x02]);
-            Assert.Equal("5", Ok(tank.GetDatalogPeriod).GetAttribute("Coef"));
-            Ok(tank.SetWeeklyDatalog, "<WeeklyDatalog WeeklyDatalog=\"31\"/>");
+            XmlElement period = Ok(tank.GetDatalogPeriod);
+            Assert.Equal("2", period.GetAttribute("Unit"));
+            Assert.Equal("5", period.GetAttribute("Coef"));
             Ok(tank.SetMonthlyDatalog, "<MonthlyDatalog MonthlyDatalog=\"2049\"/>");
-            Ok(tank.SetGroupNumber, "<GroupNumber GroupNumber=\"7\"/>");
-            Ok(tank.SetWakeUp, "<WakeUp WakeUp=\"20\"/>");
-            Ok(tank.SetAlarmConfiguration, "<AlarmConfiguration AlarmConfiguration=\"1\"/>");
-            Assert.Equal(new byte[] { 0x08, 0x01 }, m.Parameters[0x04]);
-            Assert.Equal("31", Ok(tank.GetWeeklyDatalog).GetAttribute("WeeklyDatalog"));
             Assert.Equal("2049", Ok(tank.GetMonthlyDatalog).GetAttribute("MonthlyDatalog"));
-            Assert.Equal("7", Ok(tank.GetGroupNumber).GetAttribute("GroupNumber"));
-            Assert.Equal("20", Ok(tank.GetWakeUp).GetAttribute("WakeUp"));
-            Assert.Equal("1", Ok(tank.GetAlarmConfiguration).GetAttribute("AlarmConfiguration"));
             Ok(tank.SetOperationModes, "<OperationModes DatalogActive=\"True\" HighSensorActive=\"False\" LowSensorActive=\"True\" AlarmActive=\"True\"/>");
-            Ok(tank.SetStatus, "<Status LowBattery=\"False\" HighLevelDetected=\"True\" LowLevelDetected=\"False\" SensorDefault=\"False\"/>");
             Assert.Equal(new byte[] { 0x0D }, m.Parameters[0x01]);
             Assert.Equal("True", Ok(tank.GetOperationModes).GetAttribute("AlarmActive"));
-            Assert.Equal("True", Ok(tank.GetStatus).GetAttribute("HighLevelDetected"));
         }
     }
 

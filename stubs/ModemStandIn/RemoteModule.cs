@@ -1,7 +1,7 @@
 // Part of the modem stand-in (see ModemStandIn.cs): one remote radio module, answering from a
 // small state of its own. This base answers what every module shares: the configuration reads and
 // writes by offset (10 -> 90, 11 -> 91), the clock (12 -> 92 date, 13 date -> 93), the RSSI/type
-// (20 -> A0) and firmware (28 -> A8) requests, and echoes any other frame. Each module kind adds its own requests in a class of its own.
+// (20 -> A0) and firmware (28 -> A8) requests, and no other request. Each module kind adds its own requests in a class of its own.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -89,7 +89,7 @@ namespace Renvetra.StandIn
                 case 0x28:
                     return One(ModemStandIn.Concat(new byte[] { 0xA8, 0x56 }, Protocol, Version));
                 default:
-                    return One(frame);
+                    return null;
             }
         }
 
@@ -129,10 +129,13 @@ namespace Renvetra.StandIn
                 AlarmResets.Add(frame);
                 return new List<byte[]>();
             }
+            List<byte[]> result = Exchange(frame);
+            if (result == null)
+                return null;
             byte[] echo = (byte[])frame.Clone();
             echo[0] += 0x80;
             var answers = new List<byte[]> { echo };
-            answers.AddRange(Exchange(frame) ?? new List<byte[]>());
+            answers.AddRange(result);
             return answers;
         }
 
@@ -143,12 +146,11 @@ namespace Renvetra.StandIn
             return answer == null ? null : answer[0];
         }
 
-        /// <summary>Answer to a service request (0x80): remote type (20), firmware (28), else the frame.</summary>
+        /// <summary>Answer to a service request (0x80): as to a frame exchange, none to an unknown request.</summary>
         public virtual byte[] Service(byte[] frame)
         {
-            if (frame[0] == 0x20 || frame[0] == 0x28)
-                return Exchange(frame)[0];
-            return frame;
+            List<byte[]> answer = Exchange(frame);
+            return answer == null ? null : answer[0];
         }
 
         /// <summary>The alarm data after the address: code, status, date.</summary>
