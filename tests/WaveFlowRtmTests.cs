@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Renvetra;
@@ -369,6 +370,63 @@ public class WaveFlowRtmTests
             {
                 WaveFlowRTM.Alarm -= handler;
             }
+        }
+    }
+
+    [Fact]
+    public void EachEventReachesASubscriberOnceWhateverTheObjectsAndNoneWhileEventsAreOff()
+    {
+        using (var s = new StandIn())
+        {
+            var a = s.Modem.Add(new WaveFlowRtmModule());
+            var b = s.Modem.Add(new WaveFlowRtmModule("015000000007"));
+            Rtm(s, a);
+            Rtm(s, b);
+            var got = new List<string>();
+            int raw = 0;
+            WaveflowRTMAlarm.AlarmHandler alarm = (sender, e) => got.Add("alarm " + e.SensorAddress);
+            BubbleUpEvent.EventHandler bubble = (sender, e) => got.Add("bubble " + e.SensorAddress);
+            WavePort.RenvetraEventHandler seen = (sender, e) => raw++;     // after WaveFlowRTM's own handler
+            WaveFlowRTM.Alarm += alarm;
+            WaveFlowRTM.BubbleUp += bubble;
+            WavePort.RadioEvent += seen;
+            try
+            {
+                s.Modem.PushAlarm(a.Address);
+                a.SendBubbleUp(s.Modem, 0x05);
+                Assert.True(SpinWait.SpinUntil(() => raw == 2, 5000));
+                WaveFlowRTM.EnableEvents = false;
+                Assert.False(WaveFlowRTM.EnableEvents);
+                s.Modem.PushAlarm(b.Address);
+                b.SendBubbleUp(s.Modem, 0x05);
+                Assert.True(SpinWait.SpinUntil(() => raw == 4, 5000));
+                WaveFlowRTM.EnableEvents = true;
+                s.Modem.PushAlarm(b.Address);
+                Assert.True(SpinWait.SpinUntil(() => raw == 5, 5000));
+            }
+            finally
+            {
+                WaveFlowRTM.EnableEvents = true;
+                WaveFlowRTM.Alarm -= alarm;
+                WaveFlowRTM.BubbleUp -= bubble;
+                WavePort.RadioEvent -= seen;
+            }
+            Assert.Equal(new[] { "alarm " + a.Address, "bubble " + a.Address, "alarm " + b.Address }, got);
+        }
+    }
+
+    [Fact]
+    public void AnAddressFromAFifteenDigitSerialNumberReachesItsModule()
+    {
+        using (var s = new StandIn())
+        {
+            var m = s.Modem.Add(new WaveFlowRtmModule("000150000001"));
+            m.Indexes = new uint[] { 9, 8, 7, 6 };
+            var rtm = new WaveFlowRTM(s.Port);
+            rtm.Address = rtm.GetAddressFromSerialNumber("000018000000001");
+            IHeader h; uint[] indexes; string error;
+            Assert.True(rtm.GetIndex(out h, out indexes, out error), error);
+            Assert.Equal(m.Indexes, indexes);
         }
     }
 

@@ -77,7 +77,7 @@ namespace Renvetra
 				s = Convert.ToString(Convert.ToInt16(sManuf, 10), 16);
 				while (s.Length < 4) s= '0' + s;
 
-				s += sModel;
+				s += Convert.ToByte(sModel, 10).ToString("x2");
 
 				string sId = Convert.ToString(Convert.ToInt64(sUnique, 10), 16);
 				while (sId.Length < 6) sId= '0' + sId;
@@ -97,21 +97,12 @@ namespace Renvetra
 		{
 			get
 			{
-				return m_EventFired > 0;
+				return m_EventFired;
 			}
 			
 			set
 			{
-				if (value)
-				{
-					WavePort.RadioEvent += new WavePort.RenvetraEventHandler(WavePort_RadioEvent);
-					m_EventFired++;
-				}
-				else
-				{
-					m_EventFired--;
-					WavePort.RadioEvent -= new WavePort.RenvetraEventHandler(WavePort_RadioEvent);
-				}
+				m_EventFired = value;
 			}
 		}
 
@@ -121,7 +112,7 @@ namespace Renvetra
 		private static void WavePort_RadioEvent(WavePort sender, RenvetraEvent evt)
 		{
 		
-			if (0x40 == evt.codeEvent && g != null)
+			if (m_EventFired && 0x40 == evt.codeEvent && g != null)
 			{
 				byte[] alarmFrame = new byte[evt.buffer.Length - 12];
 				Array.Copy(evt.buffer, 9, alarmFrame, 0, alarmFrame.Length);
@@ -131,7 +122,7 @@ namespace Renvetra
 				g(sender, alarm);
 				
 			}
-            else if (0x91 == evt.codeEvent && f != null)
+            else if (m_EventFired && 0x91 == evt.codeEvent && f != null)
 			{
 				string packet = Serial.binToString(evt.buffer, (uint) evt.buffer.Length - 5, 2);
 
@@ -141,14 +132,17 @@ namespace Renvetra
 			}
 		}
 
+		static WaveFlowRTM()
+		{
+			WavePort.RadioEvent += new WavePort.RenvetraEventHandler(WavePort_RadioEvent);
+		}
+
 		public WaveFlowRTM(WavePort ConnectedWavePort)
 		{
 			if(null != ConnectedWavePort)
 				WPort = ConnectedWavePort as WavePort;
 			else
 				WPort = null;
-			
-			WavePort.RadioEvent += new WavePort.RenvetraEventHandler(WavePort_RadioEvent);
 		}
 
 
@@ -1208,7 +1202,7 @@ namespace Renvetra
 		private static BubbleUpEvent.EventHandler			f = null;
 		private static WaveflowRTMAlarm.AlarmHandler		g = null;
  
-		private static int		m_EventFired = 0;
+		private static bool		m_EventFired = true;
 
         private static bool StringIsNullOrEmpty(string input)
         {
