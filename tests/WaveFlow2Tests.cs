@@ -8,7 +8,7 @@ using Xunit;
 public class WaveFlow2Tests
 {
     const string Modes = "<ExtendedFunctionMode BubbleUp=\"True\" BackFlow=\"False\"/>"
-        + "<OpMode NbCounters=\"1\" DatalogMode=\"0\" WireCutDetect=\"True\" LowLeakDetect=\"False\" HighLeakDetect=\"False\" ReedDetect=\"False\"/>"
+        + "<OpMode NbCounters=\"1\" DatalogMode=\"2\" WireCutDetect=\"True\" LowLeakDetect=\"False\" HighLeakDetect=\"False\" ReedDetect=\"False\"/>"
         + "<Mask BubbleUp=\"True\" BackFlow=\"True\" NbCounters=\"True\" DatalogMode=\"True\" WireCutDetect=\"True\" LowLeakDetect=\"True\" HighLeakDetect=\"True\" ReedDetect=\"True\"/>";
 
     static WaveFlow2 Connect(StandIn s)
@@ -42,11 +42,11 @@ public class WaveFlow2Tests
             string draft = "<Parameters>" + Modes + "<GroupNumber Value=\"7\"/><LowLeakThreshold Value=\"0x0123\"/></Parameters>";
             Assert.True(flow.WriteParameters(wf.Address, null, ref draft), draft);
             Assert.Equal(new byte[] { 0x08 }, wf.Parameters[0x02]);
-            Assert.Equal(new byte[] { 0x11 }, wf.Parameters[0x01]);
+            Assert.Equal(new byte[] { 0x19 }, wf.Parameters[0x01]);
             draft = "<Parameters><GroupNumber/><LowLeakThreshold/></Parameters>";
             Assert.True(flow.ReadParameters(wf.Address, null, ref draft), draft);
             XmlElement got = StandIn.Xml(draft);
-            Assert.Equal(new[] { "0x07", "0x0123", "True", "1" }, new[] { "GroupNumber/@Value", "LowLeakThreshold/@Value", "ExtendedFunctionMode/@BubbleUp", "OpMode/@NbCounters" }
+            Assert.Equal(new[] { "0x07", "0x0123", "True", "1", "2" }, new[] { "GroupNumber/@Value", "LowLeakThreshold/@Value", "ExtendedFunctionMode/@BubbleUp", "OpMode/@NbCounters", "OpMode/@DatalogMode" }
                 .Select(p => got.SelectSingleNode(p).Value));
         }
     }
@@ -57,8 +57,8 @@ public class WaveFlow2Tests
         using (var s = new StandIn("waveflow.xml"))
         {
             var one = s.Modem.Add(new WaveFlowModule());
-            one.Index[0] = 5000;
-            one.Datalog[0].AddRange(Enumerable.Range(0, 24).Select(i => (uint)(1000 + i)));
+            one.Index[0] = 3000000100;
+            one.Datalog[0].AddRange(Enumerable.Range(0, 24).Select(i => (uint)(3000000000 + i)));
             one.DatalogDate = new DateTime(2024, 6, 7, 8, 0, 0);
             one.Parameters[0x03] = new byte[] { 0x23 };
             var four = s.Modem.Add(new WaveFlowModule("013000000002"));
@@ -70,7 +70,7 @@ public class WaveFlow2Tests
             string draft = null;
             Assert.True(flow.DailyConsumption(one.Address, null, ref draft), draft);
             XmlElement got = StandIn.Xml(draft);
-            Assert.Equal(new[] { "1000", "1023", "", "5000", "1000", "35", one.Clock.ToString(), "0" }, new[] {
+            Assert.Equal(new[] { "3000000000", "3000000023", "", "3000000100", "3000000000", "35", one.Clock.ToString(), "0" }, new[] {
                 got.GetAttribute("IndexA0"), got.GetAttribute("IndexA23"), got.GetAttribute("IndexB0"),
                 got.SelectSingleNode("IndexZone/@CurrentIndexA").Value, got.SelectSingleNode("IndexZone/@DailyIndexA").Value,
                 got.SelectSingleNode("Header/@PulseWeightA").Value, got.SelectSingleNode("Header/@CurrentRTC").Value,

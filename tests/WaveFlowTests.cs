@@ -75,7 +75,9 @@ public class WaveFlowTests
             Assert.True(flow.SetDate(wf.Address, null, "<Date Date=\"2025-01-02 03:04\"/>", ref error), error);
             Assert.Equal(new DateTime(2025, 1, 2, 3, 4, 0), wf.Clock);
             wf.Clock = wf.Clock.AddMinutes(5);
+            error = "stale";
             Assert.True(flow.GetDate(wf.Address, null, ref draft, ref error), error);
+            Assert.Null(error);
             XmlElement got = StandIn.Xml(draft);
             Assert.Equal(Shown(wf.Clock), got.GetAttribute("Date"));
             Assert.Equal("Thursday", got.GetAttribute("DayOfWeek"));

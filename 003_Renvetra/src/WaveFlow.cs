@@ -3164,8 +3164,8 @@ namespace Renvetra
 
             if (GetDate(address, repeater, ref draftE))
             {
-                // On success the error out-parameter keeps whatever the caller passed in.
                 draft = draftE.OuterXml;
+                error = null;
                 return true;
             }
 

@@ -288,7 +288,7 @@ namespace Renvetra
 		private string ReadOpMode( byte OpMode)
 		{		
 			int nCounters = OpMode & 0x3;
-			int iDatalog  = (OpMode & 0xc);
+			int iDatalog  = (OpMode & 0xc) >> 2;
 			bool bWire    = 0 != (OpMode & 0x10);
 			bool bLow     = 0 != (OpMode & 0x20);
 			bool bHigh    = 0 != (OpMode & 0x40);
@@ -817,7 +817,7 @@ namespace Renvetra
 
 			
 			for(int i_=0;i_<4;i_++){
-				int a = t[iIndex++] * 0x100 * 0x100 *0x100 +
+				long a = (long) t[iIndex++] * 0x100 * 0x100 *0x100 +
 				        t[iIndex++] * 0x100 * 0x100 +
 				        t[iIndex++] * 0x100 + t[iIndex++];			
 
@@ -825,7 +825,7 @@ namespace Renvetra
 			}
 
 			for(int i_=0;i_<4;i_++){
-				int a = t[iIndex++] * 0x100 * 0x100 *0x100 +
+				long a = (long) t[iIndex++] * 0x100 * 0x100 *0x100 +
 				        t[iIndex++] * 0x100 * 0x100 +
 						t[iIndex++] * 0x100 + t[iIndex++];			
 			
@@ -863,7 +863,7 @@ namespace Renvetra
 
 			for(int i2=0; i2 <nCounters; i2++) {
 				for(int i3=0;i3 < maxEntries; i3++) {					
-					int aa = t[iIndex++] * 0x100 * 0x100 *0x100 +
+					long aa = (long) t[iIndex++] * 0x100 * 0x100 *0x100 +
                              t[iIndex++] * 0x100 * 0x100 +
 							 t[iIndex++] * 0x100 + t[iIndex++];			
 			
