@@ -328,12 +328,15 @@ public class WaveFlowTests
         using (var s = new StandIn("waveflow.xml"))
         {
             var fm = s.Modem.Add(new FlowMeterModule());
-            fm.Parameters[0x01] = new byte[] { 0x00, 0x00, 0x07, 6, 8, 12, 18, 22, 0x41, 0x1F };
+            byte[] block = { 0x00, 0x00, 0x07, 6, 8, 12, 18, 22, 0x41, 0x1F };
+            for (byte offset = 1; offset <= 10; offset++)
+                fm.Parameters[offset] = new[] { block[offset - 1] };
             var flow = Connect(s);
             string draft = null, error = null;
+            Assert.True(flow.SetWakeUp(fm.Address, null, "<WakeUp WakeUpPeriod=\"45\"/>", ref error), error);
             Assert.True(flow.GetWakeUp(fm.Address, null, ref draft, ref error), error);
             XmlElement got = StandIn.Xml(draft);
-            Assert.Equal(new[] { "6", "8", "12", "18", "22" }, got.SelectNodes("schedule").Cast<XmlNode>().Select(n => n.InnerText));
+            Assert.Equal(new[] { "6", "8", "12", "18", "45" }, got.SelectNodes("schedule").Cast<XmlNode>().Select(n => n.InnerText));
             Assert.Equal(new[] { "True", "False", "True" }, new[] { "daySliceTime/@Monday", "daySliceTime/@Tuesday", "daySliceTime/@Sunday" }.Select(p => got.SelectSingleNode(p).Value));
             Assert.Equal("False", got.SelectSingleNode("dayPeriod/@Saturday").Value);
         }

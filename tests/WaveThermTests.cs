@@ -289,8 +289,10 @@ public class WaveThermTests
             Assert.Equal("False", st.GetAttribute("ResetDetected"));
             Assert.False(st.HasAttribute("SensorA"));
 
+            Ok(therm.SetWakeUp, th.Address, "<WakeUp WakeUpPeriod=\"45\"/>");
             XmlElement w = Ok(therm.GetWakeUp, th.Address);
             Assert.Equal("30", w.GetAttribute("Temp2"));
+            Assert.Equal("45", w.GetAttribute("Temp3"));
             Assert.Equal("True", At(w, "Status/@BatteryLife"));
             Assert.Equal("True", At(w, "DaySliceTime/@Friday"));
             Assert.Equal("False", At(w, "DaySliceTime/@Saturday"));

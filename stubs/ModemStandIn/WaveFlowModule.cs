@@ -189,10 +189,18 @@ namespace Renvetra.StandIn
         }
     }
 
-    /// <summary>The flow meter (family 05): the same answers; its firmware (A1), internal RSSI (A5) and
-    /// wake-up block (01, 10 bytes) are configuration reads of its table.</summary>
+    /// <summary>The flow meter (family 05): the same answers; its firmware (A1) and internal RSSI (A5)
+    /// are configuration reads of its table, its wake-up block (01, 10 bytes) the one-byte
+    /// parameters at offsets 01 to 0A.</summary>
     public class FlowMeterModule : WaveFlowModule
     {
         public FlowMeterModule() : base("010500000001") { }
+
+        public override List<byte[]> Exchange(byte[] frame)
+        {
+            if (frame[0] == 0x10 && frame[2] == 0x01 && frame[3] == 0x0A)
+                return One(ModemStandIn.Concat(new byte[] { 0x90, 0x01, 0x01, 0x0A }, Enumerable.Range(1, 10).Select(o => Parameter((byte)o, 1)[0]).ToArray()));
+            return base.Exchange(frame);
+        }
     }
 }
