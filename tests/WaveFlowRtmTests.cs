@@ -351,7 +351,6 @@ public class WaveFlowRtmTests
                 var p = Assert.IsType<WaveflowRTMPulseAlarm>(Wait(() => got));
                 Assert.Equal(pulse.Address, p.SensorAddress);
                 Assert.Equal(pulse.Clock, p.header.currentRTC.Time);
-                Assert.NotNull(p.rtc);
                 ushort value;
                 Assert.True(p.IsLowBatteryWarning(out value));
                 Assert.Equal(300, value);

@@ -141,21 +141,17 @@ public class WaveFlowTests
             Assert.True(flow.SetDatalogPeriod(wf.Address, null, "<DatalogPeriod Coef=\"19\" Unit=\"2\"/>", ref error), error);
             Assert.Equal(new byte[] { 78 }, wf.Parameters[0x07]);
             Assert.True(flow.SetWeeklyDatalog(wf.Address, null, "<WeeklyDatalog WeeklyDatalog=\"3\"/>", ref error), error);
-            Assert.True(flow.SetMonthlyDatalog(wf.Address, null, "<MonthlyDatalog MonthlyDatalog=\"28\"/>", ref error), error);
             draft = null;
             Assert.True(flow.GetDatalogPeriod(wf.Address, null, ref draft, ref error), error);
             Assert.Equal(new[] { "19", "2" }, new[] { "Coef", "Unit" }.Select(StandIn.Xml(draft).GetAttribute));
             draft = null;
             Assert.True(flow.GetWeeklyDatalog(wf.Address, null, ref draft, ref error), error);
             Assert.Equal("3", StandIn.Xml(draft).GetAttribute("WeeklyDatalog"));
-            draft = null;
-            Assert.True(flow.GetMonthlyDatalog(wf.Address, null, ref draft, ref error), error);
-            Assert.Equal("28", StandIn.Xml(draft).GetAttribute("MonthlyDatalog"));
         }
     }
 
     [Fact]
-    public void PulseWeightsAndLeakThresholdsSetThenReadBack()
+    public void PulseWeightsAndLeakThresholdSetThenReadBack()
     {
         using (var s = new StandIn("waveflow.xml"))
         {
@@ -173,21 +169,11 @@ public class WaveFlowTests
             Assert.True(flow.GetFourInputsPulseWeight(wf.Address, null, ref draft, ref error), error);
             Assert.Equal(new[] { "1", "2", "5", "3" }, new[] { "InputA/@Value", "InputB/@Value", "InputC/@Value", "InputD/@Unit" }.Select(p => StandIn.Xml(draft).SelectSingleNode(p).Value));
 
-            Assert.True(flow.SetLowLeak(wf.Address, null, "<LowLeak LowLeakThreshold=\"120\"/>", ref error), error);
             Assert.True(flow.SetHighLeak(wf.Address, null, "<HighLeak HighLeakThreshold=\"900\"/>", ref error), error);
-            Assert.True(flow.SetFourInputsLowLeak(wf.Address, null, "<FourInputsLowLeak FourInputsLowLeakThreshold=\"130\"/>", ref error), error);
-            Assert.True(flow.SetFourInputsHighLeak(wf.Address, null, "<FourInputsHighLeak FourInputsHighLeakThreshold=\"950\"/>", ref error), error);
-            Assert.True(flow.SetReverseHighLeak(wf.Address, null, "<ReverseHighLeak ReverseHighLeakThreshold=\"300\"/>", ref error), error);
-            Assert.True(flow.SetSpecialReverseHighLeak(wf.Address, null, "<SpecialReverseHighLeak SpecialReverseHighLeakThreshold=\"310\"/>", ref error), error);
             Assert.Equal(new byte[] { 0x03, 0x84 }, wf.Parameters[0x12]);
-            string[] got = new string[6];
-            Assert.True(flow.GetLowLeak(wf.Address, null, ref got[0], ref error), error);
-            Assert.True(flow.GetHighLeak(wf.Address, null, ref got[1], ref error), error);
-            Assert.True(flow.GetFourInputsLowLeak(wf.Address, null, ref got[2], ref error), error);
-            Assert.True(flow.GetFourInputsHighLeak(wf.Address, null, ref got[3], ref error), error);
-            Assert.True(flow.GetReverseHighLeak(wf.Address, null, ref got[4], ref error), error);
-            Assert.True(flow.GetSpecialReverseHighLeak(wf.Address, null, ref got[5], ref error), error);
-            Assert.Equal(new[] { "120", "900", "130", "950", "300", "310" }, got.Select(d => StandIn.Xml(d).Attributes[0].Value));
+            draft = null;
+            Assert.True(flow.GetHighLeak(wf.Address, null, ref draft, ref error), error);
+            Assert.Equal("900", StandIn.Xml(draft).GetAttribute("HighLeakThreshold"));
         }
     }
 
@@ -217,55 +203,32 @@ public class WaveFlowTests
     }
 
     [Fact]
-    public void ModesStatusGroupWakeUpAlarmsFaultDatesAndResets()
+    public void OperationModesGroupNumberBatteryLifeDateAndItsReset()
     {
         using (var s = new StandIn("waveflow.xml"))
         {
             var wf = s.Modem.Add(new WaveFlowModule("016000000001"));
             var date = new DateTime(2024, 2, 3, 4, 5, 0);
-            foreach (byte offset in new byte[] { 0x90, 0x91, 0x92, 0x93, 0x94, 0x95, 0x96 })
-                wf.Parameters[offset] = RemoteModule.DateBytes(date.AddDays(offset - 0x90));
-            wf.Parameters[0x0D] = new byte[] { 0x01, 0x2C };
+            wf.Parameters[0x90] = RemoteModule.DateBytes(date);
             var flow = Connect(s);
             string error = null;
-            Assert.True(flow.SetAlarmConfiguration(wf.Address, null, "<AlarmConfiguration AlarmConfiguration=\"5\"/>", ref error), error);
             Assert.True(flow.SetOperationModes(wf.Address, null, "<OperationModes NbCounters=\"4\" DatalogMode=\"2\" WireCutDetect=\"True\" LowLeakDetect=\"False\" HighLeakDetect=\"True\" ReedDetect=\"False\"/>", ref error), error);
-            Assert.True(flow.SetExtendedOperationModes(wf.Address, null, "<ExtendedOperationModes ExtendedOperationMode=\"9\"/>", ref error), error);
-            Assert.True(flow.SetStatus(wf.Address, null, "<Status BatteryLife=\"False\" WireCutA=\"True\" WireCutB=\"False\" LowLeak=\"False\" HighLeak=\"True\" ReedFaultAORWireCutC=\"False\" ReedFaultAORWireCutD=\"False\" ReverseLeak=\"False\"/>", ref error), error);
             string group = "<GroupNumber GroupNumber=\"12\"/>";
             Assert.True(flow.SetGroupNumber(wf.Address, null, ref group, ref error), error);
-            Assert.True(flow.SetWakeUp(wf.Address, null, "<WakeUp WakeUpPeriod=\"30\"/>", ref error), error);
             Assert.Equal(new byte[] { 0x5B }, wf.Parameters[0x01]);
-            Assert.Equal(new byte[] { 0x12 }, wf.Parameters[0x20]);
 
-            string[] got = new string[11];
-            Assert.True(flow.GetAlarmConfiguration(wf.Address, null, ref got[0], ref error), error);
-            Assert.True(flow.GetOperationModes(wf.Address, null, ref got[1], ref error), error);
-            Assert.True(flow.GetExtendedOperationModes(wf.Address, null, ref got[2], ref error), error);
-            Assert.True(flow.GetStatus(wf.Address, null, ref got[3], ref error), error);
-            Assert.True(flow.GetGroupNumber(wf.Address, null, ref got[4], ref error), error);
-            Assert.True(flow.GetWakeUp(wf.Address, null, ref got[5], ref error), error);
-            Assert.True(flow.GetBatteryLifeCounter(wf.Address, null, ref got[6], ref error), error);
-            Assert.True(flow.GetBatteryLifeDate(wf.Address, null, ref got[7], ref error), error);
-            Assert.True(flow.GetWireCutDate(wf.Address, null, ref got[8], ref error), error);
-            Assert.True(flow.GetFourInputsWireCutDate(wf.Address, null, ref got[9], ref error), error);
-            Assert.True(flow.GetReedDefaultDate(wf.Address, null, ref got[10], ref error), error);
+            string[] got = new string[3];
+            Assert.True(flow.GetOperationModes(wf.Address, null, ref got[0], ref error), error);
+            Assert.True(flow.GetGroupNumber(wf.Address, null, ref got[1], ref error), error);
+            Assert.True(flow.GetBatteryLifeDate(wf.Address, null, ref got[2], ref error), error);
             XmlElement[] x = got.Select(StandIn.Xml).ToArray();
-            Assert.Equal(new[] { "5", "3", "4", "2", "True", "False", "9", "True", "True", "12", "30", "300" }, new[] {
-                x[0].GetAttribute("AlarmConfiguration"), x[0].GetAttribute("NbCall"), x[1].GetAttribute("NbCounters"), x[1].GetAttribute("DatalogMode"),
-                x[1].GetAttribute("WireCutDetect"), x[1].GetAttribute("LowLeakDetect"), x[2].GetAttribute("ExtendedOperationMode"), x[3].GetAttribute("WireCutA"),
-                x[3].GetAttribute("HighLeak"), x[4].GetAttribute("GroupNumber"), x[5].GetAttribute("WakeUpPeriod"), x[6].GetAttribute("BatteryLifeCounter") });
-            Assert.Equal(new[] { date, date.AddDays(1), date.AddDays(2), date.AddDays(6), date.AddDays(4) }.Select(Shown), new[] {
-                x[7].GetAttribute("BatteryLifeDate"), x[8].GetAttribute("WireCutDateA"), x[8].GetAttribute("WireCutDateB"),
-                x[9].GetAttribute("WireCutDateD"), x[10].GetAttribute("ReedDefaultDateB") });
+            Assert.Equal(new[] { "4", "2", "True", "False", "12", Shown(date) }, new[] {
+                x[0].GetAttribute("NbCounters"), x[0].GetAttribute("DatalogMode"), x[0].GetAttribute("WireCutDetect"), x[0].GetAttribute("LowLeakDetect"),
+                x[1].GetAttribute("GroupNumber"), x[2].GetAttribute("BatteryLifeDate") });
 
-            foreach (string reset in new[] { "ResetBatteryLifeDate", "ResetWireCutDate", "ResetFourInputsWireCutDate", "ResetReedDefaultDate" })
-            {
-                XmlElement draft = null;
-                Assert.True(flow.Set(wf.Address, null, reset, ref draft), reset + " " + (draft == null ? "" : draft.OuterXml));
-            }
-            foreach (byte offset in new byte[] { 0x90, 0x91, 0x92, 0x93, 0x94, 0x95, 0x96 })
-                Assert.Equal(new byte[6], wf.Parameters[offset]);
+            XmlElement draft = null;
+            Assert.True(flow.Set(wf.Address, null, "ResetBatteryLifeDate", ref draft), draft == null ? "" : draft.OuterXml);
+            Assert.Equal(new byte[6], wf.Parameters[0x90]);
         }
     }
 

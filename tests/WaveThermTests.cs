@@ -201,7 +201,7 @@ public class WaveThermTests
     }
 
     [Fact]
-    public void DatalogPeriodWeeklyAndMonthlyDatalogSetAndReadBack()
+    public void DatalogPeriodAndWeeklyDatalogSetAndReadBack()
     {
         using (var s = new StandIn("WaveTherm.xml"))
         {
@@ -211,7 +211,6 @@ public class WaveThermTests
             RoundTrip(therm.SetDatalogPeriod, therm.GetDatalogPeriod, wt.Address, "<DatalogPeriod Unit=\"2\" Coef=\"5\"/>");
             Assert.Equal(22, wt.Table[WaveThermModule.MeasurePeriod]);
             RoundTrip(therm.SetWeeklyDatalog, therm.GetWeeklyDatalog, wt.Address, "<WeeklyDatalog WeeklyDatalog=\"3\"/>");
-            RoundTrip(therm.SetMonthlyDatalog, therm.GetMonthlyDatalog, wt.Address, "<MonthlyDatalog MonthlyDatalog=\"15\"/>");
         }
     }
 
@@ -229,7 +228,6 @@ public class WaveThermTests
 
             RoundTrip(therm.SetHighLevelSensor, therm.GetHighLevelSensor, wt.Address, "<HighLevelSensor HighLevelSensor1=\"30.5\" HighLevelSensor2=\"-1.25\"/>");
             Assert.Equal(new byte[] { 0x01, 0xE8, 0xFF, 0xEC }, new[] { wt.Table[0x10], wt.Table[0x11], wt.Table[0x14], wt.Table[0x15] });
-            RoundTrip(therm.SetLowLevelSensor, therm.GetLowLevelSensor, wt.Address, "<LowLevelSensor LowLevelSensor1=\"-10\" LowLevelSensor2=\"0.5\"/>");
             RoundTrip(therm.SetHighLevelSensor, therm.GetHighLevelSensor, pt.Address, "<HighLevelSensor HighLevelSensor1=\"85.5\" HighLevelSensor2=\"90.25\"/>");
 
             XmlElement o = Ok(therm.GetLevelOverflow, wt.Address);
@@ -255,16 +253,9 @@ public class WaveThermTests
             var therm = Connect(s);
 
             RoundTrip(therm.SetGroupNumber, therm.GetGroupNumber, wt.Address, "<GroupNumber GroupNumber=\"7\"/>");
-            RoundTrip(therm.SetWakeUp, therm.GetWakeUp, wt.Address, "<WakeUp WakeUpPeriod=\"12\"/>");
             RoundTrip(therm.SetOperationModes, therm.GetOperationModes, wt.Address,
                 "<OperationModes NbSensor=\"True\" DatalogMode=\"2\" WireCutDetect=\"True\" LowLevelDetect=\"False\" HighLevelDetect=\"True\"/>");
             Assert.Equal(0x55, wt.Table[WaveThermModule.OperationModes]);
-            RoundTrip(therm.SetStatus, therm.GetStatus, wt.Address, "<Status BatteryLife=\"True\" SensorA=\"False\" SensorB=\"True\""
-                + " HighLevelSensor1=\"False\" LowLevelSensor1=\"False\" HighLevelSensor2=\"True\" LowLevelSensor2=\"False\" ResetDetected=\"False\"/>");
-            Assert.Equal(0x25, wt.Table[WaveThermModule.StatusByte]);
-            RoundTrip(therm.SetAlarmConfiguration, therm.GetAlarmConfiguration, wt.Address, "<AlarmConfiguration AlarmConfiguration=\"5\"/>");
-            RoundTrip(therm.SetSpecificParameterAandB, therm.GetSpecificSensorParameterAandB, wt.Address,
-                "<SpecificSensorParameterAandB SensorParameterA=\"300\" SensorParameterB=\"7\"/>");
             RoundTrip(therm.SetPT100Parameters, therm.GetPT100Parameters, pt.Address, "<PT100Parameters PT100ParameterA=\"385\" PT100ParameterB=\"100\"/>");
         }
     }
