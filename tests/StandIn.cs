@@ -25,6 +25,25 @@ public sealed class StandIn : IDisposable
         return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name);
     }
 
+    /// <summary>A module's interop getter or setter: draft in and out, error text on failure.</summary>
+    public delegate bool Job(string address, string repeater, ref string draft, ref string error);
+
+    /// <summary>Runs a job that must succeed and returns the draft it hands back.</summary>
+    public static System.Xml.XmlElement Ok(Job job, string address, string draft = null)
+    {
+        string error = null;
+        Assert.True(job(address, null, ref draft, ref error), error);
+        return Xml(draft);
+    }
+
+    /// <summary>Runs a job that must fail and returns its error text.</summary>
+    public static string Fails(Job job, string address, string draft = null)
+    {
+        string error = null;
+        Assert.False(job(address, null, ref draft, ref error));
+        return error;
+    }
+
     /// <summary>A draft element, as a caller builds one.</summary>
     public static System.Xml.XmlElement Xml(string draft)
     {

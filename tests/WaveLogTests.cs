@@ -8,8 +8,6 @@ using Xunit;
 
 public class WaveLogTests
 {
-    delegate bool Call(string address, string repeater, ref string draft, ref string error);
-
     static readonly DateTime T0 = new DateTime(2025, 3, 4, 5, 6, 7);
     static readonly string[] Types = { "Open", "Close", "OpenLapse", "CloseLapse" };
 
@@ -150,7 +148,7 @@ public class WaveLogTests
         {
             WaveLogModule m;
             var log = Connected(s, out m);
-            var cases = new (Call set, Call get, string draft, byte offset, byte[] stored)[]
+            var cases = new (StandIn.Job set, StandIn.Job get, string draft, byte offset, byte[] stored)[]
             {
                 (log.SetAlarmConfiguration, log.GetAlarmConfiguration, "<AlarmConfiguration AlarmInput1=\"True\" AlarmInput2=\"False\" AlarmInput3=\"True\" AlarmInput4=\"False\" AlarmInputType=\"2\" AlarmTimeout=\"30\"/>", 0x02, new byte[] { 0x05 }),
                 (log.SetInputParameters, log.GetInputParameters, "<InputParameters LogInput1=\"True\" LogInput2=\"True\" LogInput3=\"False\" LogInput4=\"False\" LapseDuration=\"600\"/>", 0x06, new byte[] { 0x02, 0x58 }),

@@ -9,8 +9,6 @@ public class WaveTankTests
 {
     const string Address = "013a00000001";
 
-    delegate bool Call(string address, string repeater, ref string draft, ref string error);
-
     static WaveTank Connect(StandIn s)
     {
         var tank = new WaveTank();
@@ -18,21 +16,15 @@ public class WaveTankTests
         return tank;
     }
 
-    /// <summary>Calls an interop getter/setter; asserts success and returns the draft it gave back.</summary>
-    static XmlElement Ok(Call call, string draft = null)
+    /// <summary>StandIn.Ok and StandIn.Fails on this module's address.</summary>
+    static XmlElement Ok(StandIn.Job call, string draft = null)
     {
-        string error = null;
-        Assert.True(call(Address, null, ref draft, ref error), error);
-        var doc = new XmlDocument();
-        doc.LoadXml(draft);
-        return doc.DocumentElement;
+        return StandIn.Ok(call, Address, draft);
     }
 
-    static string Fails(Call call, string draft = null)
+    static string Fails(StandIn.Job call, string draft = null)
     {
-        string error = null;
-        Assert.False(call(Address, null, ref draft, ref error));
-        return error;
+        return StandIn.Fails(call, Address, draft);
     }
 
     [Fact]

@@ -7,33 +7,15 @@ using System.Xml;
 using Renvetra;
 using Renvetra.StandIn;
 using Xunit;
+using static StandIn;
 
 public class WaveThermTests
 {
-    delegate bool Job(string address, string repeater, ref string draft, ref string error);
-
     static WaveTherm Connect(StandIn s)
     {
         var therm = new WaveTherm();
         Assert.True(therm.Connect(s.Port, null));
         return therm;
-    }
-
-    /// <summary>Runs a job that must succeed and returns the draft it hands back.</summary>
-    static XmlElement Ok(Job job, string address, string draft = null)
-    {
-        string error = null;
-        Assert.True(job(address, null, ref draft, ref error), error);
-        var doc = new XmlDocument();
-        doc.LoadXml(draft);
-        return doc.DocumentElement;
-    }
-
-    static string Fails(Job job, string address, string draft = null)
-    {
-        string error = null;
-        Assert.False(job(address, null, ref draft, ref error));
-        return error;
     }
 
     static string At(XmlElement e, string xpath)
