@@ -114,8 +114,10 @@ public class WaveTankTests
     {
         using (var s = new StandIn("WaveTank.xml"))
         {
-            Seed(s.Modem.Add(new WaveTankModule(Address)), 100);
-            XmlElement log = Ok(Connect(s).GetExtendedDatalog, "<ExtendedDatalog NbRecord=\"70\" Start=\"10\"/>");
+            var m = s.Modem.Add(new WaveTankModule(Address));
+            Seed(m, 100);
+            var tank = Connect(s);
+            XmlElement log = Ok(tank.GetExtendedDatalog, "<ExtendedDatalog NbRecord=\"70\" Start=\"10\"/>");
             Assert.Equal("", log.GetAttribute("Error"));
             Assert.Equal("07/03/2024 14:00", log.GetAttribute("Date"));
             Assert.Equal("79", log.GetAttribute("First"));
@@ -128,6 +130,8 @@ public class WaveTankTests
             Assert.Equal("25", values[1].InnerText);
             Assert.Equal("69", later[5].GetAttribute("Index"));
             Assert.Equal("100", later[5].InnerText);                   // age 10 = record 89
+            m.LastFragmentCut = 2;                                     // second frame one value short
+            Assert.Equal("invalid buffer size :  response", Fails(tank.GetExtendedDatalog, "<ExtendedDatalog NbRecord=\"70\" Start=\"10\"/>"));
         }
     }
 
@@ -186,6 +190,8 @@ public class WaveTankTests
             Ok(tank.SetDate, "<Date Date=\"2025-01-02 03:04\"/>");
             Assert.Equal(new DateTime(2025, 1, 2, 3, 4, 0), m.Clock);
             Assert.Equal("02/01/2025 03:04", Ok(tank.GetDate).GetAttribute("Date"));
+            Ok(tank.SetDate, "<Date Date=\"07/03/2025 03:04\"/>");   // the form GetDate gives
+            Assert.Equal(new DateTime(2025, 3, 7, 3, 4, 0), m.Clock);
             Ok(tank.SetHighLevelSensor, "<HighLevelSensor HighLevelSensor=\"75\"/>");
             Ok(tank.SetLowLevelSensor, "<LowLevelSensor LowLevelSensor=\"25\"/>");
             Assert.Equal(new byte[] { 0x0C, 0x00 }, m.Parameters[0x07]);

@@ -939,9 +939,9 @@ namespace Renvetra
                     // In later frames the two range fields sit at offsets 6 and 10 of the
                     // 14-character frame header, and are read the same way as in frame 1.
                     int jMax=Convert.ToInt32(response.Substring(iSMax+6,4),16)-Convert.ToInt32(response.Substring(iSMax+10,4),16)+1;
-                    // This compares against the frame size alone, not the position iFrame. The
-                    // Substring calls below still throw if the response is shorter than the frame.
-                    if(jMax*4+14 > response.Length)
+                    // The frame's jMax values, read from the position iFrame on, must lie within
+                    // the response.
+                    if(iFrame+jMax*4 > response.Length)
                     {
                         draft.SetAttribute("Error",string.Concat(ErrorEnum.COM_InvalidBufferSize," response"));
                         return false;
@@ -1765,9 +1765,13 @@ namespace Renvetra
             // No Date attribute means the module is set to the PC's current local time.
             if(null != dateStr && 0 < dateStr.Length)
             {
-                // Parsed with the current culture. A format the culture cannot read throws, and no
-                // Error attribute is written.
-                date=System.DateTime.Parse(dateStr);
+                // The form GetDate gives ("dd/MM/yyyy HH:mm") is read as such; any other is parsed
+                // with the current culture. A format the culture cannot read throws, and no Error
+                // attribute is written.
+                if(!System.DateTime.TryParseExact(dateStr,"dd/MM/yyyy HH:mm",null,System.Globalization.DateTimeStyles.None,out date))
+                {
+                    date=System.DateTime.Parse(dateStr);
+                }
             }
             else
             {

@@ -29,6 +29,8 @@ namespace Renvetra.StandIn
         public DateTime? DatalogDate;
         /// <summary>Up to 5 events each; missing ones are sent with an FF date.</summary>
         public readonly List<Overflow> Highs = new List<Overflow>(), Lows = new List<Overflow>();
+        /// <summary>Bytes left off the end of the last extended-datalog fragment (a reply cut short).</summary>
+        public int LastFragmentCut;
 
         public WaveTankModule() : this("013a00000001") { }
         public WaveTankModule(string address) : base(address) { }
@@ -73,6 +75,7 @@ namespace Renvetra.StandIn
                     k == 1 ? Date(DatalogDate) : new byte[0], Be((ushort)a, 2), Be((ushort)b, 2),
                     Enumerable.Range(b, a - b + 1).Reverse().SelectMany(age => Be(Datalog[Datalog.Count - 1 - age], 2)).ToArray()));
             }
+            frames[n - 1] = frames[n - 1].Take(frames[n - 1].Length - LastFragmentCut).ToArray();
             return frames;
         }
 
