@@ -139,6 +139,8 @@ public class WaveThermTests
             Assert.Equal("02/01/2025 03:04", d.GetAttribute("Date"));
             Assert.Equal("Thursday", d.GetAttribute("DayOfWeek"));
             Assert.Equal("4", d.GetAttribute("DayNumber"));
+            Ok(therm.SetDate, wt.Address, "<SetDate Date=\"07/03/2025 03:04\"/>");   // the form GetDate gives
+            Assert.Equal(new DateTime(2025, 3, 7, 3, 4, 0), wt.Clock);
         }
     }
 
@@ -179,6 +181,11 @@ public class WaveThermTests
 
             Assert.Equal("03", Ok(therm.GetNumberLogLoops, wt.Address).GetAttribute("NumberLogLoops"));
             Assert.Equal("150", Ok(therm.GetDatalogCount, wt.Address).GetAttribute("DatalogCount"));
+
+            pt.Log.AddRange(Enumerable.Repeat(1.5, 40));
+            wt.LastPacketCut = pt.LastPacketCut = 2;                   // last packet cut short
+            Assert.Equal(WaveTherm.ErrorEnum.COM_InvalidBufferSize + " response", Fails(therm.GetExtendedDatalog, wt.Address, "<ExtendedDatalog NbRecord=\"120\" Start=\"10\"/>"));
+            Assert.Equal(WaveTherm.ErrorEnum.COM_InvalidBufferSize + " response", Fails(therm.GetExtendedDatalog, pt.Address, "<ExtendedDatalog NbRecord=\"41\" Start=\"0\"/>"));
         }
     }
 

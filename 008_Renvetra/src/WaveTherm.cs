@@ -850,9 +850,9 @@ namespace Renvetra
                     XmlElement evt = draft.OwnerDocument.CreateElement("Event");
                     evt = (XmlElement)HLElem.AppendChild(evt);
 
-                    // Only the 22 characters of the shorter WaveTherm record are checked here. A
-                    // PT record uses 26 characters, with an 8-character value at start + 18.
-                    if (buffer.Length < start + 22) {
+                    // A WaveTherm record uses 22 characters; a PT record uses 26, with an
+                    // 8-character value at start + 18.
+                    if (buffer.Length < start + (IsWaveTherm(address) ? 22 : 26)) {
                         draft.SetAttribute("Error", ErrorEnum.COM_InvalidBufferSize);
                         return false;
                     }
@@ -1421,7 +1421,8 @@ namespace Renvetra
                 else 
                     draft.SetAttribute("Error", ErrorEnum.COM_InvalidParamValue + "ResistorA , ResistorB");
                 }
-            draft.SetAttribute("Error", ErrorEnum.COM_RadioError );
+            else
+                draft.SetAttribute("Error", ErrorEnum.COM_RadioError );
            return false;
         }
         
@@ -1469,12 +1470,15 @@ namespace Renvetra
 
             DateTime dt = DateTime.Now;
             string att = draft.GetAttribute("Date");
-            if (att != null && 0 < att.Length)
-                dt = DateTime.Parse(att);
+            if (att != null && 0 < att.Length) {
+                if (!DateTime.TryParseExact(att, "dd/MM/yyyy HH:mm", null, System.Globalization.DateTimeStyles.None, out dt))
+                    dt = DateTime.Parse(att);
+                }
             else
                 dt = DateTime.Now;
-            // Command 13 carries the encoded date. DateTime.Parse reads the Date attribute in the
-            // current culture and throws on text it cannot parse. With no Date attribute the
+            // Command 13 carries the encoded date. The Date attribute in the form GetDate gives
+            // ("dd/MM/yyyy HH:mm") is read as such; any other is read by DateTime.Parse in the
+            // current culture, which throws on text it cannot parse. With no Date attribute the
             // current local time is sent.
             string radioDraft = "13" + Lan.encodeDate(dt);
             string draftError = null;
@@ -2165,7 +2169,7 @@ namespace Renvetra
                     }
                     curThermIdx += 14;
                     int NbRecordInPacket = Convert.ToInt32(buffer.Substring(curPacketIdx + 6, 4), 16) - Convert.ToInt32(buffer.Substring(curPacketIdx + 10, 4), 16) + 1;
-                    if (NbRecordInPacket * 4 + 14 > buffer.Length) {
+                    if (curThermIdx + NbRecordInPacket * 4 > buffer.Length) {
                         draft.SetAttribute("Error", ErrorEnum.COM_InvalidBufferSize + " response");
                         return false;
                     }
@@ -2262,7 +2266,7 @@ namespace Renvetra
                     }
                     curThermIdx += 14;
                     int NbRecordInPacket = Convert.ToInt32(buffer.Substring(curPacketIdx + 6, 4), 16) - Convert.ToInt32(buffer.Substring(curPacketIdx + 10, 4), 16) + 1;
-                    if (NbRecordInPacket * 8 + 14 > buffer.Length) {
+                    if (curThermIdx + NbRecordInPacket * 8 > buffer.Length) {
                         draft.SetAttribute("Error", ErrorEnum.COM_InvalidBufferSize + " response");
                         return false;
                     }

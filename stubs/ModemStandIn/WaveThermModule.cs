@@ -42,6 +42,8 @@ namespace Renvetra.StandIn
         public readonly List<Overflow> Overflows = new List<Overflow>();
         /// <summary>Records in each packet of the extended datalog.</summary>
         public int RecordsPerPacket;
+        /// <summary>Bytes left off the end of the last extended-datalog packet (a reply cut short).</summary>
+        public int LastPacketCut;
 
         public WaveThermModule() : this("011900000001") { }
         public WaveThermModule(string address) : base(address)
@@ -150,6 +152,7 @@ namespace Renvetra.StandIn
                     n == 0 ? DateBytes(LogDate) : new byte[0],
                     new byte[] { (byte)(idxA >> 8), (byte)idxA, (byte)(idxB >> 8), (byte)idxB }, Newest(skip, inPacket)));
             }
+            answer[packets - 1] = answer[packets - 1].Take(answer[packets - 1].Length - LastPacketCut).ToArray();
             return answer;
         }
 
