@@ -1473,7 +1473,7 @@ namespace Renvetra
             if (att != null && 0 < att.Length) {
                 if (!DateTime.TryParseExact(att, "dd/MM/yyyy HH:mm", null, System.Globalization.DateTimeStyles.None, out dt))
                     dt = DateTime.Parse(att);
-                }
+            }
             else
                 dt = DateTime.Now;
             // Command 13 carries the encoded date. The Date attribute in the form GetDate gives
