@@ -149,6 +149,9 @@ public class WaveCellTests
             Assert.True(cell.ReadParametersVB6(Cell, out sim, out pin, out list, out uplink, out alert, ref error), error);
             Assert.Equal(new[] { "33,0699", "4321", "404040404040404000", "49,0100" }, new[] { sim, pin, uplink, alert });
             Assert.Equal("33,0611;33,0622;33,0633;33,0644;33,0655;33,0666;33,0677;33,0688", list);
+            Assert.True(cell.WriteParameters(Cell, null, "1234", ref callers, null, null, ref error), error);
+            Assert.True(cell.ReadParameters(Cell, out sim, out pin, out read, out uplink, out alert, ref error), error);
+            Assert.Equal(callers, read);
         }
     }
 
@@ -207,9 +210,13 @@ public class WaveCellTests
             WaveCellModule m;
             var cell = Connect(s, out m);
             string error = null, data = "00";
-            string[] callers = new string[7], status;
+            string[] callers = new string[7], status, rssi = null;
             Assert.False(cell.GetFirmware("0124", ref data, ref error));
             Assert.Equal("parameter 1 : unexpected length", error);
+            Assert.False(cell.GetFirmware(null, ref data, ref error));
+            Assert.Equal("parameter 1 is undefined", error);
+            Assert.False(cell.ReadRSSI(Cell, new[] { "" }, null, ref rssi, out error));
+            Assert.Equal("parameter 2 is null", error);
             Assert.False(cell.AddModule(Cell, "01150000001G", "0a01", null, null, null, null, ref error));
             Assert.Equal("parameter 2 : unvalid hexadecimal value", error);
             Assert.False(cell.ReadE2PROM(Cell, 5, "0000", 1, ref data, ref error));
@@ -220,6 +227,11 @@ public class WaveCellTests
             Assert.Equal("parameter 3 : invalid parameter length", error);
             Assert.False(cell.WriteParameters(Cell, "0611", "1234", ref callers, null, "0622", ref error));
             Assert.Equal("parameter 4 has an invalid array size", error);
+            callers = Enumerable.Repeat("0611", 7).Concat(new[] { "33,06123456789012345" }).ToArray();
+            Assert.False(cell.WriteParameters(Cell, "0611", "1234", ref callers, null, "0622", ref error));
+            Assert.Equal(0, m.Eeprom[0][0x0B]);
+            Assert.False(cell.WriteParameters(Cell, "0611", null, ref callers, null, "0622", ref error));
+            Assert.Equal("parameter 3 : invalid parameter length", error);
             Assert.False(cell.SetAlarmRelayRoute(Cell, new[] { Router }, "0115", new[] { "01" }, out status, ref error));
             Assert.Equal("parameter 3 length is invalid", error);
         }

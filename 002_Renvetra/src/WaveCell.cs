@@ -994,7 +994,12 @@ namespace Renvetra {
 
             string line = this.AppendFormattedPhoneNumber(SIMCardTelNumber, ref error);
 
-            line = line + this.AppendFormattedPINCode(PINCode);
+            string pin = this.AppendFormattedPINCode(PINCode);
+            if(pin == null) {
+                error = "parameter 3 : invalid parameter length";
+                return false;
+            }
+            line = line + pin;
 
             int NbCallers = AuthorizedCallers.Length;
             for(int i = 0; i < NbCallers; i++) {
@@ -1014,6 +1019,9 @@ namespace Renvetra {
             }
 
             line = line + uplinkAndSmsMessage + AppendFormattedPhoneNumber(alertTelNumber, ref error);
+            if(error != null) {
+                return false;
+            }
 
             return (basicWriteEEPROM(address, 1, "000B", line, (byte)(line.Length / 2), ref error));
         }
@@ -1031,7 +1039,7 @@ namespace Renvetra {
             string tmpPhone = PhoneNumber;
             string cc = this.countryCode;
 
-            if(PhoneNumber.Length == 0) {
+            if(PhoneNumber == null || PhoneNumber.Length == 0) {
                 tmpPhone = "91,";
             }
             else {
@@ -1076,7 +1084,7 @@ namespace Renvetra {
         /// </summary>
         private string AppendFormattedPINCode(string PIN) {
 
-            if(PIN.Length != 4) {
+            if(PIN == null || PIN.Length != 4) {
                 return null;
             }
 
@@ -1102,7 +1110,7 @@ namespace Renvetra {
         public bool CheckHexString(string address, short expectedLength, short paramNumber, ref string error) {
             if(address == null || "" == address) {
                 error = "parameter " + paramNumber.ToString() + " is undefined";
-                return true;
+                return false;
             }
 
             if(expectedLength != address.Length) {
@@ -1253,7 +1261,7 @@ namespace Renvetra {
         private bool CheckPath(string bstr, uint elementSize, byte paramNumber, ref string error) {
             if(bstr == null || "" == bstr) {
                 error = "parameter " + paramNumber.ToString() + " is null";
-                return true;
+                return false;
             }
             double len = bstr.Length;
             if(Math.IEEERemainder(len, elementSize) != 0) {
@@ -1305,7 +1313,7 @@ namespace Renvetra {
         private bool CheckArray(ref string[] psa, long expectedDim, long expectedLength, byte paramNumber, ref string error) {
 
             // string[] can be undefined
-            if(psa == null || psa.Length == 0) {
+            if(psa == null) {
                 return true;
             }
 
