@@ -59,7 +59,7 @@ public class WaveHubTests
             Assert.Equal("Thursday", date.GetAttribute("DayOfWeek"));
             Assert.Equal("4", date.GetAttribute("DayNumber"));
             Assert.True(hub.GetRSSI(a, null, ref draft, ref error), error);
-            Assert.Equal("196", StandIn.Xml(draft).GetAttribute("RSSI"));
+            Assert.Equal("-60", StandIn.Xml(draft).GetAttribute("RSSI"));
             Assert.True(hub.GetFirmware(a, null, ref draft, ref error), error);
             Assert.Equal("0123", StandIn.Xml(draft).GetAttribute("Firmware"));
             draft = "<FriendlyName FriendlyName=\"Boiler room\"/>";
@@ -94,6 +94,9 @@ public class WaveHubTests
             Assert.Equal("000000000000", last.GetAttribute("Rep2"));
             Assert.True(hub.GetNbSensor(a, null, ref draft, ref error), error);
             Assert.Equal("11", StandIn.Xml(draft).GetAttribute("NbSensor"));
+            XmlElement noId = StandIn.Xml("<AddSensor><Sensor Address=\"012300000999\" GroupNumber=\"5\"/></AddSensor>");
+            Assert.False(hub.SetAddSensor(a, null, ref noId));
+            Assert.Equal(WaveHub.ErrorEnum.XML_ParamUndefined + ", ID", ((XmlElement)noId.FirstChild).GetAttribute("Error"));
             draft = "<RemoveSensor ID0=\"300\" ID1=\"305\"/>";
             Assert.True(hub.SetRemoveSensor(a, null, ref draft, ref error), error);
             Assert.Equal(new[] { 301, 302, 303, 304, 306, 307, 308, 309, 310 }, module.Sensors.Select(x => (int)x.Id));

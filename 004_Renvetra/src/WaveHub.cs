@@ -455,8 +455,8 @@ namespace Renvetra
                 {
                     string SRssi = receive.Substring(4, 2);
 
-                    // The RSSI byte is read from characters 4-5 of the reply.
-                    int rssi = Convert.ToInt16(SRssi, 16);
+                    // The RSSI byte at characters 4-5 of the reply is a signed level in dBm.
+                    int rssi = (sbyte)Convert.ToByte(SRssi, 16);
 
                     draft.SetAttribute("RSSI", rssi.ToString());
 
@@ -2056,11 +2056,9 @@ namespace Renvetra
             foreach (XmlElement sensor in draft.ChildNodes)
             {
                 nbsensor++;
-                // ID and group are converted from decimal before the missing checks, so an empty
-                // or absent ID throws a FormatException instead of reaching them.
-                string sensorID = System.Convert.ToString(System.Convert.ToInt32(sensor.GetAttribute("ID"), 10), 16);
+                string sensorID = sensor.GetAttribute("ID");
                 string sensorAddress = sensor.GetAttribute("Address");
-                string sensorGroup = System.Convert.ToString(System.Convert.ToInt32(sensor.GetAttribute("GroupNumber"), 10), 16);
+                string sensorGroup = sensor.GetAttribute("GroupNumber");
                 string sensorRep1 = sensor.GetAttribute("Rep1");
                 string sensorRep2 = sensor.GetAttribute("Rep2");
                 string sensorRep3 = sensor.GetAttribute("Rep3");
@@ -2076,6 +2074,9 @@ namespace Renvetra
                     sensor.SetAttribute("Error", error);
                     return false;
                 }
+                // ID and group are given in decimal and sent in hex.
+                sensorID = System.Convert.ToString(System.Convert.ToInt32(sensorID, 10), 16);
+                sensorGroup = System.Convert.ToString(System.Convert.ToInt32(sensorGroup, 10), 16);
 
                 // parameters length
                 if (4 < sensorID.Length) error = error + " " + ErrorEnum.XML_ParamInvalid + "ID";
