@@ -116,6 +116,9 @@ public class WaveLogTests
             Assert.Equal("0", StandIn.Xml(draft).GetAttribute("DatalogCount"));
             Assert.True(log.GetDatalog(m.Address, null, ref draft, ref error), error);
             Assert.All(StandIn.Xml(draft).SelectNodes("Event").Cast<XmlElement>(), e => Assert.Equal("False", e.GetAttribute("Validity")));
+            draft = "<ExtendedDatalog NbRecord=\"10\" Start=\"0\"/>";
+            Assert.True(log.GetExtendedDatalog(m.Address, null, ref draft, ref error), error);
+            Assert.Empty(Events(StandIn.Xml(draft)));
         }
     }
 

@@ -497,12 +497,12 @@ namespace Renvetra
 				return false; //error
 			}
 			// Characters 2-3 and 4-5 give the first and last fragment numbers; fragments in that
-			// range are decoded in order.
+			// range are decoded in order; a first of 0 (no data) decodes none.
 			int first=Convert.ToInt32(readframe.Substring(2,2),16);	//when no data available, first field is 0
 			int last=Convert.ToInt32(readframe.Substring(4,2),16);
 			int indexFrame=14;
 			int index_global=0;
-			for (int frag=first;frag<last+1;frag++)
+			for (int frag=first;0<frag && frag<last+1;frag++)
 			{
 				if (1==frag)
 				{
@@ -1406,6 +1406,8 @@ namespace Renvetra
 			}
 			// Without attributes the draft is filled with zero-valued Input, Type and Level
 			// attributes as a template for the caller, and the call fails.
+			if (draft==null)
+				draft=draftdocument.CreateElement("Output");
 			for(;i<4;i++)
 			{
 				draft.SetAttribute("Input"+Convert.ToString(i+1),"0");

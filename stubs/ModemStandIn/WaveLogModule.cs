@@ -3,9 +3,9 @@
 // count at 12, battery-life and sensor-default dates at 90 and 91). It answers the I/O state (01),
 // output commands (02), the 8 newest events (03), a log reset (04), the extended datalog (06,
 // 16 events per fragment, newest first: `Start` is the log index of the first event sent, 0 the
-// oldest; a start past the log is refused with 86 FF), the clock (12/13), and takes a zero date
-// written to 90 or 91 as "reset to the module's clock". Its alarm carries the input states and
-// the clock with seconds.
+// oldest; an empty log answers fragment 0 of 0, a start past the log is refused with 86 FF), the
+// clock (12/13), and takes a zero date written to 90 or 91 as "reset to the module's clock". Its
+// alarm carries the input states and the clock with seconds.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -72,6 +72,8 @@ namespace Renvetra.StandIn
         {
             RequestedCount = count;
             RequestedStart = start;
+            if (Events.Count == 0)
+                return One(new byte[] { 0x86, 0, 0, 0, 0, 0, 0 });
             if (count == 0 || start >= Events.Count)
                 return One(new byte[] { 0x86, 0xFF });
             int end = Math.Max(0, start - count + 1), fragments = (start - end) / 16 + 1;
