@@ -208,6 +208,22 @@ public class WaveFlowRtmTests
             Assert.True(back.Get(rtm.profile, out readMode, out error), error);
             Assert.Equal(OperatingMode.eDataloging.OnceAMonth, readMode.Datalogging);
             Assert.Equal(eActivate.Activated, readMode.ExtremeLeakDetection);
+
+            var enc = s.Modem.Add(new WaveFlowRtmModule("015100000008", true));
+            enc.Parameters.Remove(0x58);
+            var ports = new Parameters();
+            Assert.True(ports.AddEncoderModel(1, 1208, out error) && ports.AddEncoderUnit(0, 3, out error) && ports.AddEncoderUnit(1, 4, out error)
+                && ports.AddAlarmConfiguration(new AlarmConfigurationEncoder(), out error));
+            Assert.True(Rtm(s, enc).WriteParameters(new OperatingModeEncoder(0), ports, out error), error);
+            Assert.Equal(new[] { 0, 1208, 3, 4 }, new byte[] { 0x1D, 0x1E, 0x1F, 0x20 }.Select(id => enc.Parameters[id][0] * 256 + enc.Parameters[id][1]));
+            Assert.IsType<AlarmConfigurationEncoder>(ports.GetWritingError(0, out error));
+            ports = new Parameters();
+            ushort model, encoderUnit;
+            Assert.True(ports.AddEncoderModel(1, out error) && ports.AddEncoderUnit(1, out error));
+            Assert.True(Rtm(s, enc).ReadParameters(ports, out error), error);
+            Assert.True(ports.GetEncoderModel(1, out model, out error), error);
+            Assert.True(ports.GetEncoderUnit(1, out encoderUnit, out error), error);
+            Assert.Equal(new[] { 1208, 4 }, new[] { model, encoderUnit }.Select(v => (int)v));
         }
     }
 
@@ -343,7 +359,8 @@ public class WaveFlowRtmTests
             encoder.AlarmValue = 3;
             new WaveFlowRTM(s.Port);
             RenvetraAlarm got = null;
-            WaveflowRTMAlarm.AlarmHandler handler = (sender, a) => got = got ?? a;
+            int calls = 0;
+            WaveflowRTMAlarm.AlarmHandler handler = (sender, a) => { calls++; got = got ?? a; };
             WaveFlowRTM.Alarm += handler;
             try
             {
@@ -364,6 +381,11 @@ public class WaveFlowRtmTests
                 Assert.False(e.IsLowBatteryWarning(out value));
                 Assert.True(e.IsBackflow(out value));
                 Assert.Equal(3, value);
+
+                got = null;
+                s.Modem.Send(0x40, ModemStandIn.Concat(pulse.AddressBytes, new byte[] { 0x40, 0x01 }));
+                Assert.True(SpinWait.SpinUntil(() => calls == 3, 5000));
+                Assert.Null(got);
             }
             finally
             {
@@ -426,6 +448,7 @@ public class WaveFlowRtmTests
             IHeader h; uint[] indexes; string error;
             Assert.True(rtm.GetIndex(out h, out indexes, out error), error);
             Assert.Equal(m.Indexes, indexes);
+            Assert.Equal("9c4050000002", rtm.GetAddressFromSerialNumber("400008000000002"));
         }
     }
 

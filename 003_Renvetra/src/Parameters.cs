@@ -1227,7 +1227,7 @@ namespace Renvetra
                 case 0:
                     return AddParam(eEncoder.ModelPortA, value, out error);
                 case 1:
-                    return AddParam(eEncoder.ModelPortA, value, out error);
+                    return AddParam(eEncoder.ModelPortB, value, out error);
                 default:
                     error = "Invalid port number, range is 0-1";
                     return false;
@@ -1251,7 +1251,7 @@ namespace Renvetra
                         offset = FindID((byte)eEncoder.ModelPortA);
                         break;
                     case 1:
-                        offset = FindID((byte)eEncoder.ModelPortA);
+                        offset = FindID((byte)eEncoder.ModelPortB);
                         break;
                     default:
                         error = "Invalid port number, range is 0-1";
@@ -1287,9 +1287,9 @@ namespace Renvetra
             switch (port)
             {
                 case 0:
-                    return AddParam(eEncoder.ModelPortA, value, out error);
+                    return AddParam(eEncoder.UnitPortA, value, out error);
                 case 1:
-                    return AddParam(eEncoder.ModelPortA, value, out error);
+                    return AddParam(eEncoder.UnitPortB, value, out error);
                 default:
                     error = "Invalid port number, range is 0-1";
                     return false;
@@ -1310,10 +1310,10 @@ namespace Renvetra
                 switch (port)
                 {
                     case 0:
-                        offset = FindID((byte)eEncoder.ModelPortA);
+                        offset = FindID((byte)eEncoder.UnitPortA);
                         break;
                     case 1:
-                        offset = FindID((byte)eEncoder.ModelPortA);
+                        offset = FindID((byte)eEncoder.UnitPortB);
                         break;
                     default:
                         error = "Invalid port number, range is 0-1";
@@ -3281,9 +3281,9 @@ namespace Renvetra
                         {
                             if (enValue.MoveNext() && Convert.ToByte(enType.Current) == paramID)
                             {
-                                if (enType.Current.GetType().Equals(typeof(ControlByte)))
+                                if (enValue.Current is ControlByte)
                                 {
-                                    ControlByte param = (ControlByte)enType.Current;
+                                    ControlByte param = (ControlByte)enValue.Current;
                                     return param;
                                 }
                                 return enType.Current;

@@ -144,14 +144,15 @@ namespace Renvetra
     }
 
     /// <summary>
-    /// Every member is given 0x1D explicitly.
+    /// Only the first member has a value, so the rest count up from 0x1D: the models for ports A
+    /// and B are 0x1D and 0x1E, the units 0x1F and 0x20, just before the leakage IDs at 0x21.
     /// </summary>
     public enum eEncoder
     {
         ModelPortA = 0x1D,
-        ModelPortB = 0x1D,
-        UnitPortA = 0x1D,
-        UnitPortB = 0x1D
+        ModelPortB,
+        UnitPortA,
+        UnitPortB
     }
 
     /// <summary>

@@ -2011,9 +2011,9 @@ namespace Renvetra
                 return false;
             }
 
-            // DateTime.Parse uses the current culture, so "dd/MM/yyyy HH:mm" parses as intended
-            // only where day comes first. It throws FormatException on text it cannot read.
-            DateTime d = DateTime.Parse(attribute);
+            // The day comes first, as in the "dd/MM/yyyy HH:mm" GetDate gives, whatever the current
+            // culture; ISO text reads the same. It throws FormatException on text it cannot read.
+            DateTime d = DateTime.Parse(attribute, new System.Globalization.DateTimeFormatInfo() { ShortDatePattern = "dd/MM/yyyy" });
 
             string send = "13" + Lan.encodeDate(d);
             string error = null;

@@ -148,7 +148,7 @@ namespace Renvetra
 					doc2.LoadXml(Draft);
 					element = doc2.DocumentElement;
 				} catch(Exception e){
-					Draft = "<Parameters Error=\"" + e.Message +"\"/>";
+					Draft = "<Parameters Error=\"" + System.Security.SecurityElement.Escape(e.Message) +"\"/>";
 					return false;
 				}
 		    }
@@ -328,7 +328,7 @@ namespace Renvetra
 					doc2.LoadXml(Draft);
 					element = doc2.DocumentElement;
 				} catch(Exception e){
-					Draft = "<Parameters Error=\"" + e.Message +"\"/>";
+					Draft = "<Parameters Error=\"" + System.Security.SecurityElement.Escape(e.Message) +"\"/>";
 					return false;
 				}
 		    }
@@ -577,6 +577,7 @@ namespace Renvetra
 									s_Padding = "00";
 							}catch( Exception e ) {
 								Draft.SetAttribute("Error", e.Message);
+								return false;
 							}								
 						}
 
@@ -714,7 +715,7 @@ namespace Renvetra
 					doc2.LoadXml(Draft);
 					element = doc2.DocumentElement;
 				} catch(Exception e){
-					Draft = "<Parameters Error=\"" + e.Message +"\"/>";
+					Draft = "<Parameters Error=\"" + System.Security.SecurityElement.Escape(e.Message) +"\"/>";
 					return false;
 				}
 		    }

@@ -74,7 +74,7 @@ namespace Renvetra
 				string sModel = SerialNumber.Substring(5, 2);
 				string sUnique = SerialNumber.Substring(7, 8);
 
-				s = Convert.ToString(Convert.ToInt16(sManuf, 10), 16);
+				s = Convert.ToString(Convert.ToUInt16(sManuf, 10), 16);
 				while (s.Length < 4) s= '0' + s;
 
 				s += Convert.ToByte(sModel, 10).ToString("x2");
@@ -290,6 +290,12 @@ namespace Renvetra
 
 				if (0x81 == response[0])	// test du code fonction
 				{
+					if (response.Length < 32)
+					{
+						error = "Invalid response length" + "\r\n" + Parameters.ConvertByteArrayToHexaString(response);
+						return false;
+					}
+
 					byte[] rawHeader = new byte[23];
 	
 					Array.Copy (response, 1, rawHeader, 0, rawHeader.Length);

@@ -36,7 +36,7 @@ namespace Renvetra
 		static internal WaveflowRTMAlarm CreateAlarm( byte[] frame )
 		{
 			//WaveflowRTM Alarm
-			if ( 0x40 == frame[0] )
+			if ( frame.Length >= 32 && 0x40 == frame[0] )
 			{
 				//Adapt alarm to profile
 				byte[] profileFrame = new byte[23];
@@ -51,7 +51,8 @@ namespace Renvetra
 					return new WaveflowRTMPulseAlarm(header,frame);	
 				return new WaveflowRTMEncoderAlarm(header,frame);					
 			}
-			// Frames whose first byte is not 0x40 give null, not an exception.
+			// Frames shorter than the 32 bytes the alarm classes read, or whose first byte is not
+			// 0x40, give null, not an exception.
 			return null;
 		}
 
