@@ -1,7 +1,5 @@
 using System;
-using System.Globalization;
 using System.Linq;
-using System.Threading;
 using System.Xml;
 using Renvetra;
 using Renvetra.StandIn;
@@ -83,17 +81,8 @@ public class WaveFlowTests
             XmlElement got = StandIn.Xml(draft);
             Assert.Equal(Shown(wf.Clock), got.GetAttribute("Date"));
             Assert.Equal("Thursday", got.GetAttribute("DayOfWeek"));
-            var culture = Thread.CurrentThread.CurrentCulture;
-            Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
-            try
-            {
-                Assert.True(flow.SetDate(wf.Address, null, got.OuterXml, ref error), error);
-                Assert.Equal(new DateTime(2025, 1, 2, 3, 9, 0), wf.Clock);
-            }
-            finally
-            {
-                Thread.CurrentThread.CurrentCulture = culture;
-            }
+            Assert.True(flow.SetDate(wf.Address, null, got.OuterXml, ref error), error);   // the form GetDate gives
+            Assert.Equal(new DateTime(2025, 1, 2, 3, 9, 0), wf.Clock);
         }
     }
 

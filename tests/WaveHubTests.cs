@@ -58,6 +58,9 @@ public class WaveHubTests
             Assert.Equal(Date(2025, 1, 2, 3, 4), date.GetAttribute("Date"));
             Assert.Equal("Thursday", date.GetAttribute("DayOfWeek"));
             Assert.Equal("4", date.GetAttribute("DayNumber"));
+            draft = "<SetDate Date=\"07/03/2025 03:04\"/>";                   // the form GetDate gives
+            Assert.True(hub.SetDate(a, null, ref draft, ref error), error);
+            Assert.Equal(new DateTime(2025, 3, 7, 3, 4, 0), module.Clock);
             Assert.True(hub.GetRSSI(a, null, ref draft, ref error), error);
             Assert.Equal("-60", StandIn.Xml(draft).GetAttribute("RSSI"));
             Assert.True(hub.GetFirmware(a, null, ref draft, ref error), error);

@@ -137,6 +137,9 @@ public class WaveLogTests
             Assert.True(log.GetDate(m.Address, null, ref draft, ref error), error);
             XmlElement date = StandIn.Xml(draft);
             Assert.Equal("02/01/2025 03:04 Thursday 4", date.GetAttribute("Date") + " " + date.GetAttribute("DayOfWeek") + " " + date.GetAttribute("DayNumber"));
+            draft = "<SetDate Date=\"07/03/2025 03:04\"/>";                   // the form GetDate gives
+            Assert.True(log.SetDate(m.Address, null, ref draft, ref error), error);
+            Assert.Equal(new DateTime(2025, 3, 7, 3, 4, 0), m.Clock);
             Assert.True(log.GetRSSI(m.Address, null, ref draft, ref error), error);
             Assert.Equal("196", StandIn.Xml(draft).GetAttribute("RSSI"));
             Assert.True(log.GetFirmware(m.Address, null, ref draft, ref error), error);

@@ -2011,9 +2011,11 @@ namespace Renvetra
                 return false;
             }
 
-            // The day comes first, as in the "dd/MM/yyyy HH:mm" GetDate gives, whatever the current
-            // culture; ISO text reads the same. It throws FormatException on text it cannot read.
-            DateTime d = DateTime.Parse(attribute, new System.Globalization.DateTimeFormatInfo() { ShortDatePattern = "dd/MM/yyyy" });
+            // The form GetDate gives ("dd/MM/yyyy HH:mm") is read as such; any other is parsed with
+            // the current culture, which throws FormatException on text it cannot read.
+            DateTime d;
+            if (!DateTime.TryParseExact(attribute, "dd/MM/yyyy HH:mm", null, System.Globalization.DateTimeStyles.None, out d))
+                d = DateTime.Parse(attribute);
 
             string send = "13" + Lan.encodeDate(d);
             string error = null;

@@ -1627,9 +1627,11 @@ namespace Renvetra
 
             if (date != null && 0 < date.Length)
             {
-                // Parsed with the current culture's rules; an unreadable date throws rather than
+                // The form GetDate gives ("dd/MM/yyyy HH:mm") is read as such; any other is parsed
+                // with the current culture's rules, and an unreadable date throws rather than
                 // failing softly. An empty attribute sends the current local time.
-                newtime = System.DateTime.Parse(date);
+                if (!System.DateTime.TryParseExact(date, "dd/MM/yyyy HH:mm", null, System.Globalization.DateTimeStyles.None, out newtime))
+                    newtime = System.DateTime.Parse(date);
             }
             else
             {

@@ -1111,9 +1111,10 @@ namespace Renvetra
 			string value=draft.GetAttribute("Date");
 			if (value!=null && 0<value.Length)
 			{
-				// DateTime.Parse follows the current culture, so the "Date" attribute must be in a
-				// form that culture accepts; without it the current time is sent.
-				date=System.DateTime.Parse(value);
+				// The form GetDate gives ("dd/MM/yyyy HH:mm") is read as such; any other must be in a
+				// form the current culture accepts; without it the current time is sent.
+				if (!System.DateTime.TryParseExact(value,"dd/MM/yyyy HH:mm",null,System.Globalization.DateTimeStyles.None,out date))
+					date=System.DateTime.Parse(value);
 			}
 			else
 			{
