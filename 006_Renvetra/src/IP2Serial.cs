@@ -245,14 +245,14 @@ namespace Renvetra
 
             int index = str.IndexOf("-");
 
-            while( index > 0)
+            while( index >= 0)
             {
                 str = str.Substring(0, index) + str.Substring(index + 1, str.Length - index -1);
                 index = str.IndexOf("-");
             }
 
             index = str.IndexOf(" ");
-            while( index > 0)
+            while( index >= 0)
             {
                 str = str.Substring(0, index) + str.Substring(index + 1, str.Length - index -1);
                 index = str.IndexOf(" ");

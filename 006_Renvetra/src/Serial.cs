@@ -508,15 +508,13 @@ namespace Renvetra
             if (str.Length == 1)
                 str = "0" + str;
             int j = str.IndexOf("-");
-            // The loops stop when a separator is at index 0, because j > 0 excludes it. Separators
-            // at the start stay in the string.
-            while (j > 0)
+            while (j >= 0)
             {
                 str = str.Substring(0, j) + str.Substring(j + 1, str.Length - j - 1);
                 j = str.IndexOf("-");
             }
             j = str.IndexOf(" ");
-            while (j > 0)
+            while (j >= 0)
             {
                 str = str.Substring(0, j) + str.Substring(j + 1, str.Length - j - 1);
                 j = str.IndexOf(" ");
