@@ -138,8 +138,11 @@ public class SdpTests
             Assert.True(s.Port.SetSDPChangeComInterop(false, true, Router, 0, 0, 0, null, out err), err);
             Wait(got, 2);
             Assert.True(s.Port.SetSDPChangeComInterop(true, true, Router, 0x30, 1, 5, null, out err), err);
-            var changes = Wait(got, 3).Cast<SDPChange>().ToList();
+            var events = Wait(got, 4);
+            var changes = events.Take(3).Cast<SDPChange>().ToList();
             Assert.Equal(new short[] { 2, 2, 0 }, changes.Select(c => c.Reason));
+            var routed = (SDPPairing)events[3];   // the remote node's pairing, announced by routing
+            Assert.Equal(new[] { Router, s.Modem.Address }, new[] { routed.TerminalDevice, routed.PairingDevice });
             Assert.Equal("No pairing", changes[1].GetReason);
             Assert.True(changes[2].ChangeAccepted);
             Assert.Equal(changes[1].TransactionID + 1, changes[2].TransactionID);
@@ -158,7 +161,21 @@ public class SdpTests
             string err;
             Assert.True(s.Port.SetSDPSearch(false, null, out err), err);
             Wait(got, 1);
-            Assert.True(s.Port.SetSDPSearch(true, "011200000099", out err), err);
+            bool thrown = false;
+            WavePort.RenvetraEventHandler faulty = (sender, e) => { thrown = true; throw new InvalidOperationException(); };
+            WavePort.RadioEvent += faulty;
+            try
+            {
+                Assert.True(s.Port.SetSDPSearch(true, "011200000099", out err), err);
+                new WaveFlowRtmModule().RaiseAlarm(s.Modem);   // right behind the event, and its subscriber throws
+                for (int i = 0; i < 50 && !thrown; i++)
+                    Thread.Sleep(100);
+                Thread.Sleep(300);
+            }
+            finally
+            {
+                WavePort.RadioEvent -= faulty;
+            }
             Wait(got, 2);
             var queue = new List<string>();
             bool next;

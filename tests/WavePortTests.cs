@@ -65,12 +65,15 @@ public class WavePortTests
             Assert.Equal(10, s.Modem.RadioParams[8][0]); Assert.Equal(61, s.Modem.RadioParams[8].Length);
             text = "05"; Assert.True(p.WriteRadioParam(0, ref text)); Assert.True(p.ReadRadioParam(0, ref text)); Assert.Equal("05", text);
             Assert.True(p.GetRadioAddress(ref text)); Assert.Equal("011200000001", text);
+            Assert.Equal(-1, p.GetCommPortNumber());   // a TCP link has no COM number
             Assert.True(p.GetFirmware(ref text)); Assert.Equal("02050012", text);
             Assert.True(p.SetParam(0x44, 3)); Assert.True(p.GetParam(0x54, ref value)); Assert.Equal(3, value);
             Assert.False(p.SetParam(0x44, 11));
             Assert.True(p.SetPhysicalConfiguration0("12")); Assert.True(p.GetPhysicalConfiguration0(out text)); Assert.Equal("12", text);
             Assert.True(p.TestMode(2)); Assert.True(p.GetFirmware(ref text)); Assert.Equal(2, s.Modem.TestMode);
             Assert.True(p.ResetTestMode()); Assert.True(p.GetFirmware(ref text)); Assert.Equal(0, s.Modem.TestMode);
+            s.Modem.SplitFrames = true; Assert.True(p.GetFirmware(ref text)); Assert.Equal("02050012", text);
+            s.Modem.Stop(); Assert.False(p.ReadRadioParam(0, ref text));   // no answer once the link is gone
         }
     }
 

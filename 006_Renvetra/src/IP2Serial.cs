@@ -27,6 +27,7 @@ namespace Renvetra
             try
             {
                 _Client.Connect(IpWavePort);
+                _IpWavePort = IpWavePort;
                 return true;
             }
             catch(Exception e) {
@@ -154,7 +155,10 @@ namespace Renvetra
                     iRead = _Client.Receive(RecvBuffer, 3, SocketFlags.None);
 
                     cbToread = RecvBuffer[2];
-                    iRead += _Client.Receive(RecvBuffer, 3, cbToread, SocketFlags.None);
+                    // A frame split over TCP segments is read until its body is complete
+                    for( int iPart = 1; iRead < 3 + cbToread && 0 < iPart; iRead += iPart) {
+                        iPart = _Client.Receive(RecvBuffer, iRead, 3 + cbToread - iRead, SocketFlags.None);
+                    }
 
 
                     baBuf = new byte[iRead - 1];

@@ -465,8 +465,8 @@ namespace Renvetra
         public SDPPairing( byte[]  byData, ushort sLen)
         {
             m_data = Serial.binToString(byData, sLen ,0);
-            if( 52 == byData[2] || 121 == byData[2])
-            {   // SDP local
+            if( 52 == byData[2] || 121 == byData[2] || 58 == byData[2])
+            {   // SDP local or routing
                 m_transactionID = Convert.ToInt16(m_data.Substring(12, 4), 16);
                 short transactionID = Convert.ToInt16(byData[8]);
                 m_device = m_data.Substring(18, 12);
@@ -665,7 +665,7 @@ namespace Renvetra
         public SDPSearch(byte[] byData, ushort sLen)
         {
 			m_data = Serial.binToString(byData, sLen ,0);
-            if( 121 == byData[2] && 0 == byData[3])
+            if( (121 == byData[2] || 52 == byData[2]) && 0 == byData[3])
             {   // SDP local
                 short nrx = Convert.ToInt16(byData[8]);
                 m_searchFailure = 0 == byData[9] ? false : true;

@@ -228,7 +228,7 @@ namespace Renvetra
                     //--- on indique la parité ---
                     string sparity = "n";
                     if (parity != 0)
-                        sparity = "y";
+                        sparity = "noems".Substring(parity, 1);    // 1 odd, 2 even, 3 mark, 4 space
 
                     //--- on prepare la chaine buildCommDCB ---
                     string bCommDCB = baudRate.ToString() + "," + sparity + "," + databits.ToString() + "," + stopBit.ToString();

@@ -2626,13 +2626,7 @@ namespace Renvetra
 				baBuf.Initialize();
 
 				if (comport.Receive (ref baBuf, ref len, 800) == false)
-				{
-                    // With a TCP link that has acknowledgements disabled, a receive timeout is
-                    // treated as success and the caller gets no payload.
-                    if (comport is IP2Serial && !((IP2Serial)comport).AcksEnabled)
-                        return true;
 					return false;
-				}
 			
 				if ( len == 0 )
 					return false;
@@ -2890,9 +2884,9 @@ namespace Renvetra
 				/*-------------------------------------------------------------------*/
 				if (BSC.RETRY > 0)
 				{
-					// The buffer is replaced by a 7-byte array, which is enough for the 6-byte
-					// NACK. baBuf is passed by reference, so the caller's array is replaced too.
-					baBuf = new byte [7];
+					// The buffer is replaced by a full-size array: it takes the 6-byte NACK, then
+					// the next frame. baBuf is passed by reference, so the caller's array is replaced too.
+					baBuf = new byte [256];
 					len = FormatTrame(ref baBuf, BSC.NACK, null,0);
 					if (comport.Send(ref baBuf, len) == 0)
 						return false;
@@ -5914,7 +5908,7 @@ namespace Renvetra
             SDPEvent evt = null;
             // Returns the oldest event that is still recent, drops those older than SDPDepth
             // seconds, and keeps the rest in order.
-            lock (SDPFifo)
+            lock (SDPFifoLock)
             {
                 ArrayList alNew = new ArrayList();
                 foreach (SDPEvent event1 in SDPFifo)
@@ -5943,7 +5937,7 @@ namespace Renvetra
         {
             // Every event is stored, and events older than SDPDepth seconds are dropped at the
             // same time.
-            lock (SDPFifo)
+            lock (SDPFifoLock)
             {
                 ArrayList alNew = new ArrayList();
                 foreach (SDPEvent evt in SDPFifo)
@@ -5962,6 +5956,7 @@ namespace Renvetra
         }
 
         internal SDPEvent[] SDPFifo = new SDPEvent[0];
+        private readonly object SDPFifoLock = new object();
         private int SDPDepth = 10;
 
     #endregion

@@ -22,14 +22,13 @@ namespace Renvetra
         {
             string saddr = null;
             string sdata = null;
-            // received is never reset inside the loop. After an exception, the previous result is
-            // processed again.
             object received = null;
             while (!(bAbort))
             {
                 Thread.Sleep(150);
                 saddr = null;
                 sdata = null;
+                received = null;
                 myLan.GetLink();
                 try
                 {

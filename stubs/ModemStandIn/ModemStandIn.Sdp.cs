@@ -8,6 +8,8 @@
 // not in the network (no radio answer). A search lists every other device in the network (a remote
 // node must have been initialised first, else error); a change with new=01 pairs the terminal on
 // the route and link quality given, new=00 unpairs it (refused, reason 02, if it isn't paired).
+// An accepted change is followed by its pairing (06) or unpairing (08) announce: `79 00 04 code ...`
+// for a local change, the routing frame `3A 00 04 code ...` (same layout) for a remote node's.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -112,14 +114,13 @@ namespace Renvetra.StandIn
                 device.Count = (ushort)(body[10 + 6 * hops] << 8 | body[11 + 6 * hops]);
             }
             device.Paired = isNew;
-            if (node != null)
-                return;
+            byte announce = node == null ? (byte)0x79 : (byte)0x3A;
             byte[] parent = RemoteModule.Bytes(device.Route.Count > 0 ? device.Route.Last() : Address);
             if (isNew)
-                SdpEvent(null, Concat(new byte[] { 0x04, 0x06 }, tid, new byte[] { 0x00 }, RemoteModule.Bytes(terminal), parent,
+                Send(announce, Concat(OK, new byte[] { 0x04, 0x06 }, tid, new byte[] { 0x00 }, RemoteModule.Bytes(terminal), parent,
                     device.ClassOfDevice, Qos(device), Route(device.Route)));
             else
-                SdpEvent(null, Concat(new byte[] { 0x04, 0x08 }, tid, new byte[] { 0x00 }, RemoteModule.Bytes(terminal), parent,
+                Send(announce, Concat(OK, new byte[] { 0x04, 0x08 }, tid, new byte[] { 0x00 }, RemoteModule.Bytes(terminal), parent,
                     new byte[] { 0x00 }, Route(device.Route)));
         }
 

@@ -24,6 +24,8 @@ namespace Renvetra.StandIn
         public byte TestMode;                                   // 0xB0
         public readonly Dictionary<string, RemoteModule> Modules = new Dictionary<string, RemoteModule>(StringComparer.OrdinalIgnoreCase);
         public int Port;
+        /// <summary>Writes each frame in two parts a moment apart, as a network link may deliver it.</summary>
+        public bool SplitFrames;
 
         TcpListener listener;
         readonly List<Stream> clients = new List<Stream>();
@@ -154,11 +156,19 @@ namespace Renvetra.StandIn
             return f;
         }
 
-        static void Write(Stream stream, byte cmd, byte[] data)
+        void Write(Stream stream, byte cmd, byte[] data)
         {
             byte[] f = Frame(cmd, data);
+            int first = SplitFrames ? f.Length / 2 : f.Length;
             lock (stream)
-                stream.Write(f, 0, f.Length);
+            {
+                stream.Write(f, 0, first);
+                if (first < f.Length)
+                {
+                    Thread.Sleep(50);
+                    stream.Write(f, first, f.Length - first);
+                }
+            }
         }
 
         /// <summary>Sends an unsolicited frame to every connected client.</summary>
