@@ -92,7 +92,7 @@ namespace Renvetra
 					// acknowledgement arriving in pieces is read only partly and then fails the
 					// four-byte check below.
 					byte [] result = new byte[m_ClientSocket.Available];
-					int receibytes = nStream.Read(result, 0, m_ClientSocket.Available);
+					int receibytes = nStream.Read(result, 0, result.Length);
 
 					// Only the exact four-byte sequence 01 02 03 04 counts as an acknowledgement;
 					// any other reply, including a command reply arriving early, makes the write
@@ -111,6 +111,10 @@ namespace Renvetra
 			{
 				System.Console.WriteLine(SE.Message);
 			}	
+			catch(IOException IOE)
+			{
+				System.Console.WriteLine(IOE.Message);
+			}
 
 			return false;		
 		}
@@ -150,8 +154,7 @@ namespace Renvetra
 								string address = binReader.ReadString();
 								// The timestamp travels as text and is parsed with the current
 								// culture; a string that does not parse throws FormatException,
-								// which the ObjectDisposedException handler does not catch, ending
-								// this thread.
+								// and the handler below drops that alarm.
 								DateTime timeStamp = DateTime.Parse(  binReader.ReadString());
 								string group = binReader.ReadString();
 
@@ -160,9 +163,9 @@ namespace Renvetra
 						}
 					}
 				}
-				catch(ObjectDisposedException ODE)
+				catch(Exception E)
 				{
-					System.Console.WriteLine(ODE.Message.ToString());
+					System.Console.WriteLine(E.Message.ToString());
 				}
 			}
 		}
@@ -190,7 +193,7 @@ namespace Renvetra
 					// Like the acknowledgement read, only the bytes already buffered are taken, so
 					// a reply split across several TCP segments arrives truncated.
 					result=new byte[m_ClientSocket.Available];					
-					nStream.Read(result, 0, m_ClientSocket.Available);								
+					nStream.Read(result, 0, result.Length);								
 				}
 
 				nStream.Flush();	
@@ -199,6 +202,11 @@ namespace Renvetra
 			catch(SocketException SE)
 			{
 				System.Console.WriteLine(SE.Message);
+				return null;
+			}
+			catch(IOException IOE)
+			{
+				System.Console.WriteLine(IOE.Message);
 				return null;
 			}
 		}
@@ -238,9 +246,10 @@ namespace Renvetra
 						
 						byte[] result=SocketRead();		
 					
-						// Unlike Open, no null check comes first; a null result from a socket
-						// error makes the MemoryStream constructor throw ArgumentNullException,
-						// which the SocketException handler does not catch.
+						// A null or empty reply means failure, as in Open.
+						if(null==result || 0==result.Length)
+							return false;
+
 						BinaryReader binReader=new BinaryReader(new MemoryStream(result));
 						if(0xa0==binReader.ReadByte())
 						{
@@ -322,18 +331,18 @@ namespace Renvetra
 
 
 		/// <summary>
-		/// Disposing is set first, under the stream lock, so the alarm loop stops on its next pass;
-		/// the socket is closed even when the 0xA2 command gets no acknowledgement, and every error
-		/// is swallowed.
+		/// Disposing is set first, even when the link is already lost, so the alarm loop stops on its
+		/// next pass; the socket is closed even when the 0xA2 command gets no acknowledgement, and
+		/// every error is swallowed.
 		/// </summary>
 		internal void Close()
 		{
+			Disposing = true;
+
 			if(m_ClientSocket.Connected)
 			{
 				lock(nStream)
 				{
-					Disposing = true;
-
 					byte[] arrayData=new byte[5];		
 					BinaryWriter binWriter=new BinaryWriter(new MemoryStream(arrayData));
 					binWriter.Write((byte)0xa2);
@@ -373,6 +382,8 @@ namespace Renvetra
 							return 0;
 
 						byte[] result=SocketRead();	
+						if(null==result || 0==result.Length)
+							return 0;
 					
 						BinaryReader binReader=new BinaryReader(new MemoryStream(result));
 						if(0xa3==binReader.ReadByte())
@@ -440,29 +451,29 @@ namespace Renvetra
 				lock(nStream)
 				{
 				
-					byte []arrayData=new byte[256];		
-					BinaryWriter binWriter=new BinaryWriter(new MemoryStream(arrayData));
-					binWriter.Write((byte)0xa5);
-					// Null strings are sent as empty so the writer does not throw and the gateway
-					// always sees every field.
-					if(null==address)
-						address="";
-					binWriter.Write(address);
-					if(null==trame)
-						trame="";
-					binWriter.Write(trame);
-					if(null==repeater)
-						repeater="";
-					binWriter.Write(repeater);
-					binWriter.Write(timeout);
-					if(null==error)
-						error="";
-					binWriter.Write(error);
-
-					binWriter.Close();
-
 					try
 					{
+						byte []arrayData=new byte[256];		
+						BinaryWriter binWriter=new BinaryWriter(new MemoryStream(arrayData));
+						binWriter.Write((byte)0xa5);
+						// Null strings are sent as empty so the writer does not throw and the gateway
+						// always sees every field.
+						if(null==address)
+							address="";
+						binWriter.Write(address);
+						if(null==trame)
+							trame="";
+						binWriter.Write(trame);
+						if(null==repeater)
+							repeater="";
+						binWriter.Write(repeater);
+						binWriter.Write(timeout);
+						if(null==error)
+							error="";
+						binWriter.Write(error);
+
+						binWriter.Close();
+
 						if(!SocketWrite(arrayData))
 						{
 							error="Socket TimeOut";
@@ -511,31 +522,31 @@ namespace Renvetra
 				lock(nStream)
 				{
 				
-					byte []arrayData=new byte[256];		
-					BinaryWriter binWriter=new BinaryWriter(new MemoryStream(arrayData));
-					binWriter.Write((byte)0xa6);
-					if(null==address)
-						address="";
-					binWriter.Write(address);
-					if(null==trame)
-						trame="";
-					binWriter.Write(trame);
-					if(null==repeater)
-						repeater="";
-					binWriter.Write(repeater);
-
-					binWriter.Write(timeout);
-					binWriter.Write(bEchoExpected);
-					binWriter.Write(bResultExpected);
-
-					if(null==error)
-						error="";
-					binWriter.Write(error);
-
-					binWriter.Close();
-
 					try
 					{
+						byte []arrayData=new byte[256];		
+						BinaryWriter binWriter=new BinaryWriter(new MemoryStream(arrayData));
+						binWriter.Write((byte)0xa6);
+						if(null==address)
+							address="";
+						binWriter.Write(address);
+						if(null==trame)
+							trame="";
+						binWriter.Write(trame);
+						if(null==repeater)
+							repeater="";
+						binWriter.Write(repeater);
+
+						binWriter.Write(timeout);
+						binWriter.Write(bEchoExpected);
+						binWriter.Write(bResultExpected);
+
+						if(null==error)
+							error="";
+						binWriter.Write(error);
+
+						binWriter.Close();
+
 						if(!SocketWrite(arrayData))
 						{
 							error="Socket TimeOut";
@@ -579,26 +590,26 @@ namespace Renvetra
 				lock(nStream)
 				{
 				
-					byte []arrayData=new byte[256];		
-					BinaryWriter binWriter=new BinaryWriter(new MemoryStream(arrayData));
-					binWriter.Write((byte)0xa7);
-					if(null==address)
-						address="";
-					binWriter.Write(address);
-					if(null==trame)
-						trame="";
-					binWriter.Write(trame);
-					if(null==repeater)
-						repeater="";
-					binWriter.Write(repeater);
-					if(null==error)
-						error="";
-					binWriter.Write(error);
-
-					binWriter.Close();
-
 					try
 					{
+						byte []arrayData=new byte[256];		
+						BinaryWriter binWriter=new BinaryWriter(new MemoryStream(arrayData));
+						binWriter.Write((byte)0xa7);
+						if(null==address)
+							address="";
+						binWriter.Write(address);
+						if(null==trame)
+							trame="";
+						binWriter.Write(trame);
+						if(null==repeater)
+							repeater="";
+						binWriter.Write(repeater);
+						if(null==error)
+							error="";
+						binWriter.Write(error);
+
+						binWriter.Close();
+
 						if(!SocketWrite(arrayData))
 						{
 							error="Socket TimeOut";
@@ -641,29 +652,29 @@ namespace Renvetra
 				lock(nStream)
 				{
 				
-					byte []arrayData=new byte[256];		
-					BinaryWriter binWriter=new BinaryWriter(new MemoryStream(arrayData));
-					binWriter.Write((byte)0xa8);
-					if(null==address)
-						address="";
-					binWriter.Write(address);
-					if(null==trame)
-						trame="";
-					binWriter.Write(trame);
-					if(null==repeater)
-						repeater="";
-					binWriter.Write(repeater);
-					
-					binWriter.Write(timeout);
-
-					if(null==error)
-						error="";
-					binWriter.Write(error);
-
-					binWriter.Close();
-
 					try
 					{
+						byte []arrayData=new byte[256];		
+						BinaryWriter binWriter=new BinaryWriter(new MemoryStream(arrayData));
+						binWriter.Write((byte)0xa8);
+						if(null==address)
+							address="";
+						binWriter.Write(address);
+						if(null==trame)
+							trame="";
+						binWriter.Write(trame);
+						if(null==repeater)
+							repeater="";
+						binWriter.Write(repeater);
+					
+						binWriter.Write(timeout);
+
+						if(null==error)
+							error="";
+						binWriter.Write(error);
+
+						binWriter.Close();
+
 						if(!SocketWrite(arrayData))
 						{
 							error="Socket TimeOut";
@@ -708,21 +719,21 @@ namespace Renvetra
 				lock(nStream)
 				{
 				
-					byte []arrayData=new byte[256];		
-					BinaryWriter binWriter=new BinaryWriter(new MemoryStream(arrayData));
-					binWriter.Write((byte)0xa9);
-					if(null==polling)
-						polling="";
-					binWriter.Write(polling);
-
-					if(null==error)
-						error="";
-					binWriter.Write(error);
-
-					binWriter.Close();
-
 					try
 					{
+						byte []arrayData=new byte[256];		
+						BinaryWriter binWriter=new BinaryWriter(new MemoryStream(arrayData));
+						binWriter.Write((byte)0xa9);
+						if(null==polling)
+							polling="";
+						binWriter.Write(polling);
+
+						if(null==error)
+							error="";
+						binWriter.Write(error);
+
+						binWriter.Close();
+
 						if(!SocketWrite(arrayData))
 						{
 							error="Socket TimeOut";
@@ -1837,11 +1848,13 @@ namespace Renvetra
 		
 
 		/// <summary>
-		/// Unlike the other commands this does not check the connection first; the 5-byte buffer
-		/// fits the code and the 4-byte delay exactly.
+		/// The 5-byte buffer fits the code and the 4-byte delay exactly.
 		/// </summary>
 		internal bool ResetWavePort(int Tempo)
 		{
+			if(!m_ClientSocket.Connected)
+				return false;
+
 			lock(nStream)
 			{			
 				byte []arrayData=new byte[5];		

@@ -28,9 +28,12 @@ namespace Renvetra.StandIn
         public short DataBits, StopBits, Parity;
         /// <summary>Alarms the gateway's WavePort raised and no record has carried yet.</summary>
         public readonly Queue<RenvetraEvent> Alarms = new Queue<RenvetraEvent>();
+        /// <summary>How an alarm record writes its time (the gateway's own culture's form).</summary>
+        public string TimeFormat = "yyyy-MM-dd HH:mm:ss";
 
         TcpListener listener;
         NetworkStream client;
+        TcpClient clientTcp;
         readonly object sync = new object();
 
         public GatewayStandIn(string modemHost, int modemPort)
@@ -62,7 +65,7 @@ namespace Renvetra.StandIn
         /// <summary>Stops listening, drops the client and closes the gateway's WavePort.</summary>
         public void Dispose()
         {
-            listener.Stop();
+            listener?.Stop();
             lock (sync)
                 if (client != null)
                     client.Close();
@@ -91,9 +94,23 @@ namespace Renvetra.StandIn
                 w.Write(e.sensorName ?? "");            // payload 0 value
                 w.Write(e.sensorType ?? "");            // payload 0 name
                 w.Write(e.status ?? "");                // address
-                w.Write(e.time.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture));
+                w.Write(e.time.ToString(TimeFormat, CultureInfo.InvariantCulture));
                 w.Write(e.strValue ?? "");              // group
                 client.Write(m.ToArray(), 0, (int)m.Length);
+                return true;
+            }
+        }
+
+        /// <summary>Resets the client's connection, as a gateway that goes away does; false when no
+        /// client is connected.</summary>
+        public bool Drop()
+        {
+            lock (sync)
+            {
+                if (client == null)
+                    return false;
+                clientTcp.LingerState = new LingerOption(true, 0);
+                clientTcp.Close();
                 return true;
             }
         }
@@ -102,7 +119,10 @@ namespace Renvetra.StandIn
         {
             NetworkStream s = c.GetStream();
             lock (sync)
+            {
                 client = s;
+                clientTcp = c;
+            }
             byte[] buf = new byte[4096];
             try
             {
