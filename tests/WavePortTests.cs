@@ -156,8 +156,9 @@ public class WavePortConfigTests
         + "<byte offset=\"1A\" id=\"Foo\" size=\"2\" type=\"\" Lsb=\"0c,15,1c\"/>"
         + "<byte offset=\"1B\" id=\"Bar\" size=\"4\" type=\"IEEEFloat\" Lsb=\"all\"/>"
         + "<byte offset=\"20\" id=\"Flags\" size=\"1\" type=\"Bits\"><bit id=\"A\" offset=\"0\"/><bit id=\"B\" offset=\"1\"/></byte>"
+        + "<byte offset=\"90\" id=\"When\" size=\"6\" type=\"Date\"/>"
         + "<get id=\"GetFoo\"><receive prefix=\"90\"><p offset=\"1A\"/><p offset=\"1B\"/><p offset=\"20\"/></receive></get>"
-        + "<set id=\"SetFoo\"><receive prefix=\"91\"><p offset=\"1A\"/><p offset=\"20\"/></receive></set>"
+        + "<set id=\"SetFoo\"><receive prefix=\"91\"><p offset=\"1A\"/><p offset=\"20\"/><p offset=\"90\"/></receive></set>"
         + "</config>";
 
     [Fact]
@@ -170,10 +171,11 @@ public class WavePortConfigTests
             var module = s.Modem.Add(new RemoteModule("011500000009"));
             Assert.True(s.Port.SwitchConfiguration("generic-test.xml"));
             var doc = new System.Xml.XmlDocument();
-            doc.LoadXml("<Foo Foo=\"1280\" A=\"True\" B=\"False\"/>");
+            doc.LoadXml("<Foo Foo=\"1280\" A=\"True\" B=\"False\" When=\"07/03/2025 03:04\"/>");
             System.Xml.XmlElement draft = doc.DocumentElement;
             Assert.True(s.Port.Set(module.Address, null, "SetFoo", ref draft), draft.OuterXml);
             Assert.Equal(new byte[] { 0x00, 0x05 }, module.Parameters[0x1A]);   // family 15 of the Lsb list
+            Assert.Equal(RemoteModule.DateBytes(new DateTime(2025, 3, 7, 3, 4, 0)), module.Parameters[0x90]);   // the form Get gives
             module.Parameters[0x1B] = BitConverter.GetBytes(25.0f);
             doc.LoadXml("<Foo/>");
             draft = doc.DocumentElement;

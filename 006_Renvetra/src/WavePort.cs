@@ -4090,8 +4090,11 @@ namespace Renvetra
 				}
 				else
 				{
-					// A 6-byte field that is not an Address is taken as a date to encode.
-					DateTime dateLocal = DateTime.Parse(strValue);
+					// A 6-byte field that is not an Address is taken as a date to encode; the form
+					// Get gives ("dd/MM/yyyy HH:mm") is read as such, any other with the current culture.
+					DateTime dateLocal;
+					if (!DateTime.TryParseExact(strValue, "dd/MM/yyyy HH:mm", null, System.Globalization.DateTimeStyles.None, out dateLocal))
+						dateLocal = DateTime.Parse(strValue);
 					strValue = encodeDate ( dateLocal );
 					return true;
 				}
