@@ -41,6 +41,7 @@ public class WavePortTests
         {
             var port = new WavePort();
             Assert.False(port.Init(null, "127.0.0.1", 1));
+            Assert.Equal(-1, port.GetCommPortNumber());   // the failed link has no name yet
             s.Modem.Address = "011500000001";
             Assert.False(port.Init(null, "127.0.0.1", s.Modem.Port));
             Assert.False(port.IsOpen());

@@ -81,7 +81,7 @@ namespace Renvetra
         {
             get
             {
-                return _IpWavePort.ToString();
+                return null == _IpWavePort ? null : _IpWavePort.ToString();
             }
             set
             {
