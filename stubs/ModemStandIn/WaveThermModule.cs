@@ -3,7 +3,7 @@
 // sixteenths of a degree, FFFF for no probe), 29 PT100 and 28 PT1000 (single-precision floats,
 // low byte first, FFFFFFFF for no probe), 06 Thermeter (one internal probe, coded as a WaveTherm).
 // It keeps its probes, a datalog, level-overflow events, a clock and a flat parameter table
-// (offsets as in 008_Renvetra/WaveTherm.xml), and answers from them: 01 temperatures, 03 datalog,
+// (offsets as in WaveTherm/WaveTherm.xml), and answers from them: 01 temperatures, 03 datalog,
 // 04 probe list, 05 level overflows, 06 extended datalog (several packets), 07 PT resistances,
 // 10/11 table reads and writes, 12/13 clock; its alarm reports its latest level overflow.
 using System;
