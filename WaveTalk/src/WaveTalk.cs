@@ -159,14 +159,14 @@ namespace Renvetra
 
             // Throws NullReferenceException if no Connect overload has set Lan yet. Frame "20" is
             // the RSSI request, and 6100 is passed as the exchange timeout.
-            string r1 = Lan.RadioExchange(address, txframe, repeaters, 6100, ref error);
+            string response = Lan.RadioExchange(address, txframe, repeaters, 6100, ref error);
 
-            if (r1 == null || r1.Length < 6)
+            if (response == null || response.Length < 6)
                 return false;
 
             // The reply must be at least 6 hex characters; characters 4-5 hold the signal strength
             // byte, e.g. "xxxx3C" gives 60.
-            string rs = r1.Substring(4, 2);
+            string rs = response.Substring(4, 2);
 
             // Throws FormatException if those two characters are not hex digits; the method does
             // not catch it.
