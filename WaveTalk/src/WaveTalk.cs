@@ -166,13 +166,9 @@ namespace Renvetra
 
             // The reply must be at least 6 hex characters; characters 4-5 hold the signal strength
             // byte, e.g. "xxxx3C" gives 60.
-            string rs = response.Substring(4, 2);
-
             // Throws FormatException if those two characters are not hex digits; the method does
             // not catch it.
-            int v = System.Convert.ToInt32(rs, 16);
-
-            RSSI = v.ToString();
+            RSSI = System.Convert.ToInt32(response.Substring(4, 2), 16).ToString();
 
             return true;
         }
