@@ -689,12 +689,12 @@ namespace Renvetra
             string opModeStr=rxBuf.Substring(2,2);
             ExtractOpMode(address,opModeStr,ref draft);
             int bufIndex=6;
-            int iTank=0;
+            int iRecord=0;
             string valueRaw;
             // 48 fixed records of 4 hex characters occupy chars 6..197. A short buffer stops at
             // the first missing record, after the earlier values have already been written as
             // attributes.
-            for(iTank=0;iTank < 48; iTank ++)
+            for(iRecord=0;iRecord < 48; iRecord ++)
             {
                 if(rxBuf.Length < bufIndex+4)
                 {
@@ -702,7 +702,7 @@ namespace Renvetra
                     return false;
                 }
                 valueRaw=rxBuf.Substring(bufIndex,4);
-                draft.SetAttribute("Value"+iTank.ToString(),Lan.hexaToPercent(valueRaw));
+                draft.SetAttribute("Value"+iRecord.ToString(),Lan.hexaToPercent(valueRaw));
                 bufIndex+=4;
             }
             // 6 header + 192 record chars + 12 date chars = 210 characters minimum.
@@ -892,8 +892,8 @@ namespace Renvetra
 
             // Cursor into the response. Level values of frame 1 start right after its 26-character
             // header.
-            int iFrame=26;
-            int idxFrame=0;
+            int bufIndex=26;
+            int idxRecord=0;
             while(iCur < iLast+1)
             {
                 string outPercent;
@@ -914,13 +914,13 @@ namespace Renvetra
                     }
                     while(kVal < maxVal)
                     {
-                        outPercent=Lan.hexaToPercent(response.Substring(iFrame,4));
+                        outPercent=Lan.hexaToPercent(response.Substring(bufIndex,4));
                         valNode=draft.OwnerDocument.CreateElement("Value");
                         valNode= (XmlElement) draft.AppendChild(valNode);
-                        valNode.SetAttribute("Index",idxFrame.ToString());
+                        valNode.SetAttribute("Index",idxRecord.ToString());
                         valNode.InnerXml=outPercent;
-                        iFrame+=4;
-                        idxFrame++;
+                        bufIndex+=4;
+                        idxRecord++;
                         kVal++;
                     }
                     // First records the field read at 18. Last, set from later frames, records the
@@ -929,34 +929,34 @@ namespace Renvetra
                 }
                 else
                 {
-                    int iSMax=iFrame;
-                    if(iSMax+14 > response.Length)
+                    int frameStart=bufIndex;
+                    if(frameStart+14 > response.Length)
                     {
                         draft.SetAttribute("Error",string.Concat(ErrorEnum.COM_InvalidBufferSize," response"));
                         return false;
                     }
-                    iFrame+=14; // skip remote unit version and minutes
+                    bufIndex+=14; // skip remote unit version and minutes
                     // In later frames the two range fields sit at offsets 6 and 10 of the
                     // 14-character frame header, and are read the same way as in frame 1.
-                    int jMax=Convert.ToInt32(response.Substring(iSMax+6,4),16)-Convert.ToInt32(response.Substring(iSMax+10,4),16)+1;
-                    // The frame's jMax values, read from the position iFrame on, must lie within
+                    int jMax=Convert.ToInt32(response.Substring(frameStart+6,4),16)-Convert.ToInt32(response.Substring(frameStart+10,4),16)+1;
+                    // The frame's jMax values, read from the position bufIndex on, must lie within
                     // the response.
-                    if(iFrame+jMax*4 > response.Length)
+                    if(bufIndex+jMax*4 > response.Length)
                     {
                         draft.SetAttribute("Error",string.Concat(ErrorEnum.COM_InvalidBufferSize," response"));
                         return false;
                     }
                     for(int j=0; j < jMax; j++)
                     {
-                        outPercent=Lan.hexaToPercent(response.Substring(iFrame,4));
+                        outPercent=Lan.hexaToPercent(response.Substring(bufIndex,4));
                         valNode=draft.OwnerDocument.CreateElement("Temp");
                         valNode=(XmlElement) draft.AppendChild(valNode);
-                        valNode.SetAttribute("Index",idxFrame.ToString());
+                        valNode.SetAttribute("Index",idxRecord.ToString());
                         valNode.InnerXml=outPercent;
-                        iFrame+=4;
-                        idxFrame++;
+                        bufIndex+=4;
+                        idxRecord++;
                     }
-                    draft.SetAttribute("Last",Convert.ToInt32(response.Substring(iSMax+10,4),16).ToString());
+                    draft.SetAttribute("Last",Convert.ToInt32(response.Substring(frameStart+10,4),16).ToString());
                 }
                 iCur++;
             }
@@ -1008,17 +1008,17 @@ namespace Renvetra
                 draft.SetAttribute("Error",error);
                 return false;
             }
-            int iEvent=0;
+            int iAttr=0;
             int bufIndex=2;
             // High events come first, then Low events, 5 each.
             string[] attributes=new string[2]; // 2 attributes names
             attributes[0]="Highs";
             attributes[1]="Lows";
-            for(iEvent=0;iEvent < 2; iEvent ++) // 2 attributes has to be filled
+            for(iAttr=0;iAttr < 2; iAttr ++) // 2 attributes has to be filled
             {
-                XmlElement attrElem=draft.OwnerDocument.CreateElement(attributes[iEvent]);
+                XmlElement attrElem=draft.OwnerDocument.CreateElement(attributes[iAttr]);
                 attrElem= (XmlElement) draft.AppendChild(attrElem);
-                for(int iTank=0;iTank < 5; iTank ++)
+                for(int iEvent=0;iEvent < 5; iEvent ++)
                 {
                     XmlElement valueElem=draft.OwnerDocument.CreateElement("Event");
                     valueElem=  (XmlElement) attrElem.AppendChild(valueElem);
