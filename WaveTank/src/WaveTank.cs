@@ -49,10 +49,8 @@ namespace Renvetra
             // Builds an XML document whose root is "WaveTank". Drafts created here have this
             // document as their owner, so CreateElement and AppendChild work on them.
             draftdocument=new XmlDocument();
-            XmlProcessingInstruction xmlElement=draftdocument.CreateProcessingInstruction("xml","version='1.0'");
-            draftdocument.AppendChild(xmlElement);
-            XmlElement draftElem=draftdocument.CreateElement("WaveTank");
-            draftdocument.AppendChild(draftElem);
+            draftdocument.AppendChild(draftdocument.CreateProcessingInstruction("xml","version='1.0'"));
+            draftdocument.AppendChild(draftdocument.CreateElement("WaveTank"));
         }
 
         #region METHODS : COMMUNICATION INTERFACE MANAGEMENT
@@ -180,8 +178,7 @@ namespace Renvetra
         {
             XmlElement opElem=draft.OwnerDocument.CreateElement("OpMode");
             opElem=(XmlElement)draft.AppendChild(opElem);
-            Int16 opInt=Convert.ToInt16(opMode,16);
-            Lan.bitsToElement(opInt,ref opElem,"01");
+            Lan.bitsToElement(Convert.ToInt16(opMode,16),ref opElem,"01");
         }
 
         /// <summary>
@@ -386,8 +383,7 @@ namespace Renvetra
                 if(10 <= rcvStr.Length) // full receive : look for RSSI info
                 {
                     // One hex byte. For example, "3C" gives 60.
-                    string RSSIstr=rcvStr.Substring(4,2);
-                    Int16 RSSIval=Convert.ToInt16(RSSIstr,16);
+                    Int16 RSSIval=Convert.ToInt16(rcvStr.Substring(4,2),16);
                     draft.SetAttribute("RSSI",RSSIval.ToString());
                     return true;
                 }
@@ -617,8 +613,7 @@ namespace Renvetra
             }
 
             // Four hex characters converted to a percentage by hexaToPercent.
-            string valueStr=Lan.hexaToPercent(rxBuf.Substring(6,4));
-            draft.SetAttribute("Value",valueStr);
+            draft.SetAttribute("Value",Lan.hexaToPercent(rxBuf.Substring(6,4)));
 
             Int16 statusVal=Convert.ToInt16(rxBuf.Substring(4,2),16);
             XmlElement statusElem=draft.OwnerDocument.CreateElement("Status");
@@ -627,8 +622,7 @@ namespace Renvetra
             // below uses "01". These are the same descriptions as in GetDatalog.
             Lan.bitsToElement(statusVal,ref statusElem,"20");
 
-            string opMode=rxBuf.Substring(2,2);
-            Int16 opModeInt=Convert.ToInt16(opMode,16);
+            Int16 opModeInt=Convert.ToInt16(rxBuf.Substring(2,2),16);
             XmlElement opElem=draft.OwnerDocument.CreateElement("OpMode");
             opElem=(XmlElement)draft.AppendChild(opElem);
             Lan.bitsToElement(opModeInt,ref opElem,"01");
@@ -681,16 +675,13 @@ namespace Renvetra
                 return false;
             }
             // Same header as GetValue: mode at 2..3 and status at 4..5. Records start at 6.
-            string statusStr=rxBuf.Substring(4,2);
-            Int16 statusVal=Convert.ToInt16(statusStr,16);
+            Int16 statusVal=Convert.ToInt16(rxBuf.Substring(4,2),16);
             XmlElement statusNode=draft.OwnerDocument.CreateElement("Status");
             statusNode=(XmlElement)draft.AppendChild(statusNode);
             Lan.bitsToElement(statusVal,ref statusNode,"20");
-            string opModeStr=rxBuf.Substring(2,2);
-            ExtractOpMode(address,opModeStr,ref draft);
+            ExtractOpMode(address,rxBuf.Substring(2,2),ref draft);
             int bufIndex=6;
             int iRecord=0;
-            string valueRaw;
             // 48 fixed records of 4 hex characters occupy chars 6..197. A short buffer stops at
             // the first missing record, after the earlier values have already been written as
             // attributes.
@@ -701,8 +692,7 @@ namespace Renvetra
                     draft.SetAttribute("Error",ErrorEnum.COM_InvalidBufferSize);
                     return false;
                 }
-                valueRaw=rxBuf.Substring(bufIndex,4);
-                draft.SetAttribute("Value"+iRecord.ToString(),Lan.hexaToPercent(valueRaw));
+                draft.SetAttribute("Value"+iRecord.ToString(),Lan.hexaToPercent(rxBuf.Substring(bufIndex,4)));
                 bufIndex+=4;
             }
             // 6 header + 192 record chars + 12 date chars = 210 characters minimum.
@@ -1030,8 +1020,7 @@ namespace Renvetra
                         draft.SetAttribute("Error",ErrorEnum.COM_InvalidBufferSize);
                         return false;
                     }
-                    Int16 sensorValue=Convert.ToInt16(rxBuf.Substring(bufIndex,2),16);
-                    valueElem.SetAttribute("Sensor",sensorValue.ToString());
+                    valueElem.SetAttribute("Sensor",Convert.ToInt16(rxBuf.Substring(bufIndex,2),16).ToString());
                     string eventDateStr=rxBuf.Substring(bufIndex+2,12);
                     System.DateTime date=System.DateTime.Now;
                     Int16 dayNumber=0;
@@ -1051,10 +1040,8 @@ namespace Renvetra
                     }
                     // The duration is a 4-hex count, so it ranges from 0 to 65535. It is reported
                     // as is, without a unit conversion.
-                    Int64 durationValue=Convert.ToInt64(rxBuf.Substring(bufIndex+14,4),16);
-                    valueElem.SetAttribute("Duration",durationValue.ToString());
-                    string outPercent=Lan.hexaToPercent(rxBuf.Substring(bufIndex+18,4));
-                    valueElem.SetAttribute("Value",outPercent);
+                    valueElem.SetAttribute("Duration",Convert.ToInt64(rxBuf.Substring(bufIndex+14,4),16).ToString());
+                    valueElem.SetAttribute("Value",Lan.hexaToPercent(rxBuf.Substring(bufIndex+18,4)));
                     bufIndex+=22;
                 }
             }
@@ -1104,9 +1091,7 @@ namespace Renvetra
             {
                 // The description returns the threshold as hex. It is replaced in place by its
                 // percentage form.
-                string hlsHexa=draft.GetAttribute("HighLevelSensor");
-                string hlsPercent=Lan.hexaToPercent(hlsHexa);
-                draft.SetAttribute("HighLevelSensor",hlsPercent);
+                draft.SetAttribute("HighLevelSensor",Lan.hexaToPercent(draft.GetAttribute("HighLevelSensor")));
             }
             return retour;
         }
@@ -1150,9 +1135,7 @@ namespace Renvetra
             bool retour=Lan.Get(address,repeater,"LowLevelSensor",ref draft);
             if(retour)
             {
-                string hlsHexa=draft.GetAttribute("LowLevelSensor");
-                string hlsPercent=Lan.hexaToPercent(hlsHexa);
-                draft.SetAttribute("LowLevelSensor",hlsPercent);
+                draft.SetAttribute("LowLevelSensor",Lan.hexaToPercent(draft.GetAttribute("LowLevelSensor")));
             }
             return retour;
         }
