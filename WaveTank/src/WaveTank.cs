@@ -49,10 +49,8 @@ namespace Renvetra
             // Builds an XML document whose root is "WaveTank". Drafts created here have this
             // document as their owner, so CreateElement and AppendChild work on them.
             draftdocument=new XmlDocument();
-            XmlProcessingInstruction xmlElement=draftdocument.CreateProcessingInstruction("xml","version='1.0'");
-            draftdocument.AppendChild(xmlElement);
-            XmlElement draftElem=draftdocument.CreateElement("WaveTank");
-            draftdocument.AppendChild(draftElem);
+            draftdocument.AppendChild(draftdocument.CreateProcessingInstruction("xml","version='1.0'"));
+            draftdocument.AppendChild(draftdocument.CreateElement("WaveTank"));
         }
 
         #region METHODS : COMMUNICATION INTERFACE MANAGEMENT
@@ -180,8 +178,7 @@ namespace Renvetra
         {
             XmlElement opElem=draft.OwnerDocument.CreateElement("OpMode");
             opElem=(XmlElement)draft.AppendChild(opElem);
-            Int16 opInt=Convert.ToInt16(opMode,16);
-            Lan.bitsToElement(opInt,ref opElem,"01");
+            Lan.bitsToElement(Convert.ToInt16(opMode,16),ref opElem,"01");
         }
 
         /// <summary>
@@ -386,8 +383,7 @@ namespace Renvetra
                 if(10 <= rcvStr.Length) // full receive : look for RSSI info
                 {
                     // One hex byte. For example, "3C" gives 60.
-                    string RSSIstr=rcvStr.Substring(4,2);
-                    Int16 RSSIval=Convert.ToInt16(RSSIstr,16);
+                    Int16 RSSIval=Convert.ToInt16(rcvStr.Substring(4,2),16);
                     draft.SetAttribute("RSSI",RSSIval.ToString());
                     return true;
                 }
@@ -617,8 +613,7 @@ namespace Renvetra
             }
 
             // Four hex characters converted to a percentage by hexaToPercent.
-            string valueStr=Lan.hexaToPercent(rxBuf.Substring(6,4));
-            draft.SetAttribute("Value",valueStr);
+            draft.SetAttribute("Value",Lan.hexaToPercent(rxBuf.Substring(6,4)));
 
             Int16 statusVal=Convert.ToInt16(rxBuf.Substring(4,2),16);
             XmlElement statusElem=draft.OwnerDocument.CreateElement("Status");
@@ -627,8 +622,7 @@ namespace Renvetra
             // below uses "01". These are the same descriptions as in GetDatalog.
             Lan.bitsToElement(statusVal,ref statusElem,"20");
 
-            string opMode=rxBuf.Substring(2,2);
-            Int16 opModeInt=Convert.ToInt16(opMode,16);
+            Int16 opModeInt=Convert.ToInt16(rxBuf.Substring(2,2),16);
             XmlElement opElem=draft.OwnerDocument.CreateElement("OpMode");
             opElem=(XmlElement)draft.AppendChild(opElem);
             Lan.bitsToElement(opModeInt,ref opElem,"01");
@@ -681,28 +675,24 @@ namespace Renvetra
                 return false;
             }
             // Same header as GetValue: mode at 2..3 and status at 4..5. Records start at 6.
-            string statusStr=rxBuf.Substring(4,2);
-            Int16 statusVal=Convert.ToInt16(statusStr,16);
+            Int16 statusVal=Convert.ToInt16(rxBuf.Substring(4,2),16);
             XmlElement statusNode=draft.OwnerDocument.CreateElement("Status");
             statusNode=(XmlElement)draft.AppendChild(statusNode);
             Lan.bitsToElement(statusVal,ref statusNode,"20");
-            string opModeStr=rxBuf.Substring(2,2);
-            ExtractOpMode(address,opModeStr,ref draft);
+            ExtractOpMode(address,rxBuf.Substring(2,2),ref draft);
             int bufIndex=6;
-            int iTank=0;
-            string valueRaw;
+            int iRecord=0;
             // 48 fixed records of 4 hex characters occupy chars 6..197. A short buffer stops at
             // the first missing record, after the earlier values have already been written as
             // attributes.
-            for(iTank=0;iTank < 48; iTank ++)
+            for(iRecord=0;iRecord < 48; iRecord ++)
             {
                 if(rxBuf.Length < bufIndex+4)
                 {
                     draft.SetAttribute("Error",ErrorEnum.COM_InvalidBufferSize);
                     return false;
                 }
-                valueRaw=rxBuf.Substring(bufIndex,4);
-                draft.SetAttribute("Value"+iTank.ToString(),Lan.hexaToPercent(valueRaw));
+                draft.SetAttribute("Value"+iRecord.ToString(),Lan.hexaToPercent(rxBuf.Substring(bufIndex,4)));
                 bufIndex+=4;
             }
             // 6 header + 192 record chars + 12 date chars = 210 characters minimum.
@@ -892,8 +882,8 @@ namespace Renvetra
 
             // Cursor into the response. Level values of frame 1 start right after its 26-character
             // header.
-            int iFrame=26;
-            int idxFrame=0;
+            int bufIndex=26;
+            int idxRecord=0;
             while(iCur < iLast+1)
             {
                 string outPercent;
@@ -914,13 +904,13 @@ namespace Renvetra
                     }
                     while(kVal < maxVal)
                     {
-                        outPercent=Lan.hexaToPercent(response.Substring(iFrame,4));
+                        outPercent=Lan.hexaToPercent(response.Substring(bufIndex,4));
                         valNode=draft.OwnerDocument.CreateElement("Value");
                         valNode= (XmlElement) draft.AppendChild(valNode);
-                        valNode.SetAttribute("Index",idxFrame.ToString());
+                        valNode.SetAttribute("Index",idxRecord.ToString());
                         valNode.InnerXml=outPercent;
-                        iFrame+=4;
-                        idxFrame++;
+                        bufIndex+=4;
+                        idxRecord++;
                         kVal++;
                     }
                     // First records the field read at 18. Last, set from later frames, records the
@@ -929,34 +919,34 @@ namespace Renvetra
                 }
                 else
                 {
-                    int iSMax=iFrame;
-                    if(iSMax+14 > response.Length)
+                    int frameStart=bufIndex;
+                    if(frameStart+14 > response.Length)
                     {
                         draft.SetAttribute("Error",string.Concat(ErrorEnum.COM_InvalidBufferSize," response"));
                         return false;
                     }
-                    iFrame+=14; // skip remote unit version and minutes
+                    bufIndex+=14; // skip remote unit version and minutes
                     // In later frames the two range fields sit at offsets 6 and 10 of the
                     // 14-character frame header, and are read the same way as in frame 1.
-                    int jMax=Convert.ToInt32(response.Substring(iSMax+6,4),16)-Convert.ToInt32(response.Substring(iSMax+10,4),16)+1;
-                    // The frame's jMax values, read from the position iFrame on, must lie within
+                    int jMax=Convert.ToInt32(response.Substring(frameStart+6,4),16)-Convert.ToInt32(response.Substring(frameStart+10,4),16)+1;
+                    // The frame's jMax values, read from the position bufIndex on, must lie within
                     // the response.
-                    if(iFrame+jMax*4 > response.Length)
+                    if(bufIndex+jMax*4 > response.Length)
                     {
                         draft.SetAttribute("Error",string.Concat(ErrorEnum.COM_InvalidBufferSize," response"));
                         return false;
                     }
                     for(int j=0; j < jMax; j++)
                     {
-                        outPercent=Lan.hexaToPercent(response.Substring(iFrame,4));
+                        outPercent=Lan.hexaToPercent(response.Substring(bufIndex,4));
                         valNode=draft.OwnerDocument.CreateElement("Temp");
                         valNode=(XmlElement) draft.AppendChild(valNode);
-                        valNode.SetAttribute("Index",idxFrame.ToString());
+                        valNode.SetAttribute("Index",idxRecord.ToString());
                         valNode.InnerXml=outPercent;
-                        iFrame+=4;
-                        idxFrame++;
+                        bufIndex+=4;
+                        idxRecord++;
                     }
-                    draft.SetAttribute("Last",Convert.ToInt32(response.Substring(iSMax+10,4),16).ToString());
+                    draft.SetAttribute("Last",Convert.ToInt32(response.Substring(frameStart+10,4),16).ToString());
                 }
                 iCur++;
             }
@@ -1008,17 +998,17 @@ namespace Renvetra
                 draft.SetAttribute("Error",error);
                 return false;
             }
-            int iEvent=0;
+            int iAttr=0;
             int bufIndex=2;
             // High events come first, then Low events, 5 each.
             string[] attributes=new string[2]; // 2 attributes names
             attributes[0]="Highs";
             attributes[1]="Lows";
-            for(iEvent=0;iEvent < 2; iEvent ++) // 2 attributes has to be filled
+            for(iAttr=0;iAttr < 2; iAttr ++) // 2 attributes has to be filled
             {
-                XmlElement attrElem=draft.OwnerDocument.CreateElement(attributes[iEvent]);
+                XmlElement attrElem=draft.OwnerDocument.CreateElement(attributes[iAttr]);
                 attrElem= (XmlElement) draft.AppendChild(attrElem);
-                for(int iTank=0;iTank < 5; iTank ++)
+                for(int iEvent=0;iEvent < 5; iEvent ++)
                 {
                     XmlElement valueElem=draft.OwnerDocument.CreateElement("Event");
                     valueElem=  (XmlElement) attrElem.AppendChild(valueElem);
@@ -1030,8 +1020,7 @@ namespace Renvetra
                         draft.SetAttribute("Error",ErrorEnum.COM_InvalidBufferSize);
                         return false;
                     }
-                    Int16 sensorValue=Convert.ToInt16(rxBuf.Substring(bufIndex,2),16);
-                    valueElem.SetAttribute("Sensor",sensorValue.ToString());
+                    valueElem.SetAttribute("Sensor",Convert.ToInt16(rxBuf.Substring(bufIndex,2),16).ToString());
                     string eventDateStr=rxBuf.Substring(bufIndex+2,12);
                     System.DateTime date=System.DateTime.Now;
                     Int16 dayNumber=0;
@@ -1051,10 +1040,8 @@ namespace Renvetra
                     }
                     // The duration is a 4-hex count, so it ranges from 0 to 65535. It is reported
                     // as is, without a unit conversion.
-                    Int64 durationValue=Convert.ToInt64(rxBuf.Substring(bufIndex+14,4),16);
-                    valueElem.SetAttribute("Duration",durationValue.ToString());
-                    string outPercent=Lan.hexaToPercent(rxBuf.Substring(bufIndex+18,4));
-                    valueElem.SetAttribute("Value",outPercent);
+                    valueElem.SetAttribute("Duration",Convert.ToInt64(rxBuf.Substring(bufIndex+14,4),16).ToString());
+                    valueElem.SetAttribute("Value",Lan.hexaToPercent(rxBuf.Substring(bufIndex+18,4)));
                     bufIndex+=22;
                 }
             }
@@ -1104,9 +1091,7 @@ namespace Renvetra
             {
                 // The description returns the threshold as hex. It is replaced in place by its
                 // percentage form.
-                string hlsHexa=draft.GetAttribute("HighLevelSensor");
-                string hlsPercent=Lan.hexaToPercent(hlsHexa);
-                draft.SetAttribute("HighLevelSensor",hlsPercent);
+                draft.SetAttribute("HighLevelSensor",Lan.hexaToPercent(draft.GetAttribute("HighLevelSensor")));
             }
             return retour;
         }
@@ -1150,9 +1135,7 @@ namespace Renvetra
             bool retour=Lan.Get(address,repeater,"LowLevelSensor",ref draft);
             if(retour)
             {
-                string hlsHexa=draft.GetAttribute("LowLevelSensor");
-                string hlsPercent=Lan.hexaToPercent(hlsHexa);
-                draft.SetAttribute("LowLevelSensor",hlsPercent);
+                draft.SetAttribute("LowLevelSensor",Lan.hexaToPercent(draft.GetAttribute("LowLevelSensor")));
             }
             return retour;
         }
