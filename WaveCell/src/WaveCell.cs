@@ -107,7 +107,7 @@ namespace Renvetra {
             }
 
             //update current configuration if necessary
-            return (Lan.SwitchConfiguration((string)fileName));
+            return (Lan.SwitchConfiguration(fileName));
         }
         public bool Connect(IWavePort thisLan) {
             if(thisLan == null) {
@@ -284,7 +284,7 @@ namespace Renvetra {
 
             string nodesAddresses = "02" + nbNodesString + module1Address;
             if(2 == numberOfModules) {
-                nodesAddresses = (string)(nodesAddresses + module2Address);
+                nodesAddresses = nodesAddresses + module2Address;
             }
 
 
@@ -319,7 +319,7 @@ namespace Renvetra {
 
             string result = null;
             if(this.SendFrame(address, frame, 5500, true, false, true, ref result, false, ref error)) {
-                data = (String)result.Substring(16, Length * 2);
+                data = result.Substring(16, Length * 2);
                 return true;
             }
             else {
@@ -960,7 +960,7 @@ namespace Renvetra {
             }
 
             for(int i = 0; i < numberOfNodesToProcess; ++i) {
-                RSSIValues.SetValue((string)result.Substring(12 + i * 2, 2), StartIndex + i);
+                RSSIValues.SetValue(result.Substring(12 + i * 2, 2), StartIndex + i);
             }
             return true;
         }
