@@ -442,8 +442,7 @@ namespace Renvetra {
 
             // process modules states
             for(short i = 0; i < numberOfModule; i++) {
-                string state = result.Substring(12 + i * 2, 2);
-                alarmModeStatus[startIndex + i] = state;
+                alarmModeStatus[startIndex + i] = result.Substring(12 + i * 2, 2);
             }
             return true;
         }
@@ -461,8 +460,7 @@ namespace Renvetra {
 
             // check if each array element is a valid Module address
             for(short i = 0; i < ModuleAddresses.Length; i++) {
-                string module = ModuleAddresses[i];
-                if(!CheckPath(module, 12, (byte)2, ref error)) {
+                if(!CheckPath(ModuleAddresses[i], 12, (byte)2, ref error)) {
                     return false;
                 }
             }
@@ -472,8 +470,7 @@ namespace Renvetra {
 
             // check if each array element is a valid hexadecimal module alarm mode value
             for(short i = 0; i < ModuleAlarmModeValues.Length; i++) {
-                string strModeValue = ModuleAlarmModeValues[i];
-                if(!CheckHexString(strModeValue, 2, 4, ref error)) {
+                if(!CheckHexString(ModuleAlarmModeValues[i], 2, 4, ref error)) {
                     return false;
                 }
             }
@@ -792,8 +789,7 @@ namespace Renvetra {
             // check if String contains more parameters since uplinkAndSms is introduced in version 08.07.30 and alertTelNumber in 08.07.43
             if(result.Length > (188 + 18)) {
                 uplinkAndSms = result.Substring(188, 18);
-                string alertNumber__ = result.Substring(result.Length - 20, 20);
-                alertTelNumber = UnformatPhoneNumber(alertNumber__);
+                alertTelNumber = UnformatPhoneNumber(result.Substring(result.Length - 20, 20));
                 return true;
 
             }
@@ -1012,9 +1008,8 @@ namespace Renvetra {
             // This default is sent unless the caller supplies exactly 18 chars.
             string uplinkAndSmsMessage = "404040404040404000";
             if(uplinkAndSms != null) {
-                string tmpstr = uplinkAndSms;
-                if(tmpstr.Length == uplinkAndSmsMessage.Length) {
-                    uplinkAndSmsMessage = tmpstr;
+                if(uplinkAndSms.Length == uplinkAndSmsMessage.Length) {
+                    uplinkAndSmsMessage = uplinkAndSms;
                 }
             }
 
@@ -1263,8 +1258,7 @@ namespace Renvetra {
                 error = "parameter " + paramNumber.ToString() + " is null";
                 return false;
             }
-            double len = bstr.Length;
-            if(Math.IEEERemainder(len, elementSize) != 0) {
+            if(Math.IEEERemainder(bstr.Length, elementSize) != 0) {
                 error = "parameter " + paramNumber.ToString() + " length is invalid";
                 return false;
             }
