@@ -239,20 +239,20 @@ namespace Renvetra {
 
 
             // process String frame building
-            string module1 = "01" + nbModuleString + module1Id + GetControlByte(Convert.ToByte((module1Path.Length) / 12)) + module1Address + module1Path;
+            string modules = "01" + nbModuleString + module1Id + GetControlByte(Convert.ToByte((module1Path.Length) / 12)) + module1Address + module1Path;
             if(2 == numberOfModules) {
-                module1 = module1 + module2Id + GetControlByte(Convert.ToByte((module2Path.Length) / 12)) + module2Address + module2Path;
+                modules = modules + module2Id + GetControlByte(Convert.ToByte((module2Path.Length) / 12)) + module2Address + module2Path;
             }
 
             // Hex output is padded to two digits so every count and length field is exactly one
             // byte.
-            string frameDataLength = Convert.ToString(5 + (module1.Length / 2), 16);
+            string frameDataLength = Convert.ToString(5 + (modules.Length / 2), 16);
 
             if(frameDataLength.Length < 2) {
                 frameDataLength = "0" + frameDataLength;
             }
 
-            string frame = "60" + frameDataLength + "110901" + module1;
+            string frame = "60" + frameDataLength + "110901" + modules;
 
             return (this.SendFrame(address, frame, 6000, true, true, false, true, ref error));
         }
@@ -1021,8 +1021,8 @@ namespace Renvetra {
             return (basicWriteEEPROM(address, 1, "000B", line, (byte)(line.Length / 2), ref error));
         }
         public bool WriteParametersVB6(string address, string SIMCardTelNumber, string PINCode, ref string AuthorizedCallers, string uplinkAndSms, string alertTelNumber, ref string error) {
-            string[] modes = AuthorizedCallers.Split(new char[] { ';' });
-            return (this.WriteParameters(address, SIMCardTelNumber, PINCode, ref modes, uplinkAndSms, alertTelNumber, ref error));
+            string[] authorizedCallersArray = AuthorizedCallers.Split(new char[] { ';' });
+            return (this.WriteParameters(address, SIMCardTelNumber, PINCode, ref authorizedCallersArray, uplinkAndSms, alertTelNumber, ref error));
         }
         /// <summary>
         /// Builds a 20-char field: a length byte, a 2-char country code, the digits, then 'F'
@@ -1196,9 +1196,9 @@ namespace Renvetra {
             int nbRetry = m_nbRetry + 1;
             string temp_result = null;
             for(; nbRetry > 0 && !bRes; nbRetry--) {
-                int i = System.Environment.TickCount - m_lastComunicationTime;
-                if(i < m_millisecondsBetweenTwoCall) {
-                    System.Threading.Thread.Sleep(m_millisecondsBetweenTwoCall - i);
+                int elapsed = System.Environment.TickCount - m_lastComunicationTime;
+                if(elapsed < m_millisecondsBetweenTwoCall) {
+                    System.Threading.Thread.Sleep(m_millisecondsBetweenTwoCall - elapsed);
                 }
 
                 if(activeTimeout) {
