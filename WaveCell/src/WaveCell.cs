@@ -107,7 +107,7 @@ namespace Renvetra {
             }
 
             //update current configuration if necessary
-            return (Lan.SwitchConfiguration((string)fileName));
+            return (Lan.SwitchConfiguration(fileName));
         }
         public bool Connect(IWavePort thisLan) {
             if(thisLan == null) {
@@ -239,20 +239,20 @@ namespace Renvetra {
 
 
             // process String frame building
-            string module1 = "01" + nbModuleString + module1Id + GetControlByte(Convert.ToByte((module1Path.Length) / 12)) + module1Address + module1Path;
+            string modules = "01" + nbModuleString + module1Id + GetControlByte(Convert.ToByte((module1Path.Length) / 12)) + module1Address + module1Path;
             if(2 == numberOfModules) {
-                module1 = module1 + module2Id + GetControlByte(Convert.ToByte((module2Path.Length) / 12)) + module2Address + module2Path;
+                modules = modules + module2Id + GetControlByte(Convert.ToByte((module2Path.Length) / 12)) + module2Address + module2Path;
             }
 
             // Hex output is padded to two digits so every count and length field is exactly one
             // byte.
-            string frameDataLength = Convert.ToString(5 + (module1.Length / 2), 16);
+            string frameDataLength = Convert.ToString(5 + (modules.Length / 2), 16);
 
             if(frameDataLength.Length < 2) {
                 frameDataLength = "0" + frameDataLength;
             }
 
-            string frame = "60" + frameDataLength + "110901" + module1;
+            string frame = "60" + frameDataLength + "110901" + modules;
 
             return (this.SendFrame(address, frame, 6000, true, true, false, true, ref error));
         }
@@ -284,7 +284,7 @@ namespace Renvetra {
 
             string nodesAddresses = "02" + nbNodesString + module1Address;
             if(2 == numberOfModules) {
-                nodesAddresses = (string)(nodesAddresses + module2Address);
+                nodesAddresses = nodesAddresses + module2Address;
             }
 
 
@@ -319,7 +319,7 @@ namespace Renvetra {
 
             string result = null;
             if(this.SendFrame(address, frame, 5500, true, false, true, ref result, false, ref error)) {
-                data = (String)result.Substring(16, Length * 2);
+                data = result.Substring(16, Length * 2);
                 return true;
             }
             else {
@@ -442,8 +442,7 @@ namespace Renvetra {
 
             // process modules states
             for(short i = 0; i < numberOfModule; i++) {
-                string state = result.Substring(12 + i * 2, 2);
-                alarmModeStatus[startIndex + i] = state;
+                alarmModeStatus[startIndex + i] = result.Substring(12 + i * 2, 2);
             }
             return true;
         }
@@ -461,8 +460,7 @@ namespace Renvetra {
 
             // check if each array element is a valid Module address
             for(short i = 0; i < ModuleAddresses.Length; i++) {
-                string module = ModuleAddresses[i];
-                if(!CheckPath(module, 12, (byte)2, ref error)) {
+                if(!CheckPath(ModuleAddresses[i], 12, (byte)2, ref error)) {
                     return false;
                 }
             }
@@ -472,8 +470,7 @@ namespace Renvetra {
 
             // check if each array element is a valid hexadecimal module alarm mode value
             for(short i = 0; i < ModuleAlarmModeValues.Length; i++) {
-                string strModeValue = ModuleAlarmModeValues[i];
-                if(!CheckHexString(strModeValue, 2, 4, ref error)) {
+                if(!CheckHexString(ModuleAlarmModeValues[i], 2, 4, ref error)) {
                     return false;
                 }
             }
@@ -792,8 +789,7 @@ namespace Renvetra {
             // check if String contains more parameters since uplinkAndSms is introduced in version 08.07.30 and alertTelNumber in 08.07.43
             if(result.Length > (188 + 18)) {
                 uplinkAndSms = result.Substring(188, 18);
-                string alertNumber__ = result.Substring(result.Length - 20, 20);
-                alertTelNumber = UnformatPhoneNumber(alertNumber__);
+                alertTelNumber = UnformatPhoneNumber(result.Substring(result.Length - 20, 20));
                 return true;
 
             }
@@ -960,7 +956,7 @@ namespace Renvetra {
             }
 
             for(int i = 0; i < numberOfNodesToProcess; ++i) {
-                RSSIValues.SetValue((string)result.Substring(12 + i * 2, 2), StartIndex + i);
+                RSSIValues.SetValue(result.Substring(12 + i * 2, 2), StartIndex + i);
             }
             return true;
         }
@@ -1012,9 +1008,8 @@ namespace Renvetra {
             // This default is sent unless the caller supplies exactly 18 chars.
             string uplinkAndSmsMessage = "404040404040404000";
             if(uplinkAndSms != null) {
-                string tmpstr = uplinkAndSms;
-                if(tmpstr.Length == uplinkAndSmsMessage.Length) {
-                    uplinkAndSmsMessage = tmpstr;
+                if(uplinkAndSms.Length == uplinkAndSmsMessage.Length) {
+                    uplinkAndSmsMessage = uplinkAndSms;
                 }
             }
 
@@ -1026,8 +1021,8 @@ namespace Renvetra {
             return (basicWriteEEPROM(address, 1, "000B", line, (byte)(line.Length / 2), ref error));
         }
         public bool WriteParametersVB6(string address, string SIMCardTelNumber, string PINCode, ref string AuthorizedCallers, string uplinkAndSms, string alertTelNumber, ref string error) {
-            string[] modes = AuthorizedCallers.Split(new char[] { ';' });
-            return (this.WriteParameters(address, SIMCardTelNumber, PINCode, ref modes, uplinkAndSms, alertTelNumber, ref error));
+            string[] authorizedCallersArray = AuthorizedCallers.Split(new char[] { ';' });
+            return (this.WriteParameters(address, SIMCardTelNumber, PINCode, ref authorizedCallersArray, uplinkAndSms, alertTelNumber, ref error));
         }
         /// <summary>
         /// Builds a 20-char field: a length byte, a 2-char country code, the digits, then 'F'
@@ -1201,9 +1196,9 @@ namespace Renvetra {
             int nbRetry = m_nbRetry + 1;
             string temp_result = null;
             for(; nbRetry > 0 && !bRes; nbRetry--) {
-                int i = System.Environment.TickCount - m_lastComunicationTime;
-                if(i < m_millisecondsBetweenTwoCall) {
-                    System.Threading.Thread.Sleep(m_millisecondsBetweenTwoCall - i);
+                int elapsed = System.Environment.TickCount - m_lastComunicationTime;
+                if(elapsed < m_millisecondsBetweenTwoCall) {
+                    System.Threading.Thread.Sleep(m_millisecondsBetweenTwoCall - elapsed);
                 }
 
                 if(activeTimeout) {
@@ -1263,8 +1258,7 @@ namespace Renvetra {
                 error = "parameter " + paramNumber.ToString() + " is null";
                 return false;
             }
-            double len = bstr.Length;
-            if(Math.IEEERemainder(len, elementSize) != 0) {
+            if(Math.IEEERemainder(bstr.Length, elementSize) != 0) {
                 error = "parameter " + paramNumber.ToString() + " length is invalid";
                 return false;
             }
