@@ -3000,12 +3000,12 @@ namespace Renvetra
                 // get param iD
                 tmpFrame[frameLength++] = Convert.ToByte(enType.Current);
 
-                int pariID = Convert.ToInt32(enType.Current);
+                int paramID = Convert.ToInt32(enType.Current);
 
                 // if control byte
-                if (pariID == Profile.parameterID || pariID == AlarmConfiguration.parameterID ||
-                    pariID == OperatingMode.parameterID || pariID == ApplicationStatus.parameterID ||
-                    pariID == LeakageDetectionStatus.parameterID || pariID == RTC.parameterID)
+                if (paramID == Profile.parameterID || paramID == AlarmConfiguration.parameterID ||
+                    paramID == OperatingMode.parameterID || paramID == ApplicationStatus.parameterID ||
+                    paramID == LeakageDetectionStatus.parameterID || paramID == RTC.parameterID)
                 {
                     ControlByte param = (ControlByte)enValue.Current;
                     tmpFrame[frameLength++] = param.Length;
@@ -3082,17 +3082,17 @@ namespace Renvetra
                 }
 
                 paramCount++;
-                int previousParamIndex = Convert.ToInt32(enType.Current);
-                if (previousParamIndex == Profile.parameterID || previousParamIndex == AlarmConfiguration.parameterID ||
-                    previousParamIndex == OperatingMode.parameterID || previousParamIndex == ApplicationStatus.parameterID ||
-                    previousParamIndex == LeakageDetectionStatus.parameterID || previousParamIndex == RTC.parameterID)
+                int paramID = Convert.ToInt32(enType.Current);
+                if (paramID == Profile.parameterID || paramID == AlarmConfiguration.parameterID ||
+                    paramID == OperatingMode.parameterID || paramID == ApplicationStatus.parameterID ||
+                    paramID == LeakageDetectionStatus.parameterID || paramID == RTC.parameterID)
                 {
                     ControlByte param = (ControlByte)enValue.Current;
                     // A null control-byte object is refused here, before the second pass would
                     // dereference it.
                     if (param == null)
                     {
-                        error = "Control byte undefined (" + previousParamIndex.ToString() + ")";
+                        error = "Control byte undefined (" + paramID.ToString() + ")";
                         return null;
                     }
                     // add 2 bytes for each parameter ID and length fields, plus controlByte length
@@ -3145,13 +3145,13 @@ namespace Renvetra
                     break;
                 }
 
-                int pariID = Convert.ToInt32(enType.Current);
+                int paramID = Convert.ToInt32(enType.Current);
 
                 // if control byte
-                if (pariID == Profile.parameterID || pariID == AlarmConfiguration.parameterID ||
-                    pariID == OperatingMode.parameterID || pariID == AlarmConfiguration.parameterID 
-                    || pariID == ApplicationStatus.parameterID || pariID == LeakageDetectionStatus.parameterID 
-                    || pariID == RTC.parameterID)
+                if (paramID == Profile.parameterID || paramID == AlarmConfiguration.parameterID ||
+                    paramID == OperatingMode.parameterID || paramID == AlarmConfiguration.parameterID 
+                    || paramID == ApplicationStatus.parameterID || paramID == LeakageDetectionStatus.parameterID 
+                    || paramID == RTC.parameterID)
                 {
                     ControlByte param = (ControlByte)enValue.Current;
                     // For control-byte parameters the ID written comes from the object, not from
@@ -3253,7 +3253,7 @@ namespace Renvetra
         public object GetWritingError(byte index, out string error)
         {
             error = null;
-            byte count = 0;
+            byte errorCount = 0;
             if (m_writingFrame == null || m_writingFrame[0] != 0x99)
             {
                 error = "Invalid response frame";
@@ -3265,14 +3265,14 @@ namespace Renvetra
                 return null;
             }
             int frameOffset = 4;
-            for (byte count2 = 0; count2 < m_writingFrame[3]; count2++)
+            for (byte count = 0; count < m_writingFrame[3]; count++)
             {
                 byte paramID = m_writingFrame[frameOffset++];
                 byte val = m_writingFrame[frameOffset++];
                 if (val != 0)
                 {
                     // return error when it differs from 0
-                    if (count == index)
+                    if (errorCount == index)
                     {
                         IEnumerator enType = _hash.Keys.GetEnumerator();
                         IEnumerator enValue = _hash.Values.GetEnumerator();
@@ -3290,7 +3290,7 @@ namespace Renvetra
                             }
                         }
                     }
-                    count++;
+                    errorCount++;
                 }
             }
             error = "error not found";
