@@ -181,96 +181,96 @@ namespace Renvetra
             // The "get" prefix is found case-insensitively but the rest is compared
             // case-sensitively. For example, "GetIndex" and "getIndex" both become "Index", but
             // "getindex" becomes "index", matches nothing and goes to Lan.Get.
-            string id1 = id.ToLower();
-            int i = id1.IndexOf("get");
+            string shortId = id.ToLower();
+            int i = shortId.IndexOf("get");
 
             if (i == 0)
-                id1 = id.Substring(3);
+                shortId = id.Substring(3);
             else
-                id1 = id;
+                shortId = id;
 
-            bool b = false;
+            bool retValue = false;
 
-            if (id1.Equals("RSSI"))
-                b = GetRSSI(address, repeater, ref draft);
-            else if (id1.Equals("Firmware"))
-                b = GetFirmware(address, repeater, ref draft);
-            else if (id1.Equals("Date"))
-                b = GetDate(address, repeater, ref draft);
-            else if (id1.Equals("Index"))
-                b = GetIndex(address, repeater, ref draft);
-            else if (id1.Equals("GlobalIndex"))
+            if (shortId.Equals("RSSI"))
+                retValue = GetRSSI(address, repeater, ref draft);
+            else if (shortId.Equals("Firmware"))
+                retValue = GetFirmware(address, repeater, ref draft);
+            else if (shortId.Equals("Date"))
+                retValue = GetDate(address, repeater, ref draft);
+            else if (shortId.Equals("Index"))
+                retValue = GetIndex(address, repeater, ref draft);
+            else if (shortId.Equals("GlobalIndex"))
                 return GetGlobalIndex( address, repeater, ref draft);
-            else if (id1.Equals("Datalog"))
-                b = GetDatalog(address, repeater, ref draft);
-            else if (id1.Equals("ExtendedDatalog"))
-                b = GetExtendedDatalog(address, repeater, ref draft);
-            else if (id1.Equals("ExtendedIndex"))
-                b = GetExtendedIndex(address, repeater, ref draft);
-            else if (id1.Equals("PulseWeight"))
-                b = GetPulseWeight(address, repeater, ref draft);
-            else if (id1.Equals("FourInputsPulseWeight"))
-                b = GetFourInputsPulseWeight(address, repeater, ref draft);
-            else if (id1.Equals("DatalogPeriod"))
-                b = GetDatalogPeriod(address, repeater, ref draft);
-            else if (id1.Equals("WeeklyDatalog"))
-                b = GetWeeklyDatalog(address, repeater, ref draft);
-            else if (id1.Equals("MonthlyDatalog"))
-                b = GetMonthlyDatalog(address, repeater, ref draft);
-            else if (id1.Equals("GroupNumberFlowmeter") || id1.Equals("GroupNumber"))
-                b = GetGroupNumber(address, repeater, ref draft);
-            else if (id1.Equals("LowLeakFlowmeter") || id1.Equals("LowLeak"))
-                b = GetLowLeak(address, repeater, ref draft);
-            else if (id1.Equals("HighLeakFlowmeter")  || id1.Equals("HighLeak"))
-                b = GetHighLeak(address, repeater, ref draft);
-            else if (id1.Equals("FourInputsLowLeak"))
-                b = GetFourInputsLowLeak(address, repeater, ref draft);
-            else if (id1.Equals("FourInputsHighLeak"))
-                b = GetFourInputsHighLeak(address, repeater, ref draft);
-            else if (id1.Equals("LeakEvents"))
-                b = GetLeakEvents(address, repeater, ref draft);
-            else if (id1.Equals("ReverseLeakEvents"))
-                b = GetReverseLeakEvents(address, repeater, ref draft);
-            else if (id1.Equals("BatteryLifeCounter"))
-                b = GetBatteryLifeCounter(address, repeater, ref draft);
-            else if ( id1.Equals("WakeUp") || id1.Equals("WakeUpFlowmeter"))
-                b = GetWakeUp(address, repeater, ref draft);
-            else if (id1.Equals("OperationModes"))
-                b = GetOperationModes(address, repeater, ref draft);
-            else if (id1.Equals("ExtendedOperationModes"))
-                b = GetExtendedOperationModes(address, repeater, ref draft);
-            else if (id1.Equals("Status"))
-                b = GetStatus(address, repeater, ref draft);
-            else if (id1.Equals("BatteryLifeDate"))
-                b = GetBatteryLifeDate(address, repeater, ref draft);
-            else if (id1.Equals("WireCutDate"))
-                b = GetWireCutDate(address, repeater, ref draft);
-            else if (id1.Equals("FourInputsWireCutDate"))
-                b = GetFourInputsWireCutDate(address, repeater, ref draft);
-            else if (id1.Equals("ReedDefaultDate"))
-                b = GetReedDefaultDate(address, repeater, ref draft);
-            else if (id1.Equals("ReverseHighLeak"))
-                b = GetReverseHighLeak(address, repeater, ref draft);
-            else if (id1.Equals("SpecialReverseHighLeak"))
-                b = GetSpecialReverseHighLeak(address, repeater, ref draft);
-            else if (id1.Equals("AlarmConfiguration"))
-                b = GetAlarmConfiguration(address, repeater, ref draft);
-            else if (id1.Equals("InternalRSSI"))
-                b = GetInternalRSSI(address, repeater, ref draft);
-            else if (id1.Equals("SVState"))
-                b = GetSVState(address, repeater, ref draft);
+            else if (shortId.Equals("Datalog"))
+                retValue = GetDatalog(address, repeater, ref draft);
+            else if (shortId.Equals("ExtendedDatalog"))
+                retValue = GetExtendedDatalog(address, repeater, ref draft);
+            else if (shortId.Equals("ExtendedIndex"))
+                retValue = GetExtendedIndex(address, repeater, ref draft);
+            else if (shortId.Equals("PulseWeight"))
+                retValue = GetPulseWeight(address, repeater, ref draft);
+            else if (shortId.Equals("FourInputsPulseWeight"))
+                retValue = GetFourInputsPulseWeight(address, repeater, ref draft);
+            else if (shortId.Equals("DatalogPeriod"))
+                retValue = GetDatalogPeriod(address, repeater, ref draft);
+            else if (shortId.Equals("WeeklyDatalog"))
+                retValue = GetWeeklyDatalog(address, repeater, ref draft);
+            else if (shortId.Equals("MonthlyDatalog"))
+                retValue = GetMonthlyDatalog(address, repeater, ref draft);
+            else if (shortId.Equals("GroupNumberFlowmeter") || shortId.Equals("GroupNumber"))
+                retValue = GetGroupNumber(address, repeater, ref draft);
+            else if (shortId.Equals("LowLeakFlowmeter") || shortId.Equals("LowLeak"))
+                retValue = GetLowLeak(address, repeater, ref draft);
+            else if (shortId.Equals("HighLeakFlowmeter")  || shortId.Equals("HighLeak"))
+                retValue = GetHighLeak(address, repeater, ref draft);
+            else if (shortId.Equals("FourInputsLowLeak"))
+                retValue = GetFourInputsLowLeak(address, repeater, ref draft);
+            else if (shortId.Equals("FourInputsHighLeak"))
+                retValue = GetFourInputsHighLeak(address, repeater, ref draft);
+            else if (shortId.Equals("LeakEvents"))
+                retValue = GetLeakEvents(address, repeater, ref draft);
+            else if (shortId.Equals("ReverseLeakEvents"))
+                retValue = GetReverseLeakEvents(address, repeater, ref draft);
+            else if (shortId.Equals("BatteryLifeCounter"))
+                retValue = GetBatteryLifeCounter(address, repeater, ref draft);
+            else if ( shortId.Equals("WakeUp") || shortId.Equals("WakeUpFlowmeter"))
+                retValue = GetWakeUp(address, repeater, ref draft);
+            else if (shortId.Equals("OperationModes"))
+                retValue = GetOperationModes(address, repeater, ref draft);
+            else if (shortId.Equals("ExtendedOperationModes"))
+                retValue = GetExtendedOperationModes(address, repeater, ref draft);
+            else if (shortId.Equals("Status"))
+                retValue = GetStatus(address, repeater, ref draft);
+            else if (shortId.Equals("BatteryLifeDate"))
+                retValue = GetBatteryLifeDate(address, repeater, ref draft);
+            else if (shortId.Equals("WireCutDate"))
+                retValue = GetWireCutDate(address, repeater, ref draft);
+            else if (shortId.Equals("FourInputsWireCutDate"))
+                retValue = GetFourInputsWireCutDate(address, repeater, ref draft);
+            else if (shortId.Equals("ReedDefaultDate"))
+                retValue = GetReedDefaultDate(address, repeater, ref draft);
+            else if (shortId.Equals("ReverseHighLeak"))
+                retValue = GetReverseHighLeak(address, repeater, ref draft);
+            else if (shortId.Equals("SpecialReverseHighLeak"))
+                retValue = GetSpecialReverseHighLeak(address, repeater, ref draft);
+            else if (shortId.Equals("AlarmConfiguration"))
+                retValue = GetAlarmConfiguration(address, repeater, ref draft);
+            else if (shortId.Equals("InternalRSSI"))
+                retValue = GetInternalRSSI(address, repeater, ref draft);
+            else if (shortId.Equals("SVState"))
+                retValue = GetSVState(address, repeater, ref draft);
             else
             {
                 // Ids with no dedicated method go to the configuration file through Lan.Get. The
                 // attribute "missing" records the id exactly as the caller passed it.
                 if (draft == null)
-                    draft = draftdocument.CreateElement(id1);
+                    draft = draftdocument.CreateElement(shortId);
 
                 draft.SetAttribute("missing", id);
-                b = Lan.Get(address, repeater, id, ref draft);
+                retValue = Lan.Get(address, repeater, id, ref draft);
             }
 
-            if (b)
+            if (retValue)
             {
                 draft.RemoveAttribute("Address");
                 draft.RemoveAttribute("Send");
@@ -284,7 +284,7 @@ namespace Renvetra
                 }
             }
 
-            return b;
+            return retValue;
         }
         
         /// <summary>
@@ -438,11 +438,11 @@ namespace Renvetra
             }
 
             // recupere le champ date
-            string b = receive.Substring(2, 12);
+            string dateA = receive.Substring(2, 12);
             Int16 num = -1;
 
             // on decode le dateweek
-            if (Lan.decodeDate(b, ref date, ref num))
+            if (Lan.decodeDate(dateA, ref date, ref num))
             {
                 draft.SetAttribute("Date", date.ToString("dd/MM/yyyy HH:mm"));
                 draft.SetAttribute("DayOfWeek", date.DayOfWeek.ToString());
@@ -516,9 +516,9 @@ namespace Renvetra
                         string IndexA = receive.Substring(6, 8);
                         // Indexes are parsed as Int64, so a full FFFFFFFF field reads as
                         // 4294967295, not as -1.
-                        Int64 IndexAInt64 = Convert.ToInt64(IndexA, 16);
-                        string stringA = Convert.ToString(IndexAInt64, 10);
-                        draft.SetAttribute("IndexA", stringA);
+                        Int64 indexInt64 = Convert.ToInt64(IndexA, 16);
+                        string indexString = Convert.ToString(indexInt64, 10);
+                        draft.SetAttribute("IndexA", indexString);
 
                         // Each extra index is read only when the frame goes past the previous one.
                         // A frame that ends part-way through an index is an error, with its number
@@ -532,9 +532,9 @@ namespace Renvetra
 
                             // lecture de l'index B
                             string IndexB = receive.Substring(14, 8);
-                            IndexAInt64 = Convert.ToInt64(IndexB, 16);
-                            stringA = Convert.ToString(IndexAInt64, 10);
-                            draft.SetAttribute("IndexB", stringA);
+                            indexInt64 = Convert.ToInt64(IndexB, 16);
+                            indexString = Convert.ToString(indexInt64, 10);
+                            draft.SetAttribute("IndexB", indexString);
 
                             if (receive.Length > (14 + 8))
                             {
@@ -545,9 +545,9 @@ namespace Renvetra
 
                                 // lecture de l'index C
                                 string IndexC = receive.Substring(22, 8);
-                                IndexAInt64 = Convert.ToInt64(IndexC, 16);
-                                stringA = Convert.ToString(IndexAInt64, 10);
-                                draft.SetAttribute("IndexC", stringA);
+                                indexInt64 = Convert.ToInt64(IndexC, 16);
+                                indexString = Convert.ToString(indexInt64, 10);
+                                draft.SetAttribute("IndexC", indexString);
 
                                 if (receive.Length > (22 + 8))
                                 {
@@ -558,9 +558,9 @@ namespace Renvetra
 
                                     // lecture de l'index D
                                     string IndexD = receive.Substring(30, 8);
-                                    IndexAInt64 = Convert.ToInt64(IndexD, 16);
-                                    stringA = Convert.ToString(IndexAInt64, 10);
-                                    draft.SetAttribute("IndexD", stringA);
+                                    indexInt64 = Convert.ToInt64(IndexD, 16);
+                                    indexString = Convert.ToString(indexInt64, 10);
+                                    draft.SetAttribute("IndexD", indexString);
                                 }
                             }
                         }
@@ -604,9 +604,9 @@ namespace Renvetra
             }
 
             // lecture de l'index A
-            string IndexA = receive.Substring(6, 8);
-            Int64 IndexAInt64 = Convert.ToInt64(IndexA, 16);
-            draft.SetAttribute("IndexA", Convert.ToString(IndexAInt64, 10));
+            string indexHex = receive.Substring(6, 8);
+            Int64 indexInt64 = Convert.ToInt64(indexHex, 16);
+            draft.SetAttribute("IndexA", Convert.ToString(indexInt64, 10));
 
             if (receive.Length < 22)
             {
@@ -614,9 +614,9 @@ namespace Renvetra
             }
 
             // lecture de l'index B
-            IndexA = receive.Substring(14, 8);
-            IndexAInt64 = Convert.ToInt64(IndexA, 16);
-            draft.SetAttribute("IndexB", Convert.ToString(IndexAInt64, 10));
+            indexHex = receive.Substring(14, 8);
+            indexInt64 = Convert.ToInt64(indexHex, 16);
+            draft.SetAttribute("IndexB", Convert.ToString(indexInt64, 10));
 
             if (receive.Length < (22 + 8))
             {
@@ -624,9 +624,9 @@ namespace Renvetra
             }
 
             // lecture de l'index C
-            IndexA = receive.Substring(22, 8);
-            IndexAInt64 = Convert.ToInt64(IndexA, 16);
-            draft.SetAttribute("IndexC", Convert.ToString(IndexAInt64, 10));
+            indexHex = receive.Substring(22, 8);
+            indexInt64 = Convert.ToInt64(indexHex, 16);
+            draft.SetAttribute("IndexC", Convert.ToString(indexInt64, 10));
 
             if (receive.Length < (30 + 8))
             {
@@ -634,9 +634,9 @@ namespace Renvetra
             }
 
             // lecture de l'index D
-            IndexA = receive.Substring(30, 8);
-            IndexAInt64 = Convert.ToInt64(IndexA, 16);
-            draft.SetAttribute("IndexD", Convert.ToString(IndexAInt64, 10));
+            indexHex = receive.Substring(30, 8);
+            indexInt64 = Convert.ToInt64(indexHex, 16);
+            draft.SetAttribute("IndexD", Convert.ToString(indexInt64, 10));
 
             // lecture de l'octet d'OperationModes
             Int16 opmodeByte = Convert.ToInt16(receive.Substring(2, 2), 16);
@@ -742,14 +742,14 @@ namespace Renvetra
             if (receive.Length >= (198 + 12 + 2))
             {
                 DateTime dateWeek = DateTime.Now;
-                string b = receive.Substring(198, 12);
+                string dateA = receive.Substring(198, 12);
                 Int16 num = 0;
 
                 // recupération du coef et de l'unit du timer de mesure
                 int nCoef = Convert.ToInt32(receive.Substring(210, 2), 16);
 
                 // on decode le dateweek
-                if (!b.ToUpper().Equals("FFFFFFFFFFFF") && Lan.decodeDate(b, ref dateWeek, ref num))
+                if (!dateA.ToUpper().Equals("FFFFFFFFFFFF") && Lan.decodeDate(dateA, ref dateWeek, ref num))
                 {
                     draft.SetAttribute("Date", dateWeek.ToString("dd/MM/yyyy HH:mm"));
                     draft.SetAttribute("DayOfWeek", dateWeek.DayOfWeek.ToString());
@@ -842,9 +842,9 @@ namespace Renvetra
                     {
                         return Lan.Error(ref draft, ErrorEnum.COM_RadioError, (short)i);
                     }
-                    string IndexA = receive.Substring((int)(pos + (8 * i)), 8);
-                    long IndexAInt64 = Convert.ToInt64(IndexA, 16);
-                    draft.SetAttribute("IndexC" + Convert.ToString(i, 10), Convert.ToString(IndexAInt64, 10));
+                    string IndexC = receive.Substring((int)(pos + (8 * i)), 8);
+                    long IndexCInt64 = Convert.ToInt64(IndexC, 16);
+                    draft.SetAttribute("IndexC" + Convert.ToString(i, 10), Convert.ToString(IndexCInt64, 10));
                 }
             }
             // quatre compteurs : index C et D
@@ -856,9 +856,9 @@ namespace Renvetra
                     {
                         return Lan.Error(ref draft, ErrorEnum.COM_RadioError, (short)i);
                     }
-                    string IndexA = receive.Substring((int)(pos + (8 * i)), 8);
-                    long IndexAInt64 = Convert.ToInt64(IndexA, 16);
-                    draft.SetAttribute("IndexC" + Convert.ToString(i, 10), Convert.ToString(IndexAInt64, 10));
+                    string IndexC = receive.Substring((int)(pos + (8 * i)), 8);
+                    long IndexCInt64 = Convert.ToInt64(IndexC, 16);
+                    draft.SetAttribute("IndexC" + Convert.ToString(i, 10), Convert.ToString(IndexCInt64, 10));
                 }
                 for (long i = 12; i < 24; i++)
                 {
@@ -866,9 +866,9 @@ namespace Renvetra
                     {
                         return Lan.Error(ref draft, ErrorEnum.COM_RadioError, (short)i);
                     }
-                    string IndexB = receive.Substring((int)(pos + (8 * i)), 8);
-                    long IndexBInt64 = Convert.ToInt64(IndexB, 16);
-                    draft.SetAttribute("IndexD" + Convert.ToString(i - 12, 10), Convert.ToString(IndexBInt64, 10));
+                    string IndexD = receive.Substring((int)(pos + (8 * i)), 8);
+                    long IndexDInt64 = Convert.ToInt64(IndexD, 16);
+                    draft.SetAttribute("IndexD" + Convert.ToString(i - 12, 10), Convert.ToString(IndexDInt64, 10));
                 }
             }
             else
@@ -879,10 +879,10 @@ namespace Renvetra
             if (receive.Length >= (198 + 12))
             {
                 DateTime dateWeek = DateTime.Now;
-                string b = receive.Substring(198, 12);
+                string dateA = receive.Substring(198, 12);
                 Int16 num = 0;
                 // on decode le dateweek
-                if (!b.ToUpper().Equals("FFFFFFFFFFFF") && Lan.decodeDate(b, ref dateWeek, ref num))
+                if (!dateA.ToUpper().Equals("FFFFFFFFFFFF") && Lan.decodeDate(dateA, ref dateWeek, ref num))
                 {
                     draft.SetAttribute("Date", dateWeek.ToString("dd/MM/yyyy HH:mm"));
                     draft.SetAttribute("DayOfWeek", dateWeek.DayOfWeek.ToString());
@@ -944,8 +944,8 @@ namespace Renvetra
                     int i = 0;
                     foreach (string value in index8C)
                     {
-                        Int64 indexBInt64 = Convert.ToInt64(value, 16);
-                        draft.SetAttribute("IndexA" + Convert.ToString(i), Convert.ToString(indexBInt64, 10));
+                        Int64 indexInt64 = Convert.ToInt64(value, 16);
+                        draft.SetAttribute("IndexA" + Convert.ToString(i), Convert.ToString(indexInt64, 10));
                         i++;
                     }
                 }
@@ -973,13 +973,13 @@ namespace Renvetra
 
                     for (int i = 0; i < 6; i++)
                     {
-                        Int64 indexBInt64 = Convert.ToInt64(index8C[i], 16);
-                        draft.SetAttribute("IndexA" + Convert.ToString(i), Convert.ToString(indexBInt64, 10));
+                        Int64 indexInt64 = Convert.ToInt64(index8C[i], 16);
+                        draft.SetAttribute("IndexA" + Convert.ToString(i), Convert.ToString(indexInt64, 10));
                     }
                     for (int i = 0; i < 6; i++)
                     {
-                        Int64 indexBInt64 = Convert.ToInt64(index8C[i + 6], 16);
-                        draft.SetAttribute("IndexB" + Convert.ToString(i), Convert.ToString(indexBInt64, 10));
+                        Int64 indexInt64 = Convert.ToInt64(index8C[i + 6], 16);
+                        draft.SetAttribute("IndexB" + Convert.ToString(i), Convert.ToString(indexInt64, 10));
                     }
                 }
                 // 18 index
@@ -1010,20 +1010,20 @@ namespace Renvetra
 
                     for (int i = 0; i < 6; i++)
                     {
-                        Int64 indexBInt64 = Convert.ToInt64(index8C[i], 16);
-                        draft.SetAttribute("IndexA" + Convert.ToString(i), Convert.ToString(indexBInt64, 10));
+                        Int64 indexInt64 = Convert.ToInt64(index8C[i], 16);
+                        draft.SetAttribute("IndexA" + Convert.ToString(i), Convert.ToString(indexInt64, 10));
                     }
 
                     for (int i = 0; i < 6; i++)
                     {
-                        Int64 indexBInt64 = Convert.ToInt64(index8C[i + 6], 16);
-                        draft.SetAttribute("IndexB" + Convert.ToString(i), Convert.ToString(indexBInt64, 10));
+                        Int64 indexInt64 = Convert.ToInt64(index8C[i + 6], 16);
+                        draft.SetAttribute("IndexB" + Convert.ToString(i), Convert.ToString(indexInt64, 10));
                     }
 
                     for (int i = 0; i < 6; i++)
                     {
-                        Int64 indexBInt64 = Convert.ToInt64(index8C[i + 12], 16);
-                        draft.SetAttribute("IndexC" + Convert.ToString(i), Convert.ToString(indexBInt64, 10));
+                        Int64 indexInt64 = Convert.ToInt64(index8C[i + 12], 16);
+                        draft.SetAttribute("IndexC" + Convert.ToString(i), Convert.ToString(indexInt64, 10));
                     }
                 }
                 // 24 index
@@ -1060,26 +1060,26 @@ namespace Renvetra
 
                     for (int i = 0; i < 6; i++)
                     {
-                        Int64 indexBInt64 = Convert.ToInt64(index8C[i], 16);
-                        draft.SetAttribute("IndexA" + Convert.ToString(i), Convert.ToString(indexBInt64, 10));
+                        Int64 indexInt64 = Convert.ToInt64(index8C[i], 16);
+                        draft.SetAttribute("IndexA" + Convert.ToString(i), Convert.ToString(indexInt64, 10));
                     }
 
                     for (int i = 0; i < 6; i++)
                     {
-                        Int64 indexBInt64 = Convert.ToInt64(index8C[i + 6], 16);
-                        draft.SetAttribute("IndexB" + Convert.ToString(i), Convert.ToString(indexBInt64, 10));
+                        Int64 indexInt64 = Convert.ToInt64(index8C[i + 6], 16);
+                        draft.SetAttribute("IndexB" + Convert.ToString(i), Convert.ToString(indexInt64, 10));
                     }
 
                     for (int i = 0; i < 6; i++)
                     {
-                        Int64 indexBInt64 = Convert.ToInt64(index8C[i + 12], 16);
-                        draft.SetAttribute("IndexC" + Convert.ToString(i), Convert.ToString(indexBInt64, 10));
+                        Int64 indexInt64 = Convert.ToInt64(index8C[i + 12], 16);
+                        draft.SetAttribute("IndexC" + Convert.ToString(i), Convert.ToString(indexInt64, 10));
                     }
 
                     for (int i = 0; i < 6; i++)
                     {
-                        Int64 indexBInt64 = Convert.ToInt64(index8C[i + 18], 16);
-                        draft.SetAttribute("IndexD" + Convert.ToString(i), Convert.ToString(indexBInt64, 10));
+                        Int64 indexInt64 = Convert.ToInt64(index8C[i + 18], 16);
+                        draft.SetAttribute("IndexD" + Convert.ToString(i), Convert.ToString(indexInt64, 10));
                     }
                 }
                 else
@@ -1118,12 +1118,12 @@ namespace Renvetra
                 // date is 54..65 and the measure period is 66..67.
                 int last = receive.Length;
                 // six octets avant le dernier octet
-                string b = receive.Substring(last - 14, 12);
+                string dateA = receive.Substring(last - 14, 12);
                 Int16 num = 0;
                 // dernier octet : le MeasurePeriod
                 int nCoef = Convert.ToInt32(receive.Substring(last - 2, 2), 16);
                 // decodeDate convertie les valeurs contenue dans la chaine en date et numero de jours
-                if (!b.ToUpper().Equals("FFFFFFFFFFFF") && Lan.decodeDate(b, ref dateWeek, ref num))
+                if (!dateA.ToUpper().Equals("FFFFFFFFFFFF") && Lan.decodeDate(dateA, ref dateWeek, ref num))
                 {
                     draft.SetAttribute("Date", dateWeek.ToString("dd/MM/yyyy HH:mm"));
                     draft.SetAttribute("DayOfWeek", dateWeek.DayOfWeek.ToString());
@@ -1149,9 +1149,9 @@ namespace Renvetra
             if (!CheckParameters( address,  ref  draft, "PulseWeight" ) )
                 return false;
 
-            bool b = Lan.Get(address, repeater, "PulseWeight", ref draft);
+            bool retValue = Lan.Get(address, repeater, "PulseWeight", ref draft);
 
-            if (b)
+            if (retValue)
             {
                 // B est contenu dans 2 elements separees
                 for (int i = 0; i < 2; i++)
@@ -1189,7 +1189,7 @@ namespace Renvetra
                 }
             }
 
-            return b;
+            return retValue;
         }
 
         /// <summary>
@@ -1208,9 +1208,9 @@ namespace Renvetra
                 return false;
             }
 
-            bool b = Lan.Get(address, repeater, "FourInputsPulseWeight", ref draft);
+            bool retValue = Lan.Get(address, repeater, "FourInputsPulseWeight", ref draft);
 
-            if (b)
+            if (retValue)
             {
                 // B est contenu dans 2 elements separees
                 for (int i = 0; i < 4; i++)
@@ -1247,7 +1247,7 @@ namespace Renvetra
                 }
             }
 
-            return b;
+            return retValue;
         }
 
         /// <summary>
@@ -1258,9 +1258,9 @@ namespace Renvetra
             if (!CheckParameters( address,  ref  draft, "DatalogPeriod" ) )
                 return false;
 
-            bool b = Lan.Get(address, repeater, "DatalogPeriod", ref draft);
+            bool retValue = Lan.Get(address, repeater, "DatalogPeriod", ref draft);
 
-            if (b)
+            if (retValue)
             {
                 string inputSt = draft.GetAttribute("MeasurePeriod");
                 if (inputSt != null && "" != inputSt)
@@ -1285,7 +1285,7 @@ namespace Renvetra
                 }
             }
 
-            return b;
+            return retValue;
         }
 
         /// <summary>
@@ -1875,107 +1875,107 @@ namespace Renvetra
         {
             // This uses the same prefix rule as Get. "SetDate" and "setDate" map to "Date", while
             // a lower-case remainder falls through to Lan.Set.
-            string id1 = id.ToLower();
-            int i = id1.IndexOf("set");
+            string shortId = id.ToLower();
+            int i = shortId.IndexOf("set");
             if (i == 0)
-                id1 = id.Substring(3);
+                shortId = id.Substring(3);
             else
-                id1 = id;
+                shortId = id;
 
-            bool b = false;
+            bool retValue = false;
 
             // The draft is created before the address check so that the error from Lan.Error has
             // an element to go on.
             if (draft == null)
-                draft = draftdocument.CreateElement(id1);
+                draft = draftdocument.CreateElement(shortId);
 
             if (address == null || address.Length==0)
-                b = Lan.Error(ref draft, "invalid argument",1);
+                retValue = Lan.Error(ref draft, "invalid argument",1);
 
-            else if (id1.Equals("FourInputsHighLeak"))
-                b = SetFourInputsHighLeak(address, repeater, ref draft);
+            else if (shortId.Equals("FourInputsHighLeak"))
+                retValue = SetFourInputsHighLeak(address, repeater, ref draft);
 
-            else if (id1.Equals("FourInputsLowLeak"))
-                b = SetFourInputsLowLeak(address, repeater, ref draft);
+            else if (shortId.Equals("FourInputsLowLeak"))
+                retValue = SetFourInputsLowLeak(address, repeater, ref draft);
 
-            else if (id1.Equals("FourInputsPulseWeight"))
-                b = SetFourInputsPulseWeight(address, repeater, ref draft);
+            else if (shortId.Equals("FourInputsPulseWeight"))
+                retValue = SetFourInputsPulseWeight(address, repeater, ref draft);
 
-            else if (id1.Equals("AlarmConfiguration"))
-                b = SetAlarmConfiguration(address, repeater, ref draft);
+            else if (shortId.Equals("AlarmConfiguration"))
+                retValue = SetAlarmConfiguration(address, repeater, ref draft);
 
-            else if (id1.Equals("DatalogPeriod"))
-                b = SetDatalogPeriod(address, repeater, ref draft);
+            else if (shortId.Equals("DatalogPeriod"))
+                retValue = SetDatalogPeriod(address, repeater, ref draft);
 
-            else if (id1.Equals("Date"))
-                b = SetDate(address, repeater, ref draft);
+            else if (shortId.Equals("Date"))
+                retValue = SetDate(address, repeater, ref draft);
 
-            else if (id1.Equals("ExtendedOperationModes"))
-                b = SetExtendedOperationModes(address, repeater, ref draft);
+            else if (shortId.Equals("ExtendedOperationModes"))
+                retValue = SetExtendedOperationModes(address, repeater, ref draft);
 
-            else if (id1.Equals("GroupNumberFlowmeter") || id1.Equals("GroupNumber"))
-                b = SetGroupNumber(address, repeater, ref draft);
+            else if (shortId.Equals("GroupNumberFlowmeter") || shortId.Equals("GroupNumber"))
+                retValue = SetGroupNumber(address, repeater, ref draft);
 
-            else if (id1.Equals("HighLeak"))
-                b = SetHighLeak(address, repeater, ref draft);
+            else if (shortId.Equals("HighLeak"))
+                retValue = SetHighLeak(address, repeater, ref draft);
 
-            else if (id1.Equals("Index"))
-                b = SetIndex(address, repeater, ref draft);
+            else if (shortId.Equals("Index"))
+                retValue = SetIndex(address, repeater, ref draft);
 
-            else if (id1.Equals("LowLeakFlowmeter") || id1.Equals("LowLeak"))
-                b = SetLowLeak(address, repeater, ref draft);
+            else if (shortId.Equals("LowLeakFlowmeter") || shortId.Equals("LowLeak"))
+                retValue = SetLowLeak(address, repeater, ref draft);
 
-            else if (id1.Equals("MonthlyDatalog"))
-                b = SetMonthlyDatalog(address, repeater, ref draft);
+            else if (shortId.Equals("MonthlyDatalog"))
+                retValue = SetMonthlyDatalog(address, repeater, ref draft);
 
-            else if (id1.Equals("OperationModes"))
-                b = SetOperationModes(address, repeater, ref draft);
+            else if (shortId.Equals("OperationModes"))
+                retValue = SetOperationModes(address, repeater, ref draft);
 
-            else if (id1.Equals("PulseWeight"))
-                b = SetPulseWeight(address, repeater, ref draft);
+            else if (shortId.Equals("PulseWeight"))
+                retValue = SetPulseWeight(address, repeater, ref draft);
 
-            else if (id1.Equals("ReverseHighLeak"))
-                b = SetReverseHighLeak(address, repeater, ref draft);
+            else if (shortId.Equals("ReverseHighLeak"))
+                retValue = SetReverseHighLeak(address, repeater, ref draft);
 
-            else if (id1.Equals("SpecialReverseHighLeak"))
-                b = SetSpecialReverseHighLeak(address, repeater, ref draft);
+            else if (shortId.Equals("SpecialReverseHighLeak"))
+                retValue = SetSpecialReverseHighLeak(address, repeater, ref draft);
 
-            else if (id1.Equals("Status"))
-                b = SetStatus(address, repeater, ref draft);
+            else if (shortId.Equals("Status"))
+                retValue = SetStatus(address, repeater, ref draft);
 
-            else if (id1.Equals("WakeUp"))
-                b = SetWakeUp(address, repeater, ref draft);
+            else if (shortId.Equals("WakeUp"))
+                retValue = SetWakeUp(address, repeater, ref draft);
 
-            else if (id1.Equals("WeeklyDatalog"))
-                b = SetWeeklyDatalog(address, repeater, ref draft);
+            else if (shortId.Equals("WeeklyDatalog"))
+                retValue = SetWeeklyDatalog(address, repeater, ref draft);
 
-            else if (id1.Equals("ResetBatteryLifeDate"))
-                b = ResetBatteryLifeDate(address, repeater, ref draft);
+            else if (shortId.Equals("ResetBatteryLifeDate"))
+                retValue = ResetBatteryLifeDate(address, repeater, ref draft);
 
-            else if (id1.Equals("ResetWireCutDate"))
-                b = ResetWireCutDate(address, repeater, ref draft);
+            else if (shortId.Equals("ResetWireCutDate"))
+                retValue = ResetWireCutDate(address, repeater, ref draft);
 
-            else if (id1.Equals("ResetFourInputsWireCutDate"))
-                b = ResetFourInputsWireCutDate(address, repeater, ref draft);
+            else if (shortId.Equals("ResetFourInputsWireCutDate"))
+                retValue = ResetFourInputsWireCutDate(address, repeater, ref draft);
 
-            else if (id1.Equals("ResetReedDefaultDate"))
-                b = ResetReedDefaultDate(address, repeater, ref draft);
+            else if (shortId.Equals("ResetReedDefaultDate"))
+                retValue = ResetReedDefaultDate(address, repeater, ref draft);
 
-            else if (id1.Equals("SVOpen"))
-                b = SetSVOpen(address, repeater, ref draft);
+            else if (shortId.Equals("SVOpen"))
+                retValue = SetSVOpen(address, repeater, ref draft);
 
-            else if (id1.Equals("SVClose"))
-                b = SetSVClose(address, repeater, ref draft);
+            else if (shortId.Equals("SVClose"))
+                retValue = SetSVClose(address, repeater, ref draft);
 
-            else if (id1.Equals("SVClean"))
-                b = SetSVClean(address, repeater, ref draft);
+            else if (shortId.Equals("SVClean"))
+                retValue = SetSVClean(address, repeater, ref draft);
 
             else
-                b = Lan.Set(address, repeater, id, ref draft);
+                retValue = Lan.Set(address, repeater, id, ref draft);
 
             // The same cleanup as in Get. It runs only on success, so a failed Set keeps
             // Send/Receive for diagnosis.
-            if (b)
+            if (retValue)
             {
                 draft.RemoveAttribute("Address");
                 draft.RemoveAttribute("Send");
@@ -1988,7 +1988,7 @@ namespace Renvetra
                     draft.RemoveChild(node);
                 }
             }
-            return b;
+            return retValue;
         }
 
         /// <summary>
