@@ -82,10 +82,10 @@ namespace Renvetra
                     }
 
                     if(ForWriting){
-					   string r= xe.GetAttribute("access");					
-					   if(! StringIsNullOrEmpty(r))
+					   string access= xe.GetAttribute("access");					
+					   if(! StringIsNullOrEmpty(access))
                         {
-                            bPrimary = r.IndexOf("W") < 0;
+                            bPrimary = access.IndexOf("W") < 0;
                         }
 					}
 								
@@ -93,19 +93,19 @@ namespace Renvetra
 						XmlElement sub  = doc.CreateElement( xe.GetAttribute( "id" ));
 						sub = (XmlElement) ret.AppendChild(sub);
 
-						string s  = xe.GetAttribute( "Default" );
-						if(StringIsNullOrEmpty(s))
-							s = "00";
+						string defaultValue  = xe.GetAttribute( "Default" );
+						if(StringIsNullOrEmpty(defaultValue))
+							defaultValue = "00";
 																			
 						//Pad the default value
 						int iLength = 1;
 						if( intTryParse(xe.GetAttribute("size"), out iLength)){
-							while(s.Length < (iLength*2)){
-								s = "0"+s;
+							while(defaultValue.Length < (iLength*2)){
+								defaultValue = "0"+defaultValue;
 							}					
 						}
 						
-						sub.SetAttribute("Value", "0x"+s);
+						sub.SetAttribute("Value", "0x"+defaultValue);
 					}
 				
 				}
@@ -168,8 +168,8 @@ namespace Renvetra
 			
 		
 
-			int i = 0;
-			string s = "";
+			int iParams = 0;
+			string szParams = "";
 			
 			if(Draft == null){
 				//Initialize draft
@@ -189,24 +189,24 @@ namespace Renvetra
 					XmlElement element = (XmlElement) xn;
 					XmlElement target  = (XmlElement) map.SelectSingleNode( "//byte[@id=\"" + element.Name + "\"]");
 					if( target != null ){
-						i++;				
+						iParams++;				
 						string s_offset = target.GetAttribute("offset");
 							int size = 1;
 						intTryParse( target.GetAttribute("size"), out size);
 						string szSize = Convert.ToString(size, 16);
 						if( szSize.Length < 2 )
 							szSize = "0"+szSize;
-						s+= s_offset + szSize;
+						szParams+= s_offset + szSize;
 					}
 				}
 			}
 
-			if( i > 10) {
-				Draft.SetAttribute("Error", "Maximum of 10 parameters.Count is " + i.ToString());
+			if( iParams > 10) {
+				Draft.SetAttribute("Error", "Maximum of 10 parameters.Count is " + iParams.ToString());
 				return false;
 			}
 			
-			string szCount = Convert.ToString(i, 16);
+			string szCount = Convert.ToString(iParams, 16);
 			if( szCount.Length < 2)
 				szCount = "0"+szCount;
 
@@ -216,7 +216,7 @@ namespace Renvetra
 			}
 
 			string Error = null;
-			string szResponse = Lan.RadioExchange(Address, "18"+szCount+s, szRoute, Parameters.GetRouteTimeout(Repeaters), ref Error);			
+			string szResponse = Lan.RadioExchange(Address, "18"+szCount+szParams, szRoute, Parameters.GetRouteTimeout(Repeaters), ref Error);			
 
 			//Deal with errors in transmission
 			if(StringIsNullOrEmpty(szResponse)){					
@@ -225,19 +225,19 @@ namespace Renvetra
 			}
 
 
-			byte [] t = Parameters.ConvertHexaToByteArray(szResponse);
+			byte [] frame = Parameters.ConvertHexaToByteArray(szResponse);
 
-			if(0x98 != t[0] ){
+			if(0x98 != frame[0] ){
 				Draft.SetAttribute("Error", "Unexpected response " +szResponse);
 				return false;
 			}			
 
-			byte b1 = t[1];
-			byte b2 = t[2];
+			byte b1 = frame[1];
+			byte b2 = frame[2];
 			Draft.InnerXml += ReadExtendedOpMode(b1);
 			Draft.InnerXml += ReadOpMode(b2);
 
-			byte bCount = t[3];			
+			byte bCount = frame[3];			
 			if(0 == bCount) 					
 				return true;
             
@@ -248,11 +248,11 @@ namespace Renvetra
 
 			
 			
-			while( iLoop < t.Length ) {				
-				byte offset = t[iLoop++];		//offset
-				byte size   = t[iLoop++];		//size
+			while( iLoop < frame.Length ) {				
+				byte offset = frame[iLoop++];		//offset
+				byte size   = frame[iLoop++];		//size
 				byte[] val  = new byte[size];          
-				Array.Copy(t, iLoop, val, 0, size);	//value
+				Array.Copy(frame, iLoop, val, 0, size);	//value
 				iLoop+= size;
 
 
@@ -267,10 +267,10 @@ namespace Renvetra
 
 
 				if(xe != null){
-					string s2 = xe.GetAttribute("id");
+					string szId = xe.GetAttribute("id");
 					foreach(XmlNode xn in Draft.ChildNodes) {
 									
-						if(xn.Name.Equals( s2 )){
+						if(xn.Name.Equals( szId )){
 							XmlElement xe2 = (XmlElement)xn;										
 							string spadding  = Parameters.ConvertByteArrayToHexaString( val) ;						
 							xe2.SetAttribute("Value", "0x" + spadding) ; 
@@ -553,13 +553,13 @@ namespace Renvetra
 				if(xn.NodeType.Equals(XmlNodeType.Element)){
 								
 					XmlElement xne  = (XmlElement) xn;       
-					XmlElement xn_2 = (XmlElement) map.SelectSingleNode("//byte[@id=\""+ xn.Name + "\"]");
-					if( xn_2 != null ){
+					XmlElement mapEntry = (XmlElement) map.SelectSingleNode("//byte[@id=\""+ xn.Name + "\"]");
+					if( mapEntry != null ){
 						iParams++;				
-						string s_offset = xn_2.GetAttribute("offset");
+						string s_offset = mapEntry.GetAttribute("offset");
 							
 						int size = 1;
-						intTryParse( xn_2.GetAttribute("size"), out size );
+						intTryParse( mapEntry.GetAttribute("size"), out size );
 						string szSize = Convert.ToString(size, 16);
 						if( szSize.Length < 2 )
 							szSize = "0"+szSize;
@@ -616,23 +616,23 @@ namespace Renvetra
 			}
 
 			//Good transmission....  Deal with good / bad responses
-			byte[] t = Parameters.ConvertHexaToByteArray(szResponse);
+			byte[] frame = Parameters.ConvertHexaToByteArray(szResponse);
             			
 
 			//Error checking...
-			if(153 != t[0]  ) {
+			if(153 != frame[0]  ) {
 				Draft.SetAttribute("Error", "Unexpected response " +szResponse);
 				return false;
 			}
 
 
-            byte b1 = t[1];
-			byte b2 = t[2];
+            byte b1 = frame[1];
+			byte b2 = frame[2];
 			CleanupDraft(Draft, new string[]{"ExtendedFunctionMode","OpMode","Mask", "Header"});
 			Draft.InnerXml += ReadExtendedOpMode(b1);
 			Draft.InnerXml += ReadOpMode(b2);
 			
-			byte bCount = t[3];			
+			byte bCount = frame[3];			
 			if(0 ==bCount )
                 return true;
 
@@ -646,18 +646,18 @@ namespace Renvetra
 			if(bCount >0){
 				int count =4;
                             				
-				while( count < t.Length ){
-					byte pos  = t[count++];
-					byte result = t[count++];
+				while( count < frame.Length ){
+					byte pos  = frame[count++];
+					byte result = frame[count++];
 
-				    string s3 = Convert.ToString(pos,16);
-					if(s3.Length < 2 )
-						s3 = "0" + s3;
+				    string szOffset = Convert.ToString(pos,16);
+					if(szOffset.Length < 2 )
+						szOffset = "0" + szOffset;
 		
-					XmlElement reference = (XmlElement) map.SelectSingleNode("//byte[@offset=\""+ s3 + "\"]" );
+					XmlElement reference = (XmlElement) map.SelectSingleNode("//byte[@offset=\""+ szOffset + "\"]" );
 					if(reference != null ) {
-						string s4 = reference.GetAttribute( "id" );
-						XmlElement target = (XmlElement) Draft.SelectSingleNode( s4 );
+						string szId = reference.GetAttribute( "id" );
+						XmlElement target = (XmlElement) Draft.SelectSingleNode( szId );
 						//target has an error
 						if( result != 0 )
 							target.SetAttribute("Error", bool.TrueString);
@@ -751,10 +751,10 @@ namespace Renvetra
 			}
             			
 
-			byte [] t = Parameters.ConvertHexaToByteArray(szResponse);
+			byte [] frame = Parameters.ConvertHexaToByteArray(szResponse);
 
 			//Error checking...
-			if(167 != t[0]  ) {
+			if(167 != frame[0]  ) {
 				Draft.SetAttribute("Error", "Unexpected response");
 				return false;
 			}
@@ -767,39 +767,39 @@ namespace Renvetra
 			temp = (XmlElement) Draft.AppendChild(temp);
 			
 			int iIndex = 1;
-			temp.SetAttribute("Profile", Convert.ToString( t[iIndex++]));
+			temp.SetAttribute("Profile", Convert.ToString( frame[iIndex++]));
 
 			//Extended Functioin mode
-			byte b1 = t[iIndex++];
+			byte b1 = frame[iIndex++];
 			temp.InnerXml += ReadExtendedOpMode(b1);
 
 			//Operation mode
-			byte b2 = t[iIndex++];
+			byte b2 = frame[iIndex++];
 			temp.InnerXml += ReadOpMode(b2);
 
-			byte b3 = t[iIndex++];
+			byte b3 = frame[iIndex++];
 			temp.InnerXml += ReadStatus(b3);
 
-			byte b4 = t[iIndex++];
+			byte b4 = frame[iIndex++];
             temp.InnerXml += "<LeakageStatus/>";
 
 			byte [] time = new byte[7];
-			Array.Copy( t, iIndex, time, 0, 7);
-			RTC rt = new RTC(time);
+			Array.Copy( frame, iIndex, time, 0, 7);
+			RTC rtc = new RTC(time);
 			iIndex += 7;
 			
-			temp.SetAttribute("CurrentRTC", rt.ToString());
-			temp.SetAttribute("QoS", Convert.ToString( t[iIndex++]));
+			temp.SetAttribute("CurrentRTC", rtc.ToString());
+			temp.SetAttribute("QoS", Convert.ToString( frame[iIndex++]));
 
-			byte b5 = t[iIndex++];
-			byte b6 = t[iIndex++];
-			int i = b5*256 + b6;
-			temp.SetAttribute("LifeCounter", i.ToString());
+			byte b5 = frame[iIndex++];
+			byte b6 = frame[iIndex++];
+			int lifeCounter = b5*256 + b6;
+			temp.SetAttribute("LifeCounter", lifeCounter.ToString());
 
-			temp.SetAttribute("PulseWeightA", Convert.ToString( t[iIndex++]));
-			temp.SetAttribute("PulseWeightB", Convert.ToString( t[iIndex++]));
-			temp.SetAttribute("PulseWeightC", Convert.ToString( t[iIndex++]));
-			temp.SetAttribute("PulseWeightD", Convert.ToString( t[iIndex++]));
+			temp.SetAttribute("PulseWeightA", Convert.ToString( frame[iIndex++]));
+			temp.SetAttribute("PulseWeightB", Convert.ToString( frame[iIndex++]));
+			temp.SetAttribute("PulseWeightC", Convert.ToString( frame[iIndex++]));
+			temp.SetAttribute("PulseWeightD", Convert.ToString( frame[iIndex++]));
 
 			
 			iIndex+= 4;
@@ -808,50 +808,50 @@ namespace Renvetra
 			XmlElement iz = Draft.OwnerDocument.CreateElement("IndexZone");
 			iz = (XmlElement) Draft.AppendChild(iz);
 			
-			Array.Copy( t, iIndex, time, 0, 7);
-			rt = new RTC(time);
+			Array.Copy( frame, iIndex, time, 0, 7);
+			rtc = new RTC(time);
 			iIndex += 7;
 			
-			iz.SetAttribute("LastIndex", rt.ToString());
+			iz.SetAttribute("LastIndex", rtc.ToString());
 
 			string[] aAbcd = {"A","B","C","D"};
 
 			
-			for(int i_=0;i_<4;i_++){
-				long a = (long) t[iIndex++] * 0x100 * 0x100 *0x100 +
-				        t[iIndex++] * 0x100 * 0x100 +
-				        t[iIndex++] * 0x100 + t[iIndex++];			
+			for(int iPort=0;iPort<4;iPort++){
+				long value = (long) frame[iIndex++] * 0x100 * 0x100 *0x100 +
+				        frame[iIndex++] * 0x100 * 0x100 +
+				        frame[iIndex++] * 0x100 + frame[iIndex++];			
 
-				iz.SetAttribute("DailyIndex"+aAbcd[i_], a.ToString());
+				iz.SetAttribute("DailyIndex"+aAbcd[iPort], value.ToString());
 			}
 
-			for(int i_=0;i_<4;i_++){
-				long a = (long) t[iIndex++] * 0x100 * 0x100 *0x100 +
-				        t[iIndex++] * 0x100 * 0x100 +
-						t[iIndex++] * 0x100 + t[iIndex++];			
+			for(int iPort=0;iPort<4;iPort++){
+				long value = (long) frame[iIndex++] * 0x100 * 0x100 *0x100 +
+				        frame[iIndex++] * 0x100 * 0x100 +
+						frame[iIndex++] * 0x100 + frame[iIndex++];			
 			
-				iz.SetAttribute("CurrentIndex"+aAbcd[i_], a.ToString());
+				iz.SetAttribute("CurrentIndex"+aAbcd[iPort], value.ToString());
 			}
 
 		
-			Array.Copy( t, iIndex, time, 0, 7);
-			rt = new RTC(time);
+			Array.Copy( frame, iIndex, time, 0, 7);
+			rtc = new RTC(time);
 			iIndex += 7;			
-			temp.SetAttribute("LastLoggedReading", rt.ToString());
+			temp.SetAttribute("LastLoggedReading", rtc.ToString());
 		
             
 			//DataLogging
 			XmlElement dl = Draft.OwnerDocument.CreateElement("DataloggingParameters");			
 			dl = (XmlElement) Draft.AppendChild(dl);
 
-			dl.SetAttribute("MeasurementPeriodInTimeSteps", Convert.ToString(t[iIndex++]));
-			dl.SetAttribute("StartHourInTimeSteps", Convert.ToString(t[iIndex++]));	
-			dl.SetAttribute("DayOfWeekOrMonth", Convert.ToString(t[iIndex++]));
-			dl.SetAttribute("TimeOfMeasurement", Convert.ToString(t[iIndex++]));
-			dl.SetAttribute("StartMinuteInTimeSteps", Convert.ToString(t[iIndex++]));
+			dl.SetAttribute("MeasurementPeriodInTimeSteps", Convert.ToString(frame[iIndex++]));
+			dl.SetAttribute("StartHourInTimeSteps", Convert.ToString(frame[iIndex++]));	
+			dl.SetAttribute("DayOfWeekOrMonth", Convert.ToString(frame[iIndex++]));
+			dl.SetAttribute("TimeOfMeasurement", Convert.ToString(frame[iIndex++]));
+			dl.SetAttribute("StartMinuteInTimeSteps", Convert.ToString(frame[iIndex++]));
             
-			int nn = t[iIndex++]*0x100 + t[iIndex++];
-			dl.SetAttribute("NumberOfRecords", nn.ToString());
+			int nbRecords = frame[iIndex++]*0x100 + frame[iIndex++];
+			dl.SetAttribute("NumberOfRecords", nbRecords.ToString());
 			
 			int nCounters = int.Parse((Draft.SelectSingleNode("//OpMode") as XmlElement).GetAttribute("NbCounters")) + 1;
 			int maxEntries = 24;
@@ -862,13 +862,13 @@ namespace Renvetra
 			else if( 4 == nCounters)
 				maxEntries = 6;
 
-			for(int i2=0; i2 <nCounters; i2++) {
-				for(int i3=0;i3 < maxEntries; i3++) {					
-					long aa = (long) t[iIndex++] * 0x100 * 0x100 *0x100 +
-                             t[iIndex++] * 0x100 * 0x100 +
-							 t[iIndex++] * 0x100 + t[iIndex++];			
+			for(int iCounter=0; iCounter <nCounters; iCounter++) {
+				for(int iEntry=0;iEntry < maxEntries; iEntry++) {					
+					long value = (long) frame[iIndex++] * 0x100 * 0x100 *0x100 +
+                             frame[iIndex++] * 0x100 * 0x100 +
+							 frame[iIndex++] * 0x100 + frame[iIndex++];			
 			
-					Draft.SetAttribute("Index"+aAbcd[i2]+i3.ToString(), aa.ToString());
+					Draft.SetAttribute("Index"+aAbcd[iCounter]+iEntry.ToString(), value.ToString());
 				}
 				
 			}
