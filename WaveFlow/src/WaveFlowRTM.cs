@@ -46,24 +46,24 @@ namespace Renvetra
 		public static event BubbleUpEvent.EventHandler BubbleUp
 		{
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			add { f += new BubbleUpEvent.EventHandler(value); }
+			add { m_bubbleUpHandler += new BubbleUpEvent.EventHandler(value); }
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			remove { f -= new BubbleUpEvent.EventHandler(value); }
+			remove { m_bubbleUpHandler -= new BubbleUpEvent.EventHandler(value); }
 		}
 
 		public static event WaveflowRTMAlarm.AlarmHandler Alarm
 		{
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			add { g += new WaveflowRTMAlarm.AlarmHandler(value); }
+			add { m_alarmHandler += new WaveflowRTMAlarm.AlarmHandler(value); }
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			remove { g -= new WaveflowRTMAlarm.AlarmHandler(value); }
+			remove { m_alarmHandler -= new WaveflowRTMAlarm.AlarmHandler(value); }
 		}
 
 
 
 		public string GetAddressFromSerialNumber(string SerialNumber)
 		{
-			string s = null;
+			string address = null;
 
 			if (SerialNumber == null || SerialNumber.Length == 0)
 				return null;
@@ -74,17 +74,17 @@ namespace Renvetra
 				string sModel = SerialNumber.Substring(5, 2);
 				string sUnique = SerialNumber.Substring(7, 8);
 
-				s = Convert.ToString(Convert.ToUInt16(sManuf, 10), 16);
-				while (s.Length < 4) s= '0' + s;
+				address = Convert.ToString(Convert.ToUInt16(sManuf, 10), 16);
+				while (address.Length < 4) address= '0' + address;
 
-				s += Convert.ToByte(sModel, 10).ToString("x2");
+				address += Convert.ToByte(sModel, 10).ToString("x2");
 
 				string sId = Convert.ToString(Convert.ToInt64(sUnique, 10), 16);
 				while (sId.Length < 6) sId= '0' + sId;
 
-				s += sId;
+				address += sId;
 
-				return s;
+				return address;
 			}
 
 			if (12 == SerialNumber.Length)
@@ -112,23 +112,23 @@ namespace Renvetra
 		private static void WavePort_RadioEvent(WavePort sender, RenvetraEvent evt)
 		{
 		
-			if (m_EventFired && 0x40 == evt.codeEvent && g != null)
+			if (m_EventFired && 0x40 == evt.codeEvent && m_alarmHandler != null)
 			{
 				byte[] alarmFrame = new byte[evt.buffer.Length - 12];
 				Array.Copy(evt.buffer, 9, alarmFrame, 0, alarmFrame.Length);
 				WaveflowRTMAlarm alarm = WaveflowRTMAlarm.CreateAlarm(alarmFrame);
 				if (alarm != null)
 					alarm.Packet = Serial.binToString(evt.buffer, (uint) evt.buffer.Length - 5, 2);
-				g(sender, alarm);
+				m_alarmHandler(sender, alarm);
 				
 			}
-            else if (m_EventFired && 0x91 == evt.codeEvent && f != null)
+            else if (m_EventFired && 0x91 == evt.codeEvent && m_bubbleUpHandler != null)
 			{
 				string packet = Serial.binToString(evt.buffer, (uint) evt.buffer.Length - 5, 2);
 
 				BubbleUpEvent e = new BubbleUpEvent(packet);
 				
-				f(sender ,e);
+				m_bubbleUpHandler(sender ,e);
 			}
 		}
 
@@ -197,12 +197,12 @@ namespace Renvetra
 			if(Route != null)
 				route = Route.Length.ToString("x2") + string.Join("",Route);
 
-			string s = WPort.RadioExchange(m_Address, Parameters.ConvertByteArrayToHexaString(sendFrame), route, Parameters.GetRouteTimeout(Route), ref error);
+			string receive = WPort.RadioExchange(m_Address, Parameters.ConvertByteArrayToHexaString(sendFrame), route, Parameters.GetRouteTimeout(Route), ref error);
 
-			if (!StringIsNullOrEmpty(s))
+			if (!StringIsNullOrEmpty(receive))
 			{
 				// Décodage de la trame reçue
-				byte[]	response = Parameters.ConvertHexaToByteArray(s);
+				byte[]	response = Parameters.ConvertHexaToByteArray(receive);
 
 				if (0x98 == response[0])	// test du code fonction
 				{
@@ -243,12 +243,12 @@ namespace Renvetra
 				if(Route != null)
 					route = Route.Length.ToString("x2") + string.Join("",Route);
 
-				string s = WPort.RadioExchange(m_Address, Parameters.ConvertByteArrayToHexaString(sendFrame), route, Parameters.GetRouteTimeout(Route), ref error);
+				string receive = WPort.RadioExchange(m_Address, Parameters.ConvertByteArrayToHexaString(sendFrame), route, Parameters.GetRouteTimeout(Route), ref error);
 
-				if (!StringIsNullOrEmpty(s))
+				if (!StringIsNullOrEmpty(receive))
 				{
 					// Décodage de la trame reçue
-					byte[]	response = Parameters.ConvertHexaToByteArray(s);
+					byte[]	response = Parameters.ConvertHexaToByteArray(receive);
 
 					if (0x99 == response[0])	// test du code fonction
 					{
@@ -276,17 +276,17 @@ namespace Renvetra
 
 
 			byte[]	sendFrame = {0x01};
-			string s = null, route = null;
+			string receive = null, route = null;
 
 			if(Route != null)
 				route = Route.Length.ToString("x2") + string.Join("",Route);
 
-			s = WPort.RadioExchange(m_Address, Parameters.ConvertByteArrayToHexaString(sendFrame), route, Parameters.GetRouteTimeout(Route), ref error);
+			receive = WPort.RadioExchange(m_Address, Parameters.ConvertByteArrayToHexaString(sendFrame), route, Parameters.GetRouteTimeout(Route), ref error);
             
-			if (!StringIsNullOrEmpty(s))
+			if (!StringIsNullOrEmpty(receive))
 			{
 				// Décodage de la trame reçue
-				byte[]	response = Parameters.ConvertHexaToByteArray(s);
+				byte[]	response = Parameters.ConvertHexaToByteArray(receive);
 
 				if (0x81 == response[0])	// test du code fonction
 				{
@@ -300,10 +300,10 @@ namespace Renvetra
 	
 					Array.Copy (response, 1, rawHeader, 0, rawHeader.Length);
 					
-					Header h = new Header(rawHeader);
-					iheader = h;
+					Header header = new Header(rawHeader);
+					iheader = header;
 
-					if (h.profile.Value == eProfile.Encoder)
+					if (header.profile.Value == eProfile.Encoder)
 					{
 						indexes = new uint[2];
 						for (int i = 0; i < 2; i++)
@@ -366,17 +366,17 @@ namespace Renvetra
 			error = null;
 
 			byte[]	sendFrame = new byte [] {0x03};
-			string s = null, route = null;
+			string receive = null, route = null;
 
 			if(Route != null)
 				route = Route.Length.ToString("x2") + string.Join("", Route);
 
-			s = WPort.RadioExchange(m_Address, Parameters.ConvertByteArrayToHexaString(sendFrame), route, Parameters.GetRouteTimeout(Route), ref error);
+			receive = WPort.RadioExchange(m_Address, Parameters.ConvertByteArrayToHexaString(sendFrame), route, Parameters.GetRouteTimeout(Route), ref error);
 
-			if (!StringIsNullOrEmpty(s))
+			if (!StringIsNullOrEmpty(receive))
 			{
 				// Décodage de la trame reçue
-				byte[]	response = Parameters.ConvertHexaToByteArray(s);
+				byte[]	response = Parameters.ConvertHexaToByteArray(receive);
 
 				if (0x83 == response[0])	// test du code fonction
 				{
@@ -390,8 +390,8 @@ namespace Renvetra
        
 					Array.Copy (response, 1, rawHeader, 0, rawHeader.Length);
 					
-					Header h = new Header(rawHeader);
-					iheader = h;
+					Header header = new Header(rawHeader);
+					iheader = header;
 
 					byte[] raw = new byte[7];
 
@@ -410,9 +410,9 @@ namespace Renvetra
 					datalogParams = new DataloggingParams(raw);
 
 
-					if (h.profile.Value == eProfile.Pulse)
+					if (header.profile.Value == eProfile.Pulse)
 					{
-						OperatingModePulse opMode = (OperatingModePulse) h.operatingMode;
+						OperatingModePulse opMode = (OperatingModePulse) header.operatingMode;
 						int nbIndex = (int) opMode.PortManagement + 1;
 
 						if (response.Length < 38 + 24 * nbIndex)
@@ -445,9 +445,9 @@ namespace Renvetra
 
 						return true;
 					}
-					else if (h.profile.Value == eProfile.Encoder)
+					else if (header.profile.Value == eProfile.Encoder)
 					{
-						OperatingModeEncoder opMode = (OperatingModeEncoder) h.operatingMode;
+						OperatingModeEncoder opMode = (OperatingModeEncoder) header.operatingMode;
 						int nbIndex = (int) opMode.PortManagement + 1;
 
 						if (response.Length < 38 + 24 * nbIndex)
@@ -581,17 +581,17 @@ namespace Renvetra
 
 			byte[]	sendFrame = new byte [] {0x07 , sPort , cnt1 , cnt0 , ofs1, ofs0};
 
-			string s = null, route = null;
+			string receive = null, route = null;
 
 			if(Route != null)
 				route = Route.Length.ToString("x2") + string.Join("",Route);
 
-			s = WPort.RadioPacket(m_Address, Parameters.ConvertByteArrayToHexaString(sendFrame), route, Parameters.GetRouteTimeout(Route), ref error);
+			receive = WPort.RadioPacket(m_Address, Parameters.ConvertByteArrayToHexaString(sendFrame), route, Parameters.GetRouteTimeout(Route), ref error);
 
-			if (!StringIsNullOrEmpty(s))
+			if (!StringIsNullOrEmpty(receive))
 			{
 				// Décodage de la trame reçue
-				byte[]	response = Parameters.ConvertHexaToByteArray(s);
+				byte[]	response = Parameters.ConvertHexaToByteArray(receive);
 
 				if (0x87 != response[0])	// test du code fonction
 				{
@@ -746,17 +746,17 @@ namespace Renvetra
 
 			byte[]	sendFrame = new byte [] {0x06};
 
-			string s = null, route = null;
+			string receive = null, route = null;
 
 			if(Route != null)
 				route = Route.Length.ToString("x2") + string.Join("", Route);
 
-			s = WPort.RadioExchange(m_Address, Parameters.ConvertByteArrayToHexaString(sendFrame), route, Parameters.GetRouteTimeout(Route), ref error);
+			receive = WPort.RadioExchange(m_Address, Parameters.ConvertByteArrayToHexaString(sendFrame), route, Parameters.GetRouteTimeout(Route), ref error);
         
-			if (!StringIsNullOrEmpty(s))
+			if (!StringIsNullOrEmpty(receive))
 			{
 				// Décodage de la trame reçue
-				byte[]	response = Parameters.ConvertHexaToByteArray(s);
+				byte[]	response = Parameters.ConvertHexaToByteArray(receive);
 
 				if (0x86 == response[0])	// test du code fonction
 				{
@@ -837,12 +837,12 @@ namespace Renvetra
 			if(Route != null)
 				route = Route.Length.ToString("x2") + string.Join("",Route);
 
-			string s = WPort.RadioExchange(m_Address, Parameters.ConvertByteArrayToHexaString(sendFrame), route, Parameters.GetRouteTimeout(Route), ref error);
+			string receive = WPort.RadioExchange(m_Address, Parameters.ConvertByteArrayToHexaString(sendFrame), route, Parameters.GetRouteTimeout(Route), ref error);
 
-			if (!StringIsNullOrEmpty(s))
+			if (!StringIsNullOrEmpty(receive))
 			{
 				// Décodage de la trame reçue
-				byte[]	response = Parameters.ConvertHexaToByteArray(s);
+				byte[]	response = Parameters.ConvertHexaToByteArray(receive);
 
 				if (0x99 == response[0])	// test du code fonction
 				{
@@ -888,17 +888,17 @@ namespace Renvetra
             
 			error = null;
 			byte[]	sendFrame = new byte [] {0x04};
-			string s = null, route = null;
+			string receive = null, route = null;
 
 			if(Route != null)
 				route = Route.Length.ToString("x2") + string.Join("", Route);
 
-			s = WPort.RadioExchange(m_Address, Parameters.ConvertByteArrayToHexaString(sendFrame), route, Parameters.GetRouteTimeout(Route), ref error);
+			receive = WPort.RadioExchange(m_Address, Parameters.ConvertByteArrayToHexaString(sendFrame), route, Parameters.GetRouteTimeout(Route), ref error);
 
-			if (!StringIsNullOrEmpty(s))
+			if (!StringIsNullOrEmpty(receive))
 			{
 				// Décodage de la trame reçue
-				byte[]	response = Parameters.ConvertHexaToByteArray(s);
+				byte[]	response = Parameters.ConvertHexaToByteArray(receive);
 
 				if (0x84 == response[0])	// test du code fonction
 				{
@@ -956,12 +956,12 @@ namespace Renvetra
 			if(Route != null)
 				route = Route.Length.ToString("x2") + string.Join("",Route);
 
-			string s = WPort.RadioExchange(m_Address, Parameters.ConvertByteArrayToHexaString(sendFrame), route, Parameters.GetRouteTimeout(Route), ref error);
+			string receive = WPort.RadioExchange(m_Address, Parameters.ConvertByteArrayToHexaString(sendFrame), route, Parameters.GetRouteTimeout(Route), ref error);
 
-			if (!StringIsNullOrEmpty(s))
+			if (!StringIsNullOrEmpty(receive))
 			{
 				// Décodage de la trame reçue
-				byte[]	response = Parameters.ConvertHexaToByteArray(s);
+				byte[]	response = Parameters.ConvertHexaToByteArray(receive);
 
 				if (0x8A == response[0])	// test du code fonction
 					return true;
@@ -986,12 +986,12 @@ namespace Renvetra
 			if(Route != null)
 				route = Route.Length.ToString("x2") + string.Join("", Route);
 
-			string s = WPort.RadioExchange(m_Address, Parameters.ConvertByteArrayToHexaString(packet), route, Parameters.GetRouteTimeout(Route), ref error);
+			string receive = WPort.RadioExchange(m_Address, Parameters.ConvertByteArrayToHexaString(packet), route, Parameters.GetRouteTimeout(Route), ref error);
 
-			if (!StringIsNullOrEmpty(s))
+			if (!StringIsNullOrEmpty(receive))
 			{
 				// Décodage de la trame reçue
-				Parameters.ConvertHexaToByteArray(s);
+				Parameters.ConvertHexaToByteArray(receive);
 
 				return StringIsNullOrEmpty(error);
 			}
@@ -1038,12 +1038,12 @@ namespace Renvetra
 			if(Route != null)
 				route = Route.Length.ToString("x2") + string.Join("", Route);
 
-			string s = WPort.RadioExchange(m_Address, Parameters.ConvertByteArrayToHexaString(buffer), route, Parameters.GetRouteTimeout(Route), ref error);
+			string receive = WPort.RadioExchange(m_Address, Parameters.ConvertByteArrayToHexaString(buffer), route, Parameters.GetRouteTimeout(Route), ref error);
 
-			if (!StringIsNullOrEmpty(s))
+			if (!StringIsNullOrEmpty(receive))
 			{
 				// Décodage de la trame reçue
-				byte[]	response = Parameters.ConvertHexaToByteArray(s);
+				byte[]	response = Parameters.ConvertHexaToByteArray(receive);
 
 				if (0x82 == response[0])	// test du code fonction
 				{
@@ -1065,17 +1065,17 @@ namespace Renvetra
 			error = null;
 			byte[]	sendFrame = new byte [] {0x0C};
 
-			string s = null, route = null;
+			string receive = null, route = null;
 
 			if(Route != null)
 				route = Route.Length.ToString("x2") + string.Join("", Route);
 
-			s = WPort.RadioExchange(m_Address, Parameters.ConvertByteArrayToHexaString(sendFrame), route, Parameters.GetRouteTimeout(Route), ref error);
+			receive = WPort.RadioExchange(m_Address, Parameters.ConvertByteArrayToHexaString(sendFrame), route, Parameters.GetRouteTimeout(Route), ref error);
 
-			if (!StringIsNullOrEmpty(s))
+			if (!StringIsNullOrEmpty(receive))
 			{
 				// Décodage de la trame reçue
-				byte[]	response = Parameters.ConvertHexaToByteArray(s);
+				byte[]	response = Parameters.ConvertHexaToByteArray(receive);
 
 				if (0x8C == response[0])	// test du code fonction
 				{
@@ -1130,17 +1130,17 @@ namespace Renvetra
 			error = null;
 			byte[]	sendFrame = new byte [] {0x0B};
 
-			string s = null, route = null;
+			string receive = null, route = null;
 
 			if(Route != null)
 				route = Route.Length.ToString("x2") + string.Join("", Route);
 
-			s = WPort.RadioExchange(m_Address, Parameters.ConvertByteArrayToHexaString(sendFrame), route, Parameters.GetRouteTimeout(Route), ref error);
+			receive = WPort.RadioExchange(m_Address, Parameters.ConvertByteArrayToHexaString(sendFrame), route, Parameters.GetRouteTimeout(Route), ref error);
 
-			if (!StringIsNullOrEmpty(s))
+			if (!StringIsNullOrEmpty(receive))
 			{
 				// Décodage de la trame reçue
-				byte[]	response = Parameters.ConvertHexaToByteArray(s);
+				byte[]	response = Parameters.ConvertHexaToByteArray(receive);
 
 				if (0x8B == response[0])	// test du code fonction
 				{
@@ -1205,8 +1205,8 @@ namespace Renvetra
 		#endregion
 
 		#region Private data members
-		private static BubbleUpEvent.EventHandler			f = null;
-		private static WaveflowRTMAlarm.AlarmHandler		g = null;
+		private static BubbleUpEvent.EventHandler			m_bubbleUpHandler = null;
+		private static WaveflowRTMAlarm.AlarmHandler		m_alarmHandler = null;
  
 		private static bool		m_EventFired = true;
 
