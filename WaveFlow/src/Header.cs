@@ -113,7 +113,7 @@ namespace Renvetra
 					throw new Exception("Invalid port parameter. Range is 0-1");
 
 				// Meter models follow the four per-port pulse bytes, at offsets 4 and 5.
-				MeterModel = (byte)(data[port + 4]);
+				MeterModel = data[port + 4];
 
 				return true;
 			}

@@ -140,7 +140,7 @@ namespace Renvetra
 		public WaveFlowRTM(WavePort ConnectedWavePort)
 		{
 			if(null != ConnectedWavePort)
-				WPort = ConnectedWavePort as WavePort;
+				WPort = ConnectedWavePort;
 			else
 				WPort = null;
 		}
