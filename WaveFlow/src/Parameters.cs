@@ -2406,9 +2406,7 @@ namespace Renvetra
                 return false;
             }
             // Twelve hex characters become the 6 bytes checked by the byte-array overload.
-            byte[] buffer = ConvertHexaToByteArray(WavePort);
-
-            return AddAlarmRecipient(buffer, out error);
+            return AddAlarmRecipient(ConvertHexaToByteArray(WavePort), out error);
         }
 
         /// <summary>
@@ -3283,8 +3281,7 @@ namespace Renvetra
                             {
                                 if (enValue.Current is ControlByte)
                                 {
-                                    ControlByte param = (ControlByte)enValue.Current;
-                                    return param;
+                                    return (ControlByte)enValue.Current;
                                 }
                                 return enType.Current;
                             }

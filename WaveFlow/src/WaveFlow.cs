@@ -319,8 +319,7 @@ namespace Renvetra
 
                 // The RSSI is the byte at characters 4..5, parsed as unsigned hex into Int16, so
                 // it is in the range 0..255.
-                string value = receive.Substring(4, 2);
-                Int16 rssi = Convert.ToInt16(value, 16);
+                Int16 rssi = Convert.ToInt16(receive.Substring(4, 2), 16);
                 draft.SetAttribute("RSSI", rssi.ToString());
                 draft.RemoveAttribute("Send");
                 draft.RemoveAttribute("Receive");
@@ -484,8 +483,7 @@ namespace Renvetra
                 // The reply is: command echo (2 characters), operation-mode byte (2), status byte
                 // (2), then 8 characters per counter. One counter needs 14 characters, two need
                 // 22, three 30, and four 38.
-                string opmode = receive.Substring(2, 2);
-                Int16 opmodeByte = Convert.ToInt16(opmode, 16);
+                Int16 opmodeByte = Convert.ToInt16(receive.Substring(2, 2), 16);
 
                 XmlElement opmodeN = draft.OwnerDocument.CreateElement("OpMode");
                 opmodeN = (XmlElement)draft.AppendChild(opmodeN);
@@ -502,8 +500,7 @@ namespace Renvetra
                         return Lan.Error(ref draft, (ErrorEnum.COM_InvalidParamLength + "response"), 2);
                     }
 
-                    string status = receive.Substring(4, 2);
-                    Int16 statusByte = Convert.ToInt16(status, 16);
+                    Int16 statusByte = Convert.ToInt16(receive.Substring(4, 2), 16);
 
                     if (Lan.bitsToElement(statusByte, ref statusN, "20"))
                     {

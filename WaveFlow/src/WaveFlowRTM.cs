@@ -124,9 +124,7 @@ namespace Renvetra
 			}
             else if (m_EventFired && 0x91 == evt.codeEvent && m_bubbleUpHandler != null)
 			{
-				string packet = Serial.binToString(evt.buffer, (uint) evt.buffer.Length - 5, 2);
-
-				BubbleUpEvent e = new BubbleUpEvent(packet);
+				BubbleUpEvent e = new BubbleUpEvent(Serial.binToString(evt.buffer, (uint) evt.buffer.Length - 5, 2));
 				
 				m_bubbleUpHandler(sender ,e);
 			}
@@ -1001,8 +999,7 @@ namespace Renvetra
 
 		public bool ResetAlarm (string AlarmFrame, out string error)
 		{
-			byte[] decodedFrame = Parameters.ConvertHexaToByteArray(AlarmFrame);
-			return ResetAlarm(decodedFrame, out error);
+			return ResetAlarm(Parameters.ConvertHexaToByteArray(AlarmFrame), out error);
 		}
 
 		public bool SetIndex(IPulseWritingType iWritingType, uint CurrentA, uint CurrentB, uint CurrentC, uint CurrentD, out string error)
