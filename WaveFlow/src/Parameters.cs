@@ -617,7 +617,7 @@ namespace Renvetra
             try
             {
                 // 0x08 is the ID looked up for the sampling activation type.
-                int index = FindID(0x08);
+                int index = FindID((byte)eParams.SamplingActivationType);
 
                 // get value
                 byte val = GetByte(index);
