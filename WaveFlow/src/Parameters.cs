@@ -617,7 +617,7 @@ namespace Renvetra
             try
             {
                 // 0x08 is the ID looked up for the sampling activation type.
-                int index = FindID(0x08);
+                int index = FindID((byte)eParams.SamplingActivationType);
 
                 // get value
                 byte val = GetByte(index);
@@ -2406,9 +2406,7 @@ namespace Renvetra
                 return false;
             }
             // Twelve hex characters become the 6 bytes checked by the byte-array overload.
-            byte[] buffer = ConvertHexaToByteArray(WavePort);
-
-            return AddAlarmRecipient(buffer, out error);
+            return AddAlarmRecipient(ConvertHexaToByteArray(WavePort), out error);
         }
 
         /// <summary>
@@ -3000,12 +2998,12 @@ namespace Renvetra
                 // get param iD
                 tmpFrame[frameLength++] = Convert.ToByte(enType.Current);
 
-                int pariID = Convert.ToInt32(enType.Current);
+                int paramID = Convert.ToInt32(enType.Current);
 
                 // if control byte
-                if (pariID == Profile.parameterID || pariID == AlarmConfiguration.parameterID ||
-                    pariID == OperatingMode.parameterID || pariID == ApplicationStatus.parameterID ||
-                    pariID == LeakageDetectionStatus.parameterID || pariID == RTC.parameterID)
+                if (paramID == Profile.parameterID || paramID == AlarmConfiguration.parameterID ||
+                    paramID == OperatingMode.parameterID || paramID == ApplicationStatus.parameterID ||
+                    paramID == LeakageDetectionStatus.parameterID || paramID == RTC.parameterID)
                 {
                     ControlByte param = (ControlByte)enValue.Current;
                     tmpFrame[frameLength++] = param.Length;
@@ -3082,17 +3080,17 @@ namespace Renvetra
                 }
 
                 paramCount++;
-                int previousParamIndex = Convert.ToInt32(enType.Current);
-                if (previousParamIndex == Profile.parameterID || previousParamIndex == AlarmConfiguration.parameterID ||
-                    previousParamIndex == OperatingMode.parameterID || previousParamIndex == ApplicationStatus.parameterID ||
-                    previousParamIndex == LeakageDetectionStatus.parameterID || previousParamIndex == RTC.parameterID)
+                int paramID = Convert.ToInt32(enType.Current);
+                if (paramID == Profile.parameterID || paramID == AlarmConfiguration.parameterID ||
+                    paramID == OperatingMode.parameterID || paramID == ApplicationStatus.parameterID ||
+                    paramID == LeakageDetectionStatus.parameterID || paramID == RTC.parameterID)
                 {
                     ControlByte param = (ControlByte)enValue.Current;
                     // A null control-byte object is refused here, before the second pass would
                     // dereference it.
                     if (param == null)
                     {
-                        error = "Control byte undefined (" + previousParamIndex.ToString() + ")";
+                        error = "Control byte undefined (" + paramID.ToString() + ")";
                         return null;
                     }
                     // add 2 bytes for each parameter ID and length fields, plus controlByte length
@@ -3145,13 +3143,13 @@ namespace Renvetra
                     break;
                 }
 
-                int pariID = Convert.ToInt32(enType.Current);
+                int paramID = Convert.ToInt32(enType.Current);
 
                 // if control byte
-                if (pariID == Profile.parameterID || pariID == AlarmConfiguration.parameterID ||
-                    pariID == OperatingMode.parameterID || pariID == AlarmConfiguration.parameterID 
-                    || pariID == ApplicationStatus.parameterID || pariID == LeakageDetectionStatus.parameterID 
-                    || pariID == RTC.parameterID)
+                if (paramID == Profile.parameterID || paramID == AlarmConfiguration.parameterID ||
+                    paramID == OperatingMode.parameterID || paramID == AlarmConfiguration.parameterID 
+                    || paramID == ApplicationStatus.parameterID || paramID == LeakageDetectionStatus.parameterID 
+                    || paramID == RTC.parameterID)
                 {
                     ControlByte param = (ControlByte)enValue.Current;
                     // For control-byte parameters the ID written comes from the object, not from
@@ -3253,7 +3251,7 @@ namespace Renvetra
         public object GetWritingError(byte index, out string error)
         {
             error = null;
-            byte count = 0;
+            byte errorCount = 0;
             if (m_writingFrame == null || m_writingFrame[0] != 0x99)
             {
                 error = "Invalid response frame";
@@ -3265,14 +3263,14 @@ namespace Renvetra
                 return null;
             }
             int frameOffset = 4;
-            for (byte count2 = 0; count2 < m_writingFrame[3]; count2++)
+            for (byte count = 0; count < m_writingFrame[3]; count++)
             {
                 byte paramID = m_writingFrame[frameOffset++];
                 byte val = m_writingFrame[frameOffset++];
                 if (val != 0)
                 {
                     // return error when it differs from 0
-                    if (count == index)
+                    if (errorCount == index)
                     {
                         IEnumerator enType = _hash.Keys.GetEnumerator();
                         IEnumerator enValue = _hash.Values.GetEnumerator();
@@ -3283,14 +3281,13 @@ namespace Renvetra
                             {
                                 if (enValue.Current is ControlByte)
                                 {
-                                    ControlByte param = (ControlByte)enValue.Current;
-                                    return param;
+                                    return (ControlByte)enValue.Current;
                                 }
                                 return enType.Current;
                             }
                         }
                     }
-                    count++;
+                    errorCount++;
                 }
             }
             error = "error not found";
