@@ -651,9 +651,9 @@ namespace Renvetra
                     System.Text.ASCIIEncoding ascii = new ASCIIEncoding();
                     char[] chars = ascii.GetChars(namearray);
                     string retname = "";
-                    foreach (char cca in chars)
+                    foreach (char ch in chars)
                     {
-                        retname += cca.ToString();
+                        retname += ch.ToString();
                     }
                     // replace nulle by space
                     retname = retname.Replace("\0", " ");
@@ -2335,9 +2335,9 @@ namespace Renvetra
 			string Send = "11019006000000000000";
 
             string error = null;
-			string Rep = Lan.RadioExchange(address, Send, repeater, this.m_timeoutFrame, ref error);
+			string receive = Lan.RadioExchange(address, Send, repeater, this.m_timeoutFrame, ref error);
 
-            if (Rep == null)
+            if (receive == null)
             {
                 draft.SetAttribute("Error", error);
                 return false;
@@ -2379,9 +2379,9 @@ namespace Renvetra
 			string Send = "11019106000000000000";
 
             string error = null;
-			string Rep = Lan.RadioExchange(address, Send, repeater, this.m_timeoutFrame, ref error);
+			string receive = Lan.RadioExchange(address, Send, repeater, this.m_timeoutFrame, ref error);
 
-            if (Rep == null)
+            if (receive == null)
             {
                 draft.SetAttribute("Error", error);
                 return false;
