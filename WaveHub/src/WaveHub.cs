@@ -1068,7 +1068,7 @@ namespace Renvetra
 
                             // Example: a data size of 0x03 advances the cursor by 20 + 3*2 = 26
                             // characters.
-                            perbloc = perbloc + ((int)(20 + datasize * 2));
+                            perbloc = perbloc + (20 + datasize * 2);
                         }
                         
                         // Counted for every record looked at, including ones with an unknown
@@ -1335,7 +1335,7 @@ namespace Renvetra
 
                             strret = strret + "/>";
 
-                            perbloc = perbloc + ((int)(20 + datasize * 2));
+                            perbloc = perbloc + (20 + datasize * 2);
                         }
                         
                         nbsstr++;
