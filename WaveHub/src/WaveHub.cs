@@ -196,8 +196,7 @@ namespace Renvetra
             opElement = (XmlElement)draft.AppendChild(opElement);
             // The mode is hex text, converted to a 16-bit value whose bits are expanded into child
             // elements.
-            short ops = Convert.ToInt16(opMode, 16);
-            Lan.bitsToElement(ops, ref opElement, "01");
+            Lan.bitsToElement(Convert.ToInt16(opMode, 16), ref opElement, "01");
         }
 
         /// <summary>
@@ -453,10 +452,8 @@ namespace Renvetra
                 }
                 else
                 {
-                    string SRssi = receive.Substring(4, 2);
-
                     // The RSSI byte at characters 4-5 of the reply is a signed level in dBm.
-                    int rssi = (sbyte)Convert.ToByte(SRssi, 16);
+                    int rssi = (sbyte)Convert.ToByte(receive.Substring(4, 2), 16);
 
                     draft.SetAttribute("RSSI", rssi.ToString());
 
@@ -645,8 +642,7 @@ namespace Renvetra
                     byte[] namearray = new byte[32];
                     for (int c = 0; c < 32; c++)
                     {
-                        string subname = hexname.Substring((c * 2), 2);
-                        namearray[c] = Convert.ToByte(subname, 16);
+                        namearray[c] = Convert.ToByte(hexname.Substring((c * 2), 2), 16);
                     }
                     System.Text.ASCIIEncoding ascii = new ASCIIEncoding();
                     char[] chars = ascii.GetChars(namearray);
