@@ -196,8 +196,7 @@ namespace Renvetra
             opElement = (XmlElement)draft.AppendChild(opElement);
             // The mode is hex text, converted to a 16-bit value whose bits are expanded into child
             // elements.
-            short ops = Convert.ToInt16(opMode, 16);
-            Lan.bitsToElement(ops, ref opElement, "01");
+            Lan.bitsToElement(Convert.ToInt16(opMode, 16), ref opElement, "01");
         }
 
         /// <summary>
@@ -453,10 +452,8 @@ namespace Renvetra
                 }
                 else
                 {
-                    string SRssi = receive.Substring(4, 2);
-
                     // The RSSI byte at characters 4-5 of the reply is a signed level in dBm.
-                    int rssi = (sbyte)Convert.ToByte(SRssi, 16);
+                    int rssi = (sbyte)Convert.ToByte(receive.Substring(4, 2), 16);
 
                     draft.SetAttribute("RSSI", rssi.ToString());
 
@@ -645,15 +642,14 @@ namespace Renvetra
                     byte[] namearray = new byte[32];
                     for (int c = 0; c < 32; c++)
                     {
-                        string subname = hexname.Substring((c * 2), 2);
-                        namearray[c] = Convert.ToByte(subname, 16);
+                        namearray[c] = Convert.ToByte(hexname.Substring((c * 2), 2), 16);
                     }
                     System.Text.ASCIIEncoding ascii = new ASCIIEncoding();
                     char[] chars = ascii.GetChars(namearray);
                     string retname = "";
-                    foreach (char cca in chars)
+                    foreach (char ch in chars)
                     {
-                        retname += cca.ToString();
+                        retname += ch.ToString();
                     }
                     // replace nulle by space
                     retname = retname.Replace("\0", " ");
@@ -1068,7 +1064,7 @@ namespace Renvetra
 
                             // Example: a data size of 0x03 advances the cursor by 20 + 3*2 = 26
                             // characters.
-                            perbloc = perbloc + ((int)(20 + datasize * 2));
+                            perbloc = perbloc + (20 + datasize * 2);
                         }
                         
                         // Counted for every record looked at, including ones with an unknown
@@ -1335,7 +1331,7 @@ namespace Renvetra
 
                             strret = strret + "/>";
 
-                            perbloc = perbloc + ((int)(20 + datasize * 2));
+                            perbloc = perbloc + (20 + datasize * 2);
                         }
                         
                         nbsstr++;
@@ -2335,9 +2331,9 @@ namespace Renvetra
 			string Send = "11019006000000000000";
 
             string error = null;
-			string Rep = Lan.RadioExchange(address, Send, repeater, this.m_timeoutFrame, ref error);
+			string receive = Lan.RadioExchange(address, Send, repeater, this.m_timeoutFrame, ref error);
 
-            if (Rep == null)
+            if (receive == null)
             {
                 draft.SetAttribute("Error", error);
                 return false;
@@ -2379,9 +2375,9 @@ namespace Renvetra
 			string Send = "11019106000000000000";
 
             string error = null;
-			string Rep = Lan.RadioExchange(address, Send, repeater, this.m_timeoutFrame, ref error);
+			string receive = Lan.RadioExchange(address, Send, repeater, this.m_timeoutFrame, ref error);
 
-            if (Rep == null)
+            if (receive == null)
             {
                 draft.SetAttribute("Error", error);
                 return false;
