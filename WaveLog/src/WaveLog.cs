@@ -390,19 +390,19 @@ namespace Renvetra
 					// The high nibble of the sensor byte marks the input with a single set bit,
 					// counted from the right: "1000" gives sensor 4 and "0001" gives sensor 1.
 					// With no bit set, IndexOf returns -1 and the result is 5.
-					string rate=evSensor.Substring(0,4);
-					eventElem.SetAttribute("Sensor",Convert.ToString(4-rate.IndexOf("1")));
+					string sensorBits=evSensor.Substring(0,4);
+					eventElem.SetAttribute("Sensor",Convert.ToString(4-sensorBits.IndexOf("1")));
 					// The low nibble marks the event type by which bit is set, from the left:
 					// Open, Close, OpenLapse, CloseLapse. With no bit set the default Open is
 					// kept.
 					string type=evSensor.Substring(4,4);
-					int x=type.IndexOf("1");
+					int typeBit=type.IndexOf("1");
 					string typ="Open";
-					if (1==x)
+					if (1==typeBit)
 						typ="Close";
-					else if (2==x)
+					else if (2==typeBit)
 						typ="OpenLapse";
-					else if (3==x)
+					else if (3==typeBit)
 						typ="CloseLapse";
 					eventElem.SetAttribute("Type",typ);
 					System.DateTime date=System.DateTime.Now;
@@ -549,16 +549,16 @@ namespace Renvetra
 							{
 								evSensor="0"+evSensor;
 							}
-							string rate=evSensor.Substring(0,4);
-							eventElem.SetAttribute("Sensor",Convert.ToString(4-rate.IndexOf("1")));
+							string sensorBits=evSensor.Substring(0,4);
+							eventElem.SetAttribute("Sensor",Convert.ToString(4-sensorBits.IndexOf("1")));
 							string type=evSensor.Substring(4,4);
-							int x=type.IndexOf("1");
+							int typeBit=type.IndexOf("1");
 							string typ="Open";
-							if (1==x)
+							if (1==typeBit)
 								typ="Close";
-							else if (2==x)
+							else if (2==typeBit)
 								typ="OpenLapse";
-							else if (3==x)
+							else if (3==typeBit)
 								typ="CloseLapse";
 							eventElem.SetAttribute("Type",typ);
 							System.DateTime date=System.DateTime.Now;
@@ -583,8 +583,8 @@ namespace Renvetra
 				}
 				else
 				{
-					int i=indexFrame;
-					if ((i+14)>readframe.Length)
+					int fragStart=indexFrame;
+					if ((fragStart+14)>readframe.Length)
 					{
 						draft.SetAttribute("Error",ErrorEnum.COM_InvalidBufferSize+" response");
 						return false;
@@ -592,7 +592,7 @@ namespace Renvetra
 					// Every fragment after the first carries its own 14-character header, which
 					// indexFrame steps over.
 					indexFrame+=14;//pass ext datalog command preambulate
-					int nbEvents=Convert.ToInt32(readframe.Substring(i+6,4),16)-Convert.ToInt32(readframe.Substring(i+10,4),16)+1;
+					int nbEvents=Convert.ToInt32(readframe.Substring(fragStart+6,4),16)-Convert.ToInt32(readframe.Substring(fragStart+10,4),16)+1;
 					if ((nbEvents*4+14)>readframe.Length)
 					{
 						draft.SetAttribute("Error",ErrorEnum.COM_InvalidBufferSize+" response");
@@ -603,12 +603,12 @@ namespace Renvetra
 					{
 						XmlElement eventElem=draft.OwnerDocument.CreateElement("Event");
 						eventElem=(XmlElement)draft.AppendChild(eventElem);
-						if (readframe.Length < i+14+index_ev*18+18)
+						if (readframe.Length < fragStart+14+index_ev*18+18)
 						{
 							draft.SetAttribute("Error",ErrorEnum.COM_InvalidBufferSize);
 							return false;
 						}
-						string datalog=readframe.Substring(i+14+index_ev*18,18);
+						string datalog=readframe.Substring(fragStart+14+index_ev*18,18);
 						if (datalog.ToUpper()=="FFFFFFFFFFFFFFFFFF")
 						{
 							eventElem.SetAttribute("Validity","False");
@@ -633,16 +633,16 @@ namespace Renvetra
 							{
 								evSensor="0"+evSensor;
 							}
-							string rate=evSensor.Substring(0,4);
-							eventElem.SetAttribute("Sensor",Convert.ToString(4-rate.IndexOf("1")));
+							string sensorBits=evSensor.Substring(0,4);
+							eventElem.SetAttribute("Sensor",Convert.ToString(4-sensorBits.IndexOf("1")));
 							string type=evSensor.Substring(4,4);
-							int x=type.IndexOf("1");
+							int typeBit=type.IndexOf("1");
 							string typ="Open";
-							if (1==x)
+							if (1==typeBit)
 								typ="Close";
-							else if (2==x)
+							else if (2==typeBit)
 								typ="OpenLapse";
-							else if (3==x)
+							else if (3==typeBit)
 								typ="CloseLapse";
 							eventElem.SetAttribute("Type",typ);
 							System.DateTime date=System.DateTime.Now;
@@ -661,7 +661,7 @@ namespace Renvetra
 						indexFrame+=18;
 						index_global++;
 					}
-					draft.SetAttribute("Last",Convert.ToInt32(readframe.Substring(i+10,4),16).ToString());
+					draft.SetAttribute("Last",Convert.ToInt32(readframe.Substring(fragStart+10,4),16).ToString());
 				}
 			}
 			return true;
@@ -751,21 +751,21 @@ namespace Renvetra
 			if (!this.CheckParameters(ref address, ref draft, "RSSI"))
 				return false;
 			string error=null;
-			string rssi=null;
+			string readFrame=null;
 			string ptCmd="20";
-			rssi=this.Lan.RadioExchange(address, ptCmd, repeater, this.m_timeoutFrame ,ref error);
-			if (rssi!=null)
+			readFrame=this.Lan.RadioExchange(address, ptCmd, repeater, this.m_timeoutFrame ,ref error);
+			if (readFrame!=null)
 			{
 				// The RSSI reply must have at least 10 characters; the level is the byte at
 				// characters 4-5, reported as a decimal number.
-				if (10>rssi.Length)
+				if (10>readFrame.Length)
 				{
 					error="radio response length";
 				}
 				else
 				{
-					string img=rssi.Substring(4,2);
-					int rssiInt=Convert.ToInt16(img,16);
+					string rssiHex=readFrame.Substring(4,2);
+					int rssiInt=Convert.ToInt16(rssiHex,16);
 					draft.SetAttribute("RSSI",rssiInt.ToString());
 					return true;
 				}
