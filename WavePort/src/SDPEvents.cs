@@ -237,17 +237,17 @@ namespace Renvetra
 		public SDPChange( byte[]  byData, ushort sLen)
 		{
 			m_data = Serial.binToString( byData, sLen, 0);
-			int o = (130 == byData[2]) ? 7 : 0;	// remote: the F3 payload follows the 6-byte address
-			m_transactionID = Convert.ToInt16(m_data.Substring(12 + 2 * o, 4),16);
-			short chngCode = Convert.ToInt16(byData[10 + o]);
+			int offset = (130 == byData[2]) ? 7 : 0;	// remote: the F3 payload follows the 6-byte address
+			m_transactionID = Convert.ToInt16(m_data.Substring(12 + 2 * offset, 4),16);
+			short chngCode = Convert.ToInt16(byData[10 + offset]);
 
-			if(byData[11 + o] == 0)
+			if(byData[11 + offset] == 0)
 			{
 				m_reason = 0;
 			}
 			else
 			{
-				m_reason = Convert.ToInt16(byData[12 + o]);
+				m_reason = Convert.ToInt16(byData[12 + offset]);
 			}
 
 		}

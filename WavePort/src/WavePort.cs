@@ -2006,11 +2006,11 @@ namespace Renvetra
 						if (bitIndex > bitIndexPrec + 1)
 						{
 							// The lower bit gives 1 and the upper bit gives 2.
-							bool ishighBit_LowBit = ((sValue & (1 << (bitIndex -2))) != 0);
-							bool islowBit_LowBit = ((sValue & (1 << (bitIndex -1))) != 0);
+							bool isLowBit = ((sValue & (1 << (bitIndex -2))) != 0);
+							bool isHighBit = ((sValue & (1 << (bitIndex -1))) != 0);
 							int value=0;
-							if (ishighBit_LowBit) { value = 1; }
-							if (islowBit_LowBit) { value += 2;}
+							if (isLowBit) { value = 1; }
+							if (isHighBit) { value += 2;}
 							string strisValueHighBit_LowBit = Convert.ToString(value , 10);
 							XmlElement enfantPrec = (XmlElement)enfant.PreviousSibling;
 							// gestion du Hight Bit-LowBit avec prise en compte du parametre "add"
