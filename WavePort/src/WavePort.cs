@@ -2134,7 +2134,7 @@ namespace Renvetra
 							{
 								short value = Convert.ToInt16(strValue, 10);
 								// gestion du parametre Add
-								XmlElement x = (XmlElement)enfant;
+								XmlElement x = enfant;
 								if (x != null && x.GetAttribute("add") != null && x.GetAttribute("add") !="")
 								{
 									short add =Convert.ToInt16(x.GetAttribute("add"));

@@ -126,7 +126,7 @@ namespace Renvetra
             //--- on recupère les angles de la décision ---
             string sbits = strData.Substring(2, 2);
             Int16 wBits = Convert.ToInt16(sbits, 16);
-            sbits = Convert.ToString(wBits, (int)10);
+            sbits = Convert.ToString(wBits, 10);
             if (sbits.Length < 2)
                 sbits = "0" + sbits;
 
@@ -155,7 +155,7 @@ namespace Renvetra
                 strTime = strData.Substring(16, 4);
                 Int32 swTime = Convert.ToInt32(strTime, 16);
 
-                strTime = Convert.ToString(swTime, (int)10);
+                strTime = Convert.ToString(swTime, 10);
                 strTime = sPrefix + strTime;
             }
             else
@@ -198,7 +198,7 @@ namespace Renvetra
                 }
             }
             Int16 sw = Convert.ToInt16(strData.Substring(2, 2), 16);					// returns an int from 0 to 255(decimal)
-            string ssw = Convert.ToString(sw, (int)10);
+            string ssw = Convert.ToString(sw, 10);
             return myLan.SendAlarm(address, ssw, adt, asdow, strTime, strType, "AlarmWaveTherm");
         }
 
@@ -219,13 +219,13 @@ namespace Renvetra
                     Int16 wBits = Convert.ToInt16(strTime.Substring(0, 2), 16);	// returns an int from 0 to 255 (0xff) : HexDigit
                     // Unlike the status byte, this field is parsed as decimal, not hex.
                     Int16 wVal = Convert.ToInt16(strTime.Substring(2, 4));
-                    string s_wVal = Convert.ToString(wVal, (int)10);
+                    string s_wVal = Convert.ToString(wVal, 10);
                     string s_temp = myLan.hexaToMeasure((strType.Equals("22")), strTime.Substring(6));
                     strTime = wBits + "," + s_wVal + "," + s_temp;
                 }
             }
             Int16 sw = Convert.ToInt16(strData.Substring(2, 2), 16);					// returns an int from 0 to 255(decimal)
-            string ssw = Convert.ToString(sw, (int)10);
+            string ssw = Convert.ToString(sw, 10);
             
             return myLan.SendAlarm(address, ssw, adt, asdow, strTime, strType, "AlarmWaveSens");
         }
@@ -245,13 +245,13 @@ namespace Renvetra
                 {
                     Int16 wBits = Convert.ToInt16(strTime.Substring(0, 2), 16);	// returns an int from 0 to 255 (0xff) : HexDigit
                     Int16 wVal = Convert.ToInt16(strTime.Substring(2, 4));
-                    string s_wVal = Convert.ToString(wVal, (int)10);
+                    string s_wVal = Convert.ToString(wVal, 10);
                     string s_val = myLan.hexaToPercent(strTime.Substring(6));
                     strTime = wBits + "," + s_wVal + "," + s_val;
                 }
             }
             Int16 sw = Convert.ToInt16(strData.Substring(2, 2), 16);					// returns an int from 0 to 255(decimal)
-            string ssw = Convert.ToString(sw, (int)10);
+            string ssw = Convert.ToString(sw, 10);
             
             return (myLan.SendAlarm(address, ssw, adt, asdow, strTime, strType, "AlarmWaveTank"));
         }
@@ -288,7 +288,7 @@ namespace Renvetra
             string strTime = strData.Substring(16, strData.Length - 16);
 
             Int16 wBits = Convert.ToInt16(strData.Substring(2, 2), 16);		// returns an int from 0 to 255(decimal)
-            string s_wBits = Convert.ToString(wBits, (int)10);
+            string s_wBits = Convert.ToString(wBits, 10);
             
             return(myLan.SendAlarm(address, s_wBits, adt, asdow, strTime, strType, "AlarmWaveTalk"));
         
@@ -315,7 +315,7 @@ namespace Renvetra
             string strTime=strData.Substring(16, strData.Length - 16);
 
             Int16 wBits = Convert.ToInt16(strData.Substring(2, 2), 16);		// returns an int from 0 to 255(decimal)
-            string s_wBits = Convert.ToString(wBits, (int)10);
+            string s_wBits = Convert.ToString(wBits, 10);
             
             return (myLan.SendAlarm(address, s_wBits, adt, asdow, strTime, strType, "AlarmWaveHub"));
         }
@@ -332,7 +332,7 @@ namespace Renvetra
 
             //--- on recupère le Mesurand (positif ou négatif) ---
             Int16 wBits = Convert.ToInt16(strData.Substring(2, 2), 16);		// returns an int from 0 to 255(decimal)
-            string s_wBits = Convert.ToString(wBits, (int)10);
+            string s_wBits = Convert.ToString(wBits, 10);
 
             return myLan.SendAlarm(address, s_wBits, adt, asdow, strTime, strType, "AlarmWaveLog");
         }
