@@ -326,8 +326,7 @@ namespace Renvetra
             }
 
             m_data = data;
-            string id = data.Substring( 12, 4);
-            m_transactionID = Convert.ToInt32( id, 16);
+            m_transactionID = Convert.ToInt32( data.Substring( 12, 4), 16);
             m_response = m_data.Substring(16, 2).Equals("02");            
         }
         public SDPInit( byte[]  byData, ushort sLen)
@@ -387,9 +386,7 @@ namespace Renvetra
                 if( null == m_cod || 18 != m_cod.Length) {
                     return -1;
                 }
-                string id = m_cod.Substring(0, 2);
-                short code = Convert.ToInt16( id, 16);
-                return code;
+                return Convert.ToInt16( m_cod.Substring(0, 2), 16);
             }
         }
 
@@ -569,9 +566,7 @@ namespace Renvetra
                 if( null == m_cod || 18 != m_cod.Length) {
                     return -1;
                 }
-                string id = m_cod.Substring(0, 2);
-                short code = Convert.ToInt16( id, 16);
-                return code;
+                return Convert.ToInt16( m_cod.Substring(0, 2), 16);
             }
         }
 

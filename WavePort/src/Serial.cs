@@ -151,8 +151,7 @@ namespace Renvetra
         {
             get
             {
-                string s = m_port;
-                return s;
+                return m_port;
 
             }
             set

@@ -188,8 +188,7 @@ namespace Renvetra
 				bool status = GetResponse( 101,ref array, ref len, 800);
 				if ( status == true )
 				{
-					string strValue = Serial.binToString(array, len, 0);
-					Value = strValue;
+					Value = Serial.binToString(array, len, 0);
 					ReleaseLink();
 					return true;
 				}
@@ -214,8 +213,7 @@ namespace Renvetra
 				bool status = GetResponse( 109,ref array, ref len, 800);
 				if ( status == true )
 				{
-					string strValue = Serial.binToString(array, len, 0);
-					Value = strValue;
+					Value = Serial.binToString(array, len, 0);
 					ReleaseLink();
 					return true;
 				}
@@ -2414,8 +2412,7 @@ namespace Renvetra
 				{
 					// On success, cmdVal is overwritten with the reply, so callers passing it by
 					// reference get the gateway's answer back.
-					string strValueHexa = Serial.binToString(WriteRadioparam, iLen, 0);
-					cmdVal = strValueHexa;
+					cmdVal = Serial.binToString(WriteRadioparam, iLen, 0);
 					ReleaseLink();
 					return true;
 				}
@@ -3327,8 +3324,7 @@ namespace Renvetra
 				if ( iEndArg > iEndIndex )
 				{
 					// get all remaining chars except ","
-					string strValue = sizeAttribute.Substring(iEndIndex + 3, iEndArg - iEndIndex - 3 );
-					return Convert.ToInt16(strValue, 10);
+					return Convert.ToInt16(sizeAttribute.Substring(iEndIndex + 3, iEndArg - iEndIndex - 3 ), 10);
 				}
 				else
 				{
@@ -3837,8 +3833,7 @@ namespace Renvetra
 
 			// BinaryReader reads the four bytes little-endian, so the first hex pair is the lowest
 			// byte of the float.
-			float dblResult = binReader.ReadSingle();
-			return dblResult;
+			return binReader.ReadSingle();
 
 		}
 		/// <summary>
@@ -3941,9 +3936,7 @@ namespace Renvetra
 				valeurhexa = (short) (4096 * ( decimalvalue - 4 ) / 16);
 			}
 
-			string strValue = Convert.ToString( valeurhexa, 16 );
-
-			return strValue;
+			return Convert.ToString( valeurhexa, 16 );
 		}
 		/// <summary>
 		/// Transform hexa value in percent
@@ -3980,9 +3973,7 @@ namespace Renvetra
 				return null;
 			valeurhexa = (short) (4096 * decimalvalue / 100);
 
-			string strValue = Convert.ToString( valeurhexa, 16 );
-
-			return strValue;
+			return Convert.ToString( valeurhexa, 16 );
 		}
 
 
@@ -4455,8 +4446,7 @@ namespace Renvetra
 				xlan.LongWakeUp=0;
 			}
 
-			bool bRet = WriteRadioParam ( 1, ref strValue);
-			return bRet;
+			return WriteRadioParam ( 1, ref strValue);
 		}
 
 		public bool GetWakeUpLength ( ref short WakeUpLength )
@@ -4503,8 +4493,7 @@ namespace Renvetra
 			while ( strValue.Length < 4 )
 				strValue = "0" + strValue;
 
-			bool bRet = WriteRadioParam ( 2, ref strValue);
-			return bRet;
+			return WriteRadioParam ( 2, ref strValue);
 		}
 
 		public bool GetRadioAck ( ref bool RadioAck)
@@ -4588,8 +4577,7 @@ namespace Renvetra
 			//on evite de faire circuler la facon de formater l'argument dans le programme.
 			string strGroup = Convert.ToString((int)xlan.RadioGroupNumber,16);
 
-			bool bRet = WriteRadioParam ( 9, ref strGroup);
-			return bRet;
+			return WriteRadioParam ( 9, ref strGroup);
 
 		}
 
@@ -4631,9 +4619,7 @@ namespace Renvetra
 			//on evite de faire circuler la facon de formater l'argument dans le programme.
 			string strValue = Convert.ToString( xlan.PollingPauseTime, 16 );
 
-			bool bRet = WriteRadioParam ( 10, ref strValue );
-
-			return bRet;
+			return WriteRadioParam ( 10, ref strValue );
 		}
 
 		public bool SetWakeUp ( short WakeUpInterval )
@@ -4669,9 +4655,7 @@ namespace Renvetra
 			}
 
 			//on evite de faire circuler la facon de formater l'argument dans le programme.
-			bool bRet = WriteRadioParam (0, ref strvalue  );
-
-			return bRet;
+			return WriteRadioParam (0, ref strvalue  );
 		}
 
 		public bool GetFirmware ( ref string firmware )
@@ -4724,9 +4708,7 @@ namespace Renvetra
 			//on evite de faire circuler la facon de formater l'argument dans le programme.
 			string strValue = Convert.ToString(xlan.RS232TimeOut,16);
 
-			bool bRet = WriteRadioParam ( 12, ref strValue  );
-
-			return bRet;
+			return WriteRadioParam ( 12, ref strValue  );
 		}
 
 		public bool GetTimeoutRS232 ( ref short sTimeoutRS232 )
@@ -4811,9 +4793,7 @@ namespace Renvetra
 			if ( comport.IsOpen() == false )
 				return false;
 
-			bool bRet = WriteRadioParam ( 8, ref PollingTable  );
-
-			return bRet;
+			return WriteRadioParam ( 8, ref PollingTable  );
 		}
 
 		public bool GetSwitchMode ( ref bool switchModeStatus )
@@ -4935,8 +4915,7 @@ namespace Renvetra
                 byte SsFamille = Convert.ToByte(address.Substring(5, 2));
                 int Serial = Convert.ToInt32(address.Substring(7, 8));
                 byte[] buffer = { (byte)(Famille >> 8), (byte)(Famille & 0xFF), SsFamille, (byte)((Serial >> 16) & 0xFF), (byte)((Serial >> 8) & 0xFF), (byte)(Serial & 0xFF) };
-                byte[] address1 = buffer;
-                return BitConverter.ToString(address1, 0, address1.Length).Replace("-", "");
+                return BitConverter.ToString(buffer, 0, buffer.Length).Replace("-", "");
             }
 
  // If address is WPort, we must add a 0 at position 5
@@ -4954,8 +4933,7 @@ namespace Renvetra
 									(byte)(Serial &0x00FF)
 								 };
 
-				byte[] address1 = buffer;
-				return BitConverter.ToString(address1, 0, address1.Length).Replace("-", "");
+				return BitConverter.ToString(buffer, 0, buffer.Length).Replace("-", "");
 			}
 			return null;
 		}

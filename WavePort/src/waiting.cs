@@ -103,9 +103,7 @@ namespace Renvetra
             DateTime adt = DateTime.Now;
             short asdow = (short)adt.DayOfWeek;
 
-            RenvetraEvent e = myLan.SendAlarm(address, strTime, adt, asdow, strData, strType, "AlarmWavePort");
-
-            return (e);
+            return myLan.SendAlarm(address, strTime, adt, asdow, strData, strType, "AlarmWavePort");
         }
 
         internal RenvetraEvent FireWaveFlow(String address, String strData, String strType)
@@ -161,9 +159,7 @@ namespace Renvetra
             else
                 strTime = sPrefix + strTime;
 
-            RenvetraEvent e = myLan.SendAlarm(address, sbits, adt, asdow, strTime, strType, "AlarmWaveFlow");
-
-            return (e);
+            return myLan.SendAlarm(address, sbits, adt, asdow, strTime, strType, "AlarmWaveFlow");
         }
 
         internal RenvetraEvent FireWaveTherm(String address, String strData, String strType)
