@@ -2635,7 +2635,7 @@ namespace Renvetra
 				{
 					// For every command except 0xA1, the first data byte is a status and any
 					// non-zero value is a failure.
-					if ( (0xA1 != cCmd) && (baBuf[3] !=0) )
+					if ( (RES.FIRMWARE_VERSION != cCmd) && (baBuf[3] !=0) )
 					{
 						return false;
 					}
@@ -2714,7 +2714,7 @@ namespace Renvetra
 			byte[] baBuf = new byte[256];
 			uint responseLen=0;
 
-			if( cCmd == 0x30 || cCmd == 0x32)
+			if( cCmd == REQ.RECEIVED_FRAME || cCmd == REQ.RECEIVED_FRAME_POLLING)
 			{
 				if ( WaitForFrame( ref baBuf, ref baData, ref len, lTimeOutFrame)==true)
 				{
@@ -2746,7 +2746,7 @@ namespace Renvetra
 
 			// The service variant also treats 0x82 as a radio frame and always sends the ACK,
 			// whatever the acknowledgement setting of a TCP link.
-			if( cCmd == 0x30 || cCmd==0x82 || cCmd==0x32 )
+			if( cCmd == REQ.RECEIVED_FRAME || cCmd==RES.SERVICE_RESPONSE || cCmd==REQ.RECEIVED_FRAME_POLLING )
 			{
 				if ( WaitForFrameService( ref baBuf, ref baData, ref len, lTimeOutFrame)==true)
 				{
@@ -2968,7 +2968,7 @@ namespace Renvetra
 			uint length = 0;
 			byte[] buffer = new byte[256];
 
-			if (cCmd == 0x30 || cCmd == 0x32)
+			if (cCmd == REQ.RECEIVED_FRAME || cCmd == REQ.RECEIVED_FRAME_POLLING)
 			{
 				if ( WaitForFrame(ref buffer, ref baData, ref iLen, lTimeOutFrame)==false)
 					return false;
@@ -2977,7 +2977,7 @@ namespace Renvetra
 				if ( comport.Send(ref buffer, length)==0 )
 					return false;
 			}
-			else if (cCmd == 0x36 || cCmd==0x34)
+			else if (cCmd == REQ.RECEIVED_MULTIFRAME || cCmd==REQ.Receive_Broadcast)
 			{
 				// Fragmented replies (0x34 and 0x36) are read with five times the timeout. The
 				// reply is acknowledged from a separate buffer, because the receive buffer is
