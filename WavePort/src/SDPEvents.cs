@@ -237,17 +237,17 @@ namespace Renvetra
 		public SDPChange( byte[]  byData, ushort sLen)
 		{
 			m_data = Serial.binToString( byData, sLen, 0);
-			int o = (130 == byData[2]) ? 7 : 0;	// remote: the F3 payload follows the 6-byte address
-			m_transactionID = Convert.ToInt16(m_data.Substring(12 + 2 * o, 4),16);
-			short chngCode = Convert.ToInt16(byData[10 + o]);
+			int offset = (130 == byData[2]) ? 7 : 0;	// remote: the F3 payload follows the 6-byte address
+			m_transactionID = Convert.ToInt16(m_data.Substring(12 + 2 * offset, 4),16);
+			short chngCode = Convert.ToInt16(byData[10 + offset]);
 
-			if(byData[11 + o] == 0)
+			if(byData[11 + offset] == 0)
 			{
 				m_reason = 0;
 			}
 			else
 			{
-				m_reason = Convert.ToInt16(byData[12 + o]);
+				m_reason = Convert.ToInt16(byData[12 + offset]);
 			}
 
 		}
@@ -326,8 +326,7 @@ namespace Renvetra
             }
 
             m_data = data;
-            string id = data.Substring( 12, 4);
-            m_transactionID = Convert.ToInt32( id, 16);
+            m_transactionID = Convert.ToInt32( data.Substring( 12, 4), 16);
             m_response = m_data.Substring(16, 2).Equals("02");            
         }
         public SDPInit( byte[]  byData, ushort sLen)
@@ -387,9 +386,7 @@ namespace Renvetra
                 if( null == m_cod || 18 != m_cod.Length) {
                     return -1;
                 }
-                string id = m_cod.Substring(0, 2);
-                short code = Convert.ToInt16( id, 16);
-                return code;
+                return Convert.ToInt16( m_cod.Substring(0, 2), 16);
             }
         }
 
@@ -569,9 +566,7 @@ namespace Renvetra
                 if( null == m_cod || 18 != m_cod.Length) {
                     return -1;
                 }
-                string id = m_cod.Substring(0, 2);
-                short code = Convert.ToInt16( id, 16);
-                return code;
+                return Convert.ToInt16( m_cod.Substring(0, 2), 16);
             }
         }
 

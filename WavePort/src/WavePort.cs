@@ -188,8 +188,7 @@ namespace Renvetra
 				bool status = GetResponse( 101,ref array, ref len, 800);
 				if ( status == true )
 				{
-					string strValue = Serial.binToString(array, len, 0);
-					Value = strValue;
+					Value = Serial.binToString(array, len, 0);
 					ReleaseLink();
 					return true;
 				}
@@ -214,8 +213,7 @@ namespace Renvetra
 				bool status = GetResponse( 109,ref array, ref len, 800);
 				if ( status == true )
 				{
-					string strValue = Serial.binToString(array, len, 0);
-					Value = strValue;
+					Value = Serial.binToString(array, len, 0);
 					ReleaseLink();
 					return true;
 				}
@@ -2006,11 +2004,11 @@ namespace Renvetra
 						if (bitIndex > bitIndexPrec + 1)
 						{
 							// The lower bit gives 1 and the upper bit gives 2.
-							bool ishighBit_LowBit = ((sValue & (1 << (bitIndex -2))) != 0);
-							bool islowBit_LowBit = ((sValue & (1 << (bitIndex -1))) != 0);
+							bool isLowBit = ((sValue & (1 << (bitIndex -2))) != 0);
+							bool isHighBit = ((sValue & (1 << (bitIndex -1))) != 0);
 							int value=0;
-							if (ishighBit_LowBit) { value = 1; }
-							if (islowBit_LowBit) { value += 2;}
+							if (isLowBit) { value = 1; }
+							if (isHighBit) { value += 2;}
 							string strisValueHighBit_LowBit = Convert.ToString(value , 10);
 							XmlElement enfantPrec = (XmlElement)enfant.PreviousSibling;
 							// gestion du Hight Bit-LowBit avec prise en compte du parametre "add"
@@ -2134,7 +2132,7 @@ namespace Renvetra
 							{
 								short value = Convert.ToInt16(strValue, 10);
 								// gestion du parametre Add
-								XmlElement x = (XmlElement)enfant;
+								XmlElement x = enfant;
 								if (x != null && x.GetAttribute("add") != null && x.GetAttribute("add") !="")
 								{
 									short add =Convert.ToInt16(x.GetAttribute("add"));
@@ -2414,8 +2412,7 @@ namespace Renvetra
 				{
 					// On success, cmdVal is overwritten with the reply, so callers passing it by
 					// reference get the gateway's answer back.
-					string strValueHexa = Serial.binToString(WriteRadioparam, iLen, 0);
-					cmdVal = strValueHexa;
+					cmdVal = Serial.binToString(WriteRadioparam, iLen, 0);
 					ReleaseLink();
 					return true;
 				}
@@ -2638,7 +2635,7 @@ namespace Renvetra
 				{
 					// For every command except 0xA1, the first data byte is a status and any
 					// non-zero value is a failure.
-					if ( (0xA1 != cCmd) && (baBuf[3] !=0) )
+					if ( (RES.FIRMWARE_VERSION != cCmd) && (baBuf[3] !=0) )
 					{
 						return false;
 					}
@@ -2717,7 +2714,7 @@ namespace Renvetra
 			byte[] baBuf = new byte[256];
 			uint responseLen=0;
 
-			if( cCmd == 0x30 || cCmd == 0x32)
+			if( cCmd == REQ.RECEIVED_FRAME || cCmd == REQ.RECEIVED_FRAME_POLLING)
 			{
 				if ( WaitForFrame( ref baBuf, ref baData, ref len, lTimeOutFrame)==true)
 				{
@@ -2749,7 +2746,7 @@ namespace Renvetra
 
 			// The service variant also treats 0x82 as a radio frame and always sends the ACK,
 			// whatever the acknowledgement setting of a TCP link.
-			if( cCmd == 0x30 || cCmd==0x82 || cCmd==0x32 )
+			if( cCmd == REQ.RECEIVED_FRAME || cCmd==RES.SERVICE_RESPONSE || cCmd==REQ.RECEIVED_FRAME_POLLING )
 			{
 				if ( WaitForFrameService( ref baBuf, ref baData, ref len, lTimeOutFrame)==true)
 				{
@@ -2971,7 +2968,7 @@ namespace Renvetra
 			uint length = 0;
 			byte[] buffer = new byte[256];
 
-			if (cCmd == 0x30 || cCmd == 0x32)
+			if (cCmd == REQ.RECEIVED_FRAME || cCmd == REQ.RECEIVED_FRAME_POLLING)
 			{
 				if ( WaitForFrame(ref buffer, ref baData, ref iLen, lTimeOutFrame)==false)
 					return false;
@@ -2980,7 +2977,7 @@ namespace Renvetra
 				if ( comport.Send(ref buffer, length)==0 )
 					return false;
 			}
-			else if (cCmd == 0x36 || cCmd==0x34)
+			else if (cCmd == REQ.RECEIVED_MULTIFRAME || cCmd==REQ.Receive_Broadcast)
 			{
 				// Fragmented replies (0x34 and 0x36) are read with five times the timeout. The
 				// reply is acknowledged from a separate buffer, because the receive buffer is
@@ -3327,8 +3324,7 @@ namespace Renvetra
 				if ( iEndArg > iEndIndex )
 				{
 					// get all remaining chars except ","
-					string strValue = sizeAttribute.Substring(iEndIndex + 3, iEndArg - iEndIndex - 3 );
-					return Convert.ToInt16(strValue, 10);
+					return Convert.ToInt16(sizeAttribute.Substring(iEndIndex + 3, iEndArg - iEndIndex - 3 ), 10);
 				}
 				else
 				{
@@ -3837,8 +3833,7 @@ namespace Renvetra
 
 			// BinaryReader reads the four bytes little-endian, so the first hex pair is the lowest
 			// byte of the float.
-			float dblResult = binReader.ReadSingle();
-			return dblResult;
+			return binReader.ReadSingle();
 
 		}
 		/// <summary>
@@ -3941,9 +3936,7 @@ namespace Renvetra
 				valeurhexa = (short) (4096 * ( decimalvalue - 4 ) / 16);
 			}
 
-			string strValue = Convert.ToString( valeurhexa, 16 );
-
-			return strValue;
+			return Convert.ToString( valeurhexa, 16 );
 		}
 		/// <summary>
 		/// Transform hexa value in percent
@@ -3980,9 +3973,7 @@ namespace Renvetra
 				return null;
 			valeurhexa = (short) (4096 * decimalvalue / 100);
 
-			string strValue = Convert.ToString( valeurhexa, 16 );
-
-			return strValue;
+			return Convert.ToString( valeurhexa, 16 );
 		}
 
 
@@ -4455,8 +4446,7 @@ namespace Renvetra
 				xlan.LongWakeUp=0;
 			}
 
-			bool bRet = WriteRadioParam ( 1, ref strValue);
-			return bRet;
+			return WriteRadioParam ( 1, ref strValue);
 		}
 
 		public bool GetWakeUpLength ( ref short WakeUpLength )
@@ -4503,8 +4493,7 @@ namespace Renvetra
 			while ( strValue.Length < 4 )
 				strValue = "0" + strValue;
 
-			bool bRet = WriteRadioParam ( 2, ref strValue);
-			return bRet;
+			return WriteRadioParam ( 2, ref strValue);
 		}
 
 		public bool GetRadioAck ( ref bool RadioAck)
@@ -4588,8 +4577,7 @@ namespace Renvetra
 			//on evite de faire circuler la facon de formater l'argument dans le programme.
 			string strGroup = Convert.ToString((int)xlan.RadioGroupNumber,16);
 
-			bool bRet = WriteRadioParam ( 9, ref strGroup);
-			return bRet;
+			return WriteRadioParam ( 9, ref strGroup);
 
 		}
 
@@ -4631,9 +4619,7 @@ namespace Renvetra
 			//on evite de faire circuler la facon de formater l'argument dans le programme.
 			string strValue = Convert.ToString( xlan.PollingPauseTime, 16 );
 
-			bool bRet = WriteRadioParam ( 10, ref strValue );
-
-			return bRet;
+			return WriteRadioParam ( 10, ref strValue );
 		}
 
 		public bool SetWakeUp ( short WakeUpInterval )
@@ -4669,9 +4655,7 @@ namespace Renvetra
 			}
 
 			//on evite de faire circuler la facon de formater l'argument dans le programme.
-			bool bRet = WriteRadioParam (0, ref strvalue  );
-
-			return bRet;
+			return WriteRadioParam (0, ref strvalue  );
 		}
 
 		public bool GetFirmware ( ref string firmware )
@@ -4724,9 +4708,7 @@ namespace Renvetra
 			//on evite de faire circuler la facon de formater l'argument dans le programme.
 			string strValue = Convert.ToString(xlan.RS232TimeOut,16);
 
-			bool bRet = WriteRadioParam ( 12, ref strValue  );
-
-			return bRet;
+			return WriteRadioParam ( 12, ref strValue  );
 		}
 
 		public bool GetTimeoutRS232 ( ref short sTimeoutRS232 )
@@ -4811,9 +4793,7 @@ namespace Renvetra
 			if ( comport.IsOpen() == false )
 				return false;
 
-			bool bRet = WriteRadioParam ( 8, ref PollingTable  );
-
-			return bRet;
+			return WriteRadioParam ( 8, ref PollingTable  );
 		}
 
 		public bool GetSwitchMode ( ref bool switchModeStatus )
@@ -4935,8 +4915,7 @@ namespace Renvetra
                 byte SsFamille = Convert.ToByte(address.Substring(5, 2));
                 int Serial = Convert.ToInt32(address.Substring(7, 8));
                 byte[] buffer = { (byte)(Famille >> 8), (byte)(Famille & 0xFF), SsFamille, (byte)((Serial >> 16) & 0xFF), (byte)((Serial >> 8) & 0xFF), (byte)(Serial & 0xFF) };
-                byte[] address1 = buffer;
-                return BitConverter.ToString(address1, 0, address1.Length).Replace("-", "");
+                return BitConverter.ToString(buffer, 0, buffer.Length).Replace("-", "");
             }
 
  // If address is WPort, we must add a 0 at position 5
@@ -4954,8 +4933,7 @@ namespace Renvetra
 									(byte)(Serial &0x00FF)
 								 };
 
-				byte[] address1 = buffer;
-				return BitConverter.ToString(address1, 0, address1.Length).Replace("-", "");
+				return BitConverter.ToString(buffer, 0, buffer.Length).Replace("-", "");
 			}
 			return null;
 		}
