@@ -282,15 +282,15 @@ namespace Renvetra
             // check parameter draft XmlDocument/XmlElement definition before calling any set function 
             if (!CheckParameters(ref address , ref draft, "RSSI")) return false;
             string error = null;
-            string radioDraft = null;
+            string buffer = null;
             string radioCmd = "20";
-            radioDraft = Lan.RadioExchange(address, radioCmd, repeater, m_timeoutFrame, ref error);
-            if (radioDraft != null){
-                if (10 > radioDraft.Length) error = ErrorEnum.COM_InvalidBufferSize + " response";
+            buffer = Lan.RadioExchange(address, radioCmd, repeater, m_timeoutFrame, ref error);
+            if (buffer != null){
+                if (10 > buffer.Length) error = ErrorEnum.COM_InvalidBufferSize + " response";
                 else {
                 // The RSSI is the byte at positions 4 and 5, read as hex. Example: "3C" is
                 // reported as 60.
-                string RSSI = radioDraft.Substring(4, 2);
+                string RSSI = buffer.Substring(4, 2);
                 int IntRSSI = Convert.ToInt16(RSSI, 16);
                 draft.SetAttribute("RSSI", IntRSSI.ToString());
                 return true;
@@ -298,7 +298,7 @@ namespace Renvetra
                 }
             // set the draft attributes "Send" and "Receive" 
             draft.SetAttribute("Send", radioCmd);
-            draft.SetAttribute("Receive", radioDraft);
+            draft.SetAttribute("Receive", buffer);
 
             draft.SetAttribute("Error", error);
             return false;
@@ -370,17 +370,17 @@ namespace Renvetra
             if (IsThermeter(address)) firmwareCmd = "1001A101";
 
             string error = null;
-            string radioDraft = Lan.RadioExchange(address, firmwareCmd, repeater, m_timeoutFrame, ref error);
-            if (radioDraft != null) {
+            string buffer = Lan.RadioExchange(address, firmwareCmd, repeater, m_timeoutFrame, ref error);
+            if (buffer != null) {
                 // A reply of 12 characters carries a 4-character version. A reply of 10 characters
                 // carries 2 and is padded with "00", so the result is always 4 characters.
                 // Example: "...1A" gives "001A".
-                if (!IsThermeter(address) && 12 == radioDraft.Length) {
-                    draft.SetAttribute("Firmware", radioDraft.Substring(radioDraft.Length - 4));
+                if (!IsThermeter(address) && 12 == buffer.Length) {
+                    draft.SetAttribute("Firmware", buffer.Substring(buffer.Length - 4));
                     return true;
                 }
-                else if (10 == radioDraft.Length) {
-                    draft.SetAttribute("Firmware", "00" + radioDraft.Substring(radioDraft.Length - 2));
+                else if (10 == buffer.Length) {
+                    draft.SetAttribute("Firmware", "00" + buffer.Substring(buffer.Length - 2));
                     return true;
                 }
                 else
@@ -388,7 +388,7 @@ namespace Renvetra
             }
             // set the draft attributes "Send" and "Receive" 
             draft.SetAttribute("Send", firmwareCmd);
-            draft.SetAttribute("Receive", radioDraft);
+            draft.SetAttribute("Receive", buffer);
 
             draft.SetAttribute("Error", error);
 
