@@ -290,8 +290,7 @@ namespace Renvetra
                 else {
                 // The RSSI is the byte at positions 4 and 5, read as hex. Example: "3C" is
                 // reported as 60.
-                string RSSI = buffer.Substring(4, 2);
-                int IntRSSI = Convert.ToInt16(RSSI, 16);
+                int IntRSSI = Convert.ToInt16(buffer.Substring(4, 2), 16);
                 draft.SetAttribute("RSSI", IntRSSI.ToString());
                 return true;
                  }
@@ -334,8 +333,7 @@ namespace Renvetra
                  else {
                      // The internal RSSI is the byte at positions 8 and 9 of the 8-character
                      // command echo.
-                     string RSSI = buffer.Substring(8, 2);
-                     int IntRSSI = Convert.ToInt16(RSSI, 16);
+                     int IntRSSI = Convert.ToInt16(buffer.Substring(8, 2), 16);
                      draft.SetAttribute("InternalRSSI", IntRSSI.ToString());
                      return true;
                      }
@@ -568,14 +566,12 @@ namespace Renvetra
                     index += 8;
                     }
                 }
-            string radioByte = buffer.Substring(4, 2);
-            short byteValue = Convert.ToInt16(radioByte, 16);
+            short byteValue = Convert.ToInt16(buffer.Substring(4, 2), 16);
             XmlElement elem = draft.OwnerDocument.CreateElement("Status");
             elem = (XmlElement)draft.AppendChild(elem);
             Lan.bitsToElement(byteValue, ref elem, "20");
             if (IsThermeter(address)) SetThermeterStatus(ref elem);
-            string opMode = buffer.Substring(2, 2);
-            ExtractOpMode(address, opMode, ref draft);
+            ExtractOpMode(address, buffer.Substring(2, 2), ref draft);
             return true;
             }
 
@@ -600,15 +596,13 @@ namespace Renvetra
 
             string buffer = Lan.RadioExchange(address, cmd, repeater, m_timeoutFrame, ref draftError);
             if (buffer != null) {
-                string radioByte = buffer.Substring(4, 2);
-                short byteValue = Convert.ToInt16(radioByte, 16);
+                short byteValue = Convert.ToInt16(buffer.Substring(4, 2), 16);
                 XmlElement elem = draft.OwnerDocument.CreateElement("Status");
                 elem = (XmlElement)draft.AppendChild(elem);
                 Lan.bitsToElement(byteValue, ref elem, "20");
                 if (IsThermeter(address)) SetThermeterStatus(ref elem);
 
-                string opMode = buffer.Substring(2, 2);
-                ExtractOpMode(address, opMode, ref draft);
+                ExtractOpMode(address, buffer.Substring(2, 2), ref draft);
 
                 if (IsWaveTherm(address) || IsThermeter(address)) {
                     int index = 6;
@@ -683,10 +677,9 @@ namespace Renvetra
                         draft.SetAttribute("Error", ErrorEnum.COM_InvalidParamValue + "Date");
                         return false;
                     }
-                    string strPeriod = buffer.Substring(buffer.Length - 2, 2);
                     // The period byte uses the same packing as MeasurePeriod. Example: 0x16 = 22
                     // gives Unit 2, Coef 5.
-                    int period = Convert.ToInt32(strPeriod, 16);
+                    int period = Convert.ToInt32(buffer.Substring(buffer.Length - 2, 2), 16);
                     int unit = period & 3;
                     int coef = (period & 0xfc) >> 2;
 
@@ -1218,8 +1211,7 @@ namespace Renvetra
             if (IsThermeter(address)) SetThermeterStatus(ref elem);
             int start = 14;
             for (long i = 0; i < 5; i++) {
-                string strTemp = buffer.Substring(start, 2);
-                int temp = Convert.ToInt16(strTemp, 16);
+                int temp = Convert.ToInt16(buffer.Substring(start, 2), 16);
                 draft.SetAttribute("Temp" + i.ToString(), temp.ToString());
                 start += 2;
             }
@@ -1581,21 +1573,16 @@ namespace Renvetra
                 draft.SetAttribute("Error", ErrorEnum.XML_ParamUndefined + "HighLevelSensor2");
                 return false;
             }
-            string att_NEW, att2_NEW, att_VALUE, att2_VALUE;
             if (IsWaveTherm(address)) {
                 // The readable thresholds are encoded in place because Lan.Set sends the
                 // attributes as they stand. After the call the caller's original text is restored,
                 // whether or not the set succeeded.
-                att_NEW = Lan.encodeTemperature(att);
-                draft.SetAttribute("HighLevelSensor1", att_NEW);
-                att2_NEW = Lan.encodeTemperature(att2);
-                draft.SetAttribute("HighLevelSensor2", att2_NEW);
+                draft.SetAttribute("HighLevelSensor1", Lan.encodeTemperature(att));
+                draft.SetAttribute("HighLevelSensor2", Lan.encodeTemperature(att2));
             }
             else if (IsPT100(address) || IsPT1000(address)) {
-                att_VALUE = Lan.encodeDouble(att);
-                draft.SetAttribute("HighLevelSensor1", att_VALUE);
-                att2_VALUE = Lan.encodeDouble(att2);
-                draft.SetAttribute("HighLevelSensor2", att2_VALUE);
+                draft.SetAttribute("HighLevelSensor1", Lan.encodeDouble(att));
+                draft.SetAttribute("HighLevelSensor2", Lan.encodeDouble(att2));
             }
             bool ret = Lan.Set(address, repeater, "SetHighLevelSensor", ref draft);
             draft.SetAttribute("HighLevelSensor1", att);
@@ -1631,19 +1618,14 @@ namespace Renvetra
                 draft.SetAttribute("Error", ErrorEnum.XML_ParamUndefined + "LowLevelSensor2");
                 return false;
             }
-            string att_NEW, att2_NEW, att_VALUE, att2_VALUE;
             if (IsWaveTherm(address)) {
                 // This follows the same encode, send and restore order as the high thresholds.
-                att_NEW = Lan.encodeTemperature(att);
-                draft.SetAttribute("LowLevelSensor1", att_NEW);
-                att2_NEW = Lan.encodeTemperature(att2);
-                draft.SetAttribute("LowLevelSensor2", att2_NEW);
+                draft.SetAttribute("LowLevelSensor1", Lan.encodeTemperature(att));
+                draft.SetAttribute("LowLevelSensor2", Lan.encodeTemperature(att2));
             }
             else if (IsPT100(address) || IsPT1000(address)) {
-                att_VALUE = Lan.encodeDouble(att);
-                draft.SetAttribute("LowLevelSensor1", att_VALUE);
-                att2_VALUE = Lan.encodeDouble(att2);
-                draft.SetAttribute("LowLevelSensor2", att2_VALUE);
+                draft.SetAttribute("LowLevelSensor1", Lan.encodeDouble(att));
+                draft.SetAttribute("LowLevelSensor2", Lan.encodeDouble(att2));
             }
             bool ret = Lan.Set(address, repeater, "SetLowLevelSensor", ref draft);
             draft.SetAttribute("LowLevelSensor1", att);
